@@ -1,0 +1,338 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Collections.Generic;
+using System.Windows.Threading;
+
+namespace NorveTia.M_BusMasterApplication
+{
+    /// <summary>
+    /// Interaction logic for UserControlEnergyCounter.xaml
+    /// </summary>
+    public partial class UserControlEnergyCounter : UserControl, IUserControlCommand
+    {
+        private void buttonSendCommand_ClickAS(object sender, RoutedEventArgs e)
+        {
+            switch ((ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier)(((ComboboxItem)comboboxDeviceCommandType.SelectedItem).Value))
+            {
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_PRIMARY_ADDRESS:
+                    if (textboxParameterDevicePrimaryAddress.Text.Length == 0)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_textboxParameterDevicePrimaryAddressLength").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    #region 1.5.0.0 - Resolving problems in insertion of primary address incorrect
+                    try
+                    {
+                        Int32 temporaryPrimaryAddress = Int32.Parse(textboxParameterDevicePrimaryAddress.Text);
+                        if (temporaryPrimaryAddress < 0 || temporaryPrimaryAddress > 250)
+                        {
+                            _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_textboxParameterDevicePrimaryAddressRange").ToString());
+                            buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                            break;
+                        }
+                    }
+                    catch (OverflowException)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_textboxParameterDevicePrimaryAddressRange").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        break;
+                    }
+                    #endregion
+
+                    if (!_isFieldDeviceReachable)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
+                        buttonSendCommand.IsEnabled = true;    // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+                    if (_callbackMainWindow.ExistDeviceAddress(textboxParameterDevicePrimaryAddress.Text, SecondaryAddress))
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_ExistDeviceAddress").ToString());
+                        buttonSendCommand.IsEnabled = true;    // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    bool temporaryAddressMode = false;
+                    List<EnergyCounterDevice> temporaryEnergyCounterDeviceCollection = _callbackMainWindow.GetDevicesByAddress(textboxParameterDevicePrimaryAddress.Text);
+                    foreach (EnergyCounterDevice temporaryEnergyCounterDevice in temporaryEnergyCounterDeviceCollection)
+                    {
+                        if (temporaryEnergyCounterDevice.AddressMode == EnergyCounterDevice.AddressModes.Primary)    // Take only devices that are primary
+                        {
+                            _callbackMainWindow.SetDeviceAddressingMode(temporaryEnergyCounterDevice, EnergyCounterDevice.AddressModes.Secondary);
+                        }
+                        temporaryAddressMode = true;
+                    }
+
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandAddress = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandAddress.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandAddress.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandAddress.TimeStamp = DateTime.Now;
+
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_PRIMARY_ADDRESS;
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_PRIMARY_ADDRESS, textboxParameterDevicePrimaryAddress.Text);
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_TEMPORARY_ADDRESSING_MODE, (temporaryAddressMode ? "Secondary" : "Primary"));
+                    temporaryConnectionPointTypeDeviceCommandAddress.UasDevice = UasDevice;
+
+                    _identifierCommandSetPrimaryAddress = temporaryConnectionPointTypeDeviceCommandAddress.CommandIdentifier;
+
+                    _temporaryPrimaryAddress = textboxParameterDevicePrimaryAddress.Text;
+                    _temporaryAddressMode = temporaryAddressMode ? EnergyCounterDevice.AddressModes.Secondary : EnergyCounterDevice.AddressModes.Primary;
+
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandAddress);
+                    break;
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_SECONDARY_ADDRESS:
+                    Boolean goodSecondaryAddress = false;
+                    if (textboxParameterDeviceSecondaryAddressIdentificationNumber.Text.Length == 0 &&
+                        textboxParameterDeviceSecondaryAddressManufacturer.Text.Length == 0 &&
+                        textboxParameterDeviceSecondaryAddressVersion.Text.Length == 0 &&
+                        textboxParameterDeviceSecondaryAddressType.Text.Length == 0)
+                    {
+                        goodSecondaryAddress = true;
+                    }
+                    if (textboxParameterDeviceSecondaryAddressIdentificationNumber.Text.Length > 0 &&
+                        textboxParameterDeviceSecondaryAddressManufacturer.Text.Length > 0 &&
+                        textboxParameterDeviceSecondaryAddressVersion.Text.Length > 0 &&
+                        textboxParameterDeviceSecondaryAddressType.Text.Length > 0)
+                    {
+                        goodSecondaryAddress = true;
+                    }
+                    if (!goodSecondaryAddress)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isGoodSecondaryAddress").ToString());
+                        buttonSendCommand.IsEnabled = true;    // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    if (!_isFieldDeviceReachable)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    String temporarySecondaryAddress = textboxParameterDeviceSecondaryAddressIdentificationNumber.Text.PadLeft(8, '0') +
+                                                       textboxParameterDeviceSecondaryAddressManufacturer.Text.PadLeft(4, '0') +
+                                                       textboxParameterDeviceSecondaryAddressVersion.Text.PadLeft(2, '0') +
+                                                       textboxParameterDeviceSecondaryAddressType.Text.PadLeft(2, '0');
+
+                    if (_callbackMainWindow.ExistDeviceAddress(this.PrimaryAddress, temporarySecondaryAddress))
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_ExistDeviceAddress").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandSecondaryAddress = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.TimeStamp = DateTime.Now;
+
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_SECONDARY_ADDRESS;
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_SECONDARY_ADDRESS, temporarySecondaryAddress);
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.UasDevice = UasDevice;
+
+                    _identifierCommandSetSecondaryAddress = temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandIdentifier;
+                    _temporarySecondaryAddress = temporarySecondaryAddress;
+
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandSecondaryAddress);
+                    break;
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_FULL_CONFIGURATION:
+                    if (!_isFieldDeviceReachable)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandGetBaudrate = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.TimeStamp = DateTime.Now;
+
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_FULL_CONFIGURATION;
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_BAUDRATE, ((ComboboxItem)comboboxParameterDeviceBaudrate.SelectedItem).Value.ToString());
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.UasDevice = UasDevice;
+
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandGetBaudrate);
+                    break;
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_ENERGY:
+                    if (!_isFieldDeviceReachable)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandGetEnergy = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.TimeStamp = DateTime.Now;
+
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_ENERGY;
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
+                    {
+                        temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_TARIFF, ((ComboboxItem)comboboxParameterDeviceEnergyTariff.SelectedItem).Value.ToString());
+                    }
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.UasDevice = UasDevice;
+
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandGetEnergy);
+                    break;
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.TARIFF_SETTING:
+                    if (!_isFieldDeviceReachable)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandTariffSetting = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.TimeStamp = DateTime.Now;
+
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.TARIFF_SETTING;
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
+                    {
+                        temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_TYPE, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_COUNTER, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                    }
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.UasDevice = UasDevice;
+
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandTariffSetting);
+                    break;
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_PROHIBITED_LEVEL:
+                    if (!_isFieldDeviceReachable)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandProhibitedLevel = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.TimeStamp = DateTime.Now;
+
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_PROHIBITED_LEVEL;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
+                    {
+                        temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_TYPE, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_COUNTER, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                    }
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.UasDevice = UasDevice;
+
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandProhibitedLevel);
+                    break;
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_PROHIBITED_LEVEL:
+                    if (!_isFieldDeviceReachable)
+                    {
+                        _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
+                        buttonSendCommand.IsEnabled = true;   // Force to enable the button because the comand can't be sended
+                        return;
+                    }
+
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.TimeStamp = DateTime.Now;
+
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_PROHIBITED_LEVEL;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
+                    {
+                        temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_TYPE, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_COUNTER, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                    }
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.UasDevice = UasDevice;
+
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet);
+                    break;
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_DATA_PUBLISHING_PROFILE:
+                    Int32 dataPublishingProfile = ((ComboboxItem)comboboxParameterDeviceDataPublishingProfile.SelectedItem).Value;
+                    switch (dataPublishingProfile)
+                    {
+                        case 11:
+
+                            Byte dif1 = 0;
+                            Byte dif2 = 0;
+                            Byte dif3 = 0;
+                            Byte dif4 = 0;
+                            Byte dif5 = 0;
+                            Byte dif6 = 0;
+                            Byte dif7 = 0;
+                            Byte dif8 = 0;
+                            ConvertCheckboxToMask(out dif1, out dif2, out dif3, out dif4, out dif5, out dif6, out dif7, out dif8);
+
+                            ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandDataPublishingProfile = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.Sender = null;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.TimeStamp = DateTime.Now;
+
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandIdentifier = Guid.NewGuid();
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_DATA_PUBLISHING_PROFILE;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.UasDevice = UasDevice;
+
+                            _identifierCommandSetPublishedInformation = temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandIdentifier;
+
+                            _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandDataPublishingProfile);
+                            break;
+
+                        default:
+                            Byte managementFlag1 = 0;
+                            Byte managementFlag2 = 0;
+                            Byte managementFlag3 = 0;
+                            Byte managementFlag4 = 0;
+                            Byte publishFlag1 = 0;
+                            Byte publishFlag2 = 0;
+                            Byte publishFlag3 = 0;
+                            Byte publishFlag4 = 0;
+                            ConvertCheckboxToMask(out managementFlag1, out managementFlag2, out managementFlag3, out managementFlag4, out publishFlag1, out publishFlag2, out publishFlag3, out publishFlag4);
+
+                            ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandDataPublishingFlag = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.Sender = null;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.TimeStamp = DateTime.Now;
+
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandIdentifier = Guid.NewGuid();
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_DATA_PUBLISHING_PROFILE;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_DATA_PUBLISHING, String.Format("{0:X2}", managementFlag1) + "," + String.Format("{0:X2}", managementFlag2) + "," + String.Format("{0:X2}", managementFlag3) + "," + String.Format("{0:X2}", managementFlag4) + "," + String.Format("{0:X2}", publishFlag1) + "," + String.Format("{0:X2}", publishFlag2) + "," + String.Format("{0:X2}", publishFlag3) + "," + String.Format("{0:X2}", publishFlag4));
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.UasDevice = UasDevice;
+
+                            _identifierCommandSetPublishedInformation = temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandIdentifier;
+
+                            _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandDataPublishingFlag);
+                            break;
+                    }
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace NorveTia.ModuleLibrary.ConnectionPoints {
+  public abstract class ConnectionPointTypeBase : IConnectionPointType {
+    protected ConnectionPointTypeBase() {
+    }
+  }
+}
