@@ -41,8 +41,8 @@ namespace NorveTia.PelsaRexHostConsoleApplication
             }
 
             //  initialize log4net
-            FileInfo processFile = new FileInfo(Process.GetCurrentProcess().MainModule.FileName);
-            XmlConfigurator.ConfigureAndWatch(new FileInfo(string.Format("{0}\\LoggerConfiguration.xml", processFile.DirectoryName)));
+            FileInfo processFile = new FileInfo(typeof(Program).Assembly.Location);
+            XmlConfigurator.ConfigureAndWatch(new FileInfo(Path.Combine(processFile.DirectoryName, "LoggerConfiguration.xml")));
 
             //  create the data store for dynamically loaded modules
             _collectionDynamicModules = new Dictionary<string, DynamicModuleContext>();

@@ -1,6 +1,4 @@
 using System;
-using NorveTia.ModuleLibrary.Interfaces;
-using NorveTia.ModuleLibrary.Lib;
 using NorveTia.ModuleLibrary.Modules;
  
 namespace NorveTia.ModuleLibrary.ConnectionPoints
