@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System;
-using NorveTia.ModuleLibrary.Configuration;
+using NorveTia.ModuleLibrary.ConnectionPoints;
 using NorveTia.ModuleLibrary.Modules;
-using NorveTia.ModuleLibrary.RawParameters;
 
 namespace NorveTia.PelsaRex.MBus
 {
@@ -44,6 +43,51 @@ namespace NorveTia.PelsaRex.MBus
 
         protected static List<Guid> _listRoundRobinOrder = new List<Guid>();        
         protected static Object _lockListRoundRobinOrder = new Object();
+        #endregion
+
+        #region configurable parameters and shared types
+        [AttributeConfigurableParameter]
+        public Guid Uas { get; set; }
+
+        [AttributeConfigurableParameter]
+        public Byte PrimaryAddress { get; set; }
+
+        [AttributeConfigurableParameter]
+        public String SecondaryAddress { get; set; }
+
+        [AttributeConfigurableParameter]
+        public string AddressMode { get; set; }
+
+        [AttributeConfigurableParameter]
+        public int TimeoutWaitDeviceReply { get; set; }
+
+        [AttributeConfigurableParameter]
+        public int DelayDeviceEnquiry { get; set; }
+
+        [AttributeConfigurableParameter]
+        public bool ExclusiveEnquireMultiframeData { get; set; }
+
+        protected enum AddressingMode { Primary, Secondary, Both };
+
+        protected delegate MBusFrame ConverterDedaloCommandToFieldDeviceCommand(ConnectionPointTypeDeviceCommand command);
+
+        protected delegate void HandlerFieldToHostControlInformation(MBusFrame frame);
+
+        protected enum NetworkProtocolPhase
+        {
+            InitializeFieldDevice,
+            WaitReplyInitializeFieldDevice,
+            EnquireTimeCriticalData,
+            WaitReplyEnquireTimeCriticalData,
+            EnquireStandardData,
+            WaitReplyEnquireStandardData,
+            SendDeviceCommand,
+            SendDeviceCommandToSecondaryAddressSelectedDevice,
+            WaitReplyDeviceCommand,
+            WaitSendEnquiryAfterBaudChange,
+            SelectDeviceBySecondaryAddress,
+            WaitReplySelectDeviceBySecondaryAddress,
+        }
         #endregion
     }
 }

@@ -4,9 +4,6 @@ using System.Text;
 
 using log4net;
 
-using NorveTia.ModuleLibrary.Constants;
-using NorveTia.ModuleLibrary.Device;
-using NorveTia.ModuleLibrary.ProgramManagement;
 
 namespace NorveTia.PelsaRex.MBus
 {

@@ -6,11 +6,10 @@ using StringConverter = NorveTia.UtilityLibrary.StringConverter;
 
 namespace NorveTia.PelsaRex.MBus
 {
-    public class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
+    public partial class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
     {
         #region Proprietà Pubbliche
 
-        public Guid Uas { get; set; }
         #endregion
 
         #region Metodi Privati

@@ -212,27 +212,6 @@ namespace NorveTia.PelsaRex.MBus
     ConnectionPointOutput<ConnectionPointTypeDeviceMessage> _outputForHost =
       new ConnectionPointOutput<ConnectionPointTypeDeviceMessage>("OutputForHost");
 
-    [AttributeConfigurableParameter]
-    public Guid Uas { get; set; }
-
-    [AttributeConfigurableParameter]
-    public Byte PrimaryAddress { get; set; }
-
-    [AttributeConfigurableParameter]
-    public String SecondaryAddress { get; set; }
-
-    [AttributeConfigurableParameter]
-    public string AddressMode { get; set; }
-
-    [AttributeConfigurableParameter]
-    public int TimeoutWaitDeviceReply { get; set; }
-
-    [AttributeConfigurableParameter]
-    public int DelayDeviceEnquiry { get; set; }
-
-    [AttributeConfigurableParameter]
-    public bool ExclusiveEnquireMultiframeData { get; set; }
-
     private static readonly ILog _logger = LogManager.GetLogger(typeof(MeasureDeviceMBusEnergyCounterEC1M32A));
 
     private const int _maximumNumberTransmissionRetries = 3;
@@ -242,10 +221,6 @@ namespace NorveTia.PelsaRex.MBus
 
     private MBusFrame _outstandingNativeCommand;
     private ConnectionPointTypeDeviceCommand _outstandingStandardCommand;
-
-    private enum AddressingMode { Primary, Secondary, Both };
-
-    private delegate MBusFrame ConverterDedaloCommandToFieldDeviceCommand(ConnectionPointTypeDeviceCommand command);
 
     private Dictionary<ConnectionPointTypeDeviceCommand.CommandTypeIdentifier, ConverterDedaloCommandToFieldDeviceCommand> _dictionaryHandlersCommand;
 
@@ -271,26 +246,9 @@ namespace NorveTia.PelsaRex.MBus
     private bool _mbusPrimaryAddressSlave2MasterFrameFCB;
     private bool _mbusSecondaryAddressSlave2MasterFrameFCB;
 
-    private delegate void HandlerFieldToHostControlInformation(MBusFrame frame);
     private Dictionary<MBusFrame.MBusControlInformationFieldFunctionCode, HandlerFieldToHostControlInformation> _dictionaryHandlersFieldToHostControlInformation;
 
     private NetworkProtocolPhase _phaseOnReplySelectDeviceBySecondaryAddress;
-
-    private enum NetworkProtocolPhase
-    {
-      InitializeFieldDevice,
-      WaitReplyInitializeFieldDevice,
-      EnquireTimeCriticalData,
-      WaitReplyEnquireTimeCriticalData,
-      EnquireStandardData,
-      WaitReplyEnquireStandardData,
-      SendDeviceCommand,
-      SendDeviceCommandToSecondaryAddressSelectedDevice,
-      WaitReplyDeviceCommand,
-      WaitSendEnquiryAfterBaudChange,
-      SelectDeviceBySecondaryAddress,
-      WaitReplySelectDeviceBySecondaryAddress,
-    }
 
     private DateTime? _timestampLastDeviceEnquiry;
 

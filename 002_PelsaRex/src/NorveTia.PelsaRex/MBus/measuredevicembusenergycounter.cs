@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.Timers;
+using log4net;
 using NorveTia.ModuleLibrary.ConnectionPoints;
 using NorveTia.ModuleLibrary.Modules;
 using NorveTia.UtilityLibrary;
@@ -12,6 +13,8 @@ namespace NorveTia.PelsaRex.MBus
 {
     public partial class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
     {
+        private static readonly ILog _logger = LogManager.GetLogger(typeof(MeasureDeviceMBusEnergyCounter));
+
         [AttributeConnectionPointOutput("OutputForDevice")]
         private ConnectionPointOutput<ConnectionPointTypeString> _outputForFieldDevice = new ConnectionPointOutput<ConnectionPointTypeString>("OutputForDevice");
         [AttributeConnectionPointOutput("OutputForHost")]

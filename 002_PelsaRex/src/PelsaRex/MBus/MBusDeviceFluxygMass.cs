@@ -1,10 +1,7 @@
 using System;
-using NorveTia.ModuleLibrary.ComunicationProtocols;
 using NorveTia.ModuleLibrary.ConnectionPoints;
-using NorveTia.ModuleLibrary.Exceptions;
-using NorveTia.ModuleLibrary.Log;
 using NorveTia.ModuleLibrary.Modules;
-using UtilityLibrary;
+using NorveTia.UtilityLibrary;
 
 namespace NorveTia.PelsaRex.MBus
 {

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel.Channels;
 
-using NorveTia.ModuleLibrary.Interfaces;
 using NorveTia.ModuleLibrary.Modules;
 using NorveTia.ModuleLibrary.ConnectionPoints;
-using NorveTia.ModuleLibrary.Material;
 using NorveTia.UtilityLibrary;
 
 namespace NorveTia.PelsaRex.MBus

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using NorveTia.ModuleLibrary.ConnectionPoints;
 using NorveTia.ModuleLibrary.Modules;
-using NorveTia.ModuleLibrary.Modules.MBus;
 using NorveTia.UtilityLibrary;
 
 namespace NorveTia.PelsaRex.MBus
@@ -10,13 +9,12 @@ namespace NorveTia.PelsaRex.MBus
     /// <summary>
     /// MBus Measure Device Module (Document  MBus_Connector_Level_MediumExtension_v03.03.pdf)
     /// </summary>
-    public class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
+    public partial class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
     {
         #region Properties
         /// <summary>
         /// The MBus UAS of this device
         /// </summary>
-        public Guid Uas { get; set; }
         #endregion
 
         #region Deduce ConnectionPointTypeDeviceMessage methods

@@ -28,6 +28,10 @@ namespace NorveTia.ModuleLibrary.Modules {
       _name = nameConnectionPoint;
       _isReentrant = isReentrantConnectionPoint;
     }
+    /////////////////////////////////////////////////////////////////////////
+    public AttributeConnectionPointInput(string nameConnectionPoint)
+      : this(nameConnectionPoint, false) {
+    }
     #endregion
 
     #region Accessors for fields

@@ -6,9 +6,8 @@ using NorveTia.UtilityLibrary;
 
 namespace NorveTia.PelsaRex.MBus
 {
-	public class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
+	public partial class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
 	{
-		public Guid Uas { get; set; }
 
 		private ConnectionPointTypeDeviceData OnApplicationData_HardwareEnergyCounterRelease(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
 		{

@@ -7,9 +7,8 @@ using NorveTia.UtilityLibrary;
 
 namespace NorveTia.PelsaRex.MBus
 {
-    public class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
+    public partial class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
     {
-        public Guid Uas { get; set; }
 
         private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_ExportedCapacitiveApparentEnergy_Total(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
         {

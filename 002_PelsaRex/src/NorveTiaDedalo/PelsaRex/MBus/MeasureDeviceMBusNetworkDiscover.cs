@@ -65,7 +65,7 @@ namespace NorveTia.PelsaRex.MBus
         /// Private connection point, not automatically instantiated
         /// </summary>
         [AttributeConnectionPointInput("InputCommand",
-                                       connectionPointEventProcessing: false)]
+                                       false)]
         private void OnInputCommand(ConnectionPointTypeModuleCommand command,
                                     ModuleBase sender)
         {
@@ -90,7 +90,7 @@ namespace NorveTia.PelsaRex.MBus
         /// Private connection point, not automatically instantiated
         /// </summary>
         [AttributeConnectionPointInput("InputFromDevice",
-                                       connectionPointEventProcessing: false)]
+                                       false)]
         private void OnInputFromDevice(ConnectionPointTypeString data,
                                        ModuleBase sender)
         {
@@ -106,7 +106,7 @@ namespace NorveTia.PelsaRex.MBus
         /// Private connection point, not automatically instantiated
         /// </summary>
         [AttributeConnectionPointInput("InputCallbackSendToDevice",
-                                       connectionPointEventProcessing: false)]
+                                       false)]
         private void OnInputCallbackSendToDevice(ConnectionPointTypeString data,
                                                  ModuleBase sender)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NorveTia.ModuleLibrary.Actions;
 using NorveTia.ModuleLibrary.ConnectionPoints;
 using NorveTia.ModuleLibrary.Modules;
 using NorveTia.UtilityLibrary;

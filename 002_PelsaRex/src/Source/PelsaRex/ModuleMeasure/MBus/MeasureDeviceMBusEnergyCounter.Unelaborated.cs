@@ -1,18 +1,9 @@
 using System;
 using System.Collections;
 using log4net;
-using NorveTia.DedaloDataLibrary.TmGeneric;
 using NorveTia.ModuleLibrary;
-using NorveTia.ModuleLibrary.Configurazione;
 using NorveTia.ModuleLibrary.ConnectionPoints;
-using NorveTia.ModuleLibrary.DatabaseObject;
-using NorveTia.ModuleLibrary.Transceivers;
-using NorveTia.PelsaRex.ModuleMeasure.Transceivers;
-using NorveTia.ModuleLibrary.Variabili;
 using System.ServiceModel;
-using NorveTia.ModuleLibrary.Variabili.StandardLibrary;
-using NorveTia.ModuleLibrary.MeasureDevices;
-using NorveTia.ModuleLibrary.FieldBusStandard.MBus;
 
 namespace NorveTia.PelsaRex.MBus
 {

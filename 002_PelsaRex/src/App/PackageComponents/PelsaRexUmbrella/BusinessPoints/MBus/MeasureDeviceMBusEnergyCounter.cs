@@ -7,11 +7,10 @@ using log4net;
 
 namespace NorveTia.PelsaRex.MBus
 {
-    public class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
+    public partial class MeasureDeviceMBusEnergyCounter : MeasureDeviceMBusEnergyCounterBase
     {
         #region Public properties
 
-        public Guid Uas { get; set; }
 
         #endregion
 

@@ -1,12 +1,7 @@
 using System;
 
 using NorveTia.ModuleLibrary.ConnectionPoints;
-using NorveTia.ModuleLibrary.Configuration;
-using NorveTia.ModuleLibrary.Meter;
-using NorveTia.ModuleLibrary.Meter.Data;
-using NorveTia.ModuleLibrary.Serial;
 using NorveTia.ModuleLibrary.Modules;
-using NorveTia.ModuleLibrary.Logging;
 
 namespace NorveTia.PelsaRex.MBus
 {

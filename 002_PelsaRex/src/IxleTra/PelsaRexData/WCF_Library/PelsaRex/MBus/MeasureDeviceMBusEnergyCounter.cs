@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using NorveTia.ModuleLibrary.BufferMessages;
 using NorveTia.ModuleLibrary.ConnectionPoints;
 using NorveTia.UtilityLibrary;
 using NorveTia.ModuleLibrary.Modules;
-using NorveTia.PelsaRex.Common.Device;
 using log4net;
 using System.Resources;
 

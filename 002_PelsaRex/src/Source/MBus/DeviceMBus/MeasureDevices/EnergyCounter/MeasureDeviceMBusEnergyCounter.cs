@@ -1,14 +1,7 @@
 using System;
 using System.ServiceModel;
-using NorveTia.UtilityLibrary.Log;
 using NorveTia.ModuleLibrary.Modules;
-using NorveTia.ModuleLibrary.Configuration.GenericConfiguration;
-using NorveTia.ModuleLibrary.Configuration.Parameters;
-using NorveTia.ModuleLibrary.Configuration.PossibleValues;
-using NorveTia.ModuleLibrary.ModulesDirective;
 using NorveTia.ModuleLibrary.ConnectionPoints;
-using NorveTia.ModuleLibrary.Messages;
-using NorveTia.DedaloMessage;
 
 namespace NorveTia.PelsaRex.MBus
 {
