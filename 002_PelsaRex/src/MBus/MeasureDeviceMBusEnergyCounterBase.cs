@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System;
 using NorveTia.ModuleLibrary.ConnectionPoints;
@@ -89,5 +90,59 @@ namespace NorveTia.PelsaRex.MBus
             WaitReplySelectDeviceBySecondaryAddress,
         }
         #endregion
+
+        /// <summary>
+        /// Partial counters status record: the state of the partial counters as a string of bits.
+        /// </summary>
+        protected ConnectionPointTypeDeviceData OnApplicationData_PartialCounterStatus(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
+        {
+            ConnectionPointTypeDeviceData output = new ConnectionPointTypeDeviceData();
+
+            output.Sender = this;
+            output.TimeStamp = DateTime.Now;
+
+            output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
+
+            output.UasDevice = Uas;
+            output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
+
+            output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
+
+            if (isFrameMadeOfUpdatedMeasure)
+            {
+                output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+            }
+            else
+            {
+                output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
+            }
+
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.StatusPartialCounters.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Boolean.ToString());
+
+            string dataValue = string.Empty;
+
+            byte[] specificDataByte = new byte[2];
+            specificDataByte[0] = data.Data[0];
+            specificDataByte[1] = data.Data[1];
+
+            BitArray bitArrayData = new BitArray(specificDataByte);
+
+            for (int index = 0; index < 1; index++)
+            {
+                if (bitArrayData[index] == false)
+                {
+                    dataValue += "0";
+                }
+                else
+                {
+                    dataValue += "1";
+                }
+            }
+
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, dataValue);
+
+            return output;
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace NorveTia.PelsaRex.ModBus
 		{
 			switch (command.CommandType)
 			{
-				case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AppStart:
+				case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Pulse:
 					HandleNetworkProtocol();
 					break;
 				default:
@@ -120,14 +120,14 @@ namespace NorveTia.PelsaRex.ModBus
 			pointData.TimeStamp = DateTime.Now;
 			pointData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 			pointData.UasDevice = this.Uas;
-			pointData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Energy;
+			pointData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 			pointData.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
-			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.OK));
-			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureEnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Active));
-			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureEnergyCounterType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Instantaneous));
-			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureEnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.TriPhase));
-			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureEnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.TariffTotal));
-			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.KWh));
+			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
+			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Active));
+			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported));
+			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
+			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
+			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh));
 			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "1234");
 
 			_outputForHost.Send(pointData, this);

@@ -344,7 +344,12 @@ namespace NorveTia.PelsaRex.MBus
             }
         }
 
-        public static MBusFrame FormatMBusFrame(byte addressPrimary, MBusSecondaryAddress addressSecondary, MBusControlFieldFunctionCode codeFunction, MBusControlInformationFieldFunctionCode codeFunctionInformation, bool? fieldFCB, byte[] arrayFieldUserData)
+        public static MBusFrame FormatMBusFrame(int addressPrimary, MBusSecondaryAddress addressSecondary, MBusControlFieldFunctionCode codeFunction, MBusControlInformationFieldFunctionCode codeFunctionInformation, bool? fieldFCB, byte[] arrayFieldUserData)
+        {
+            return FormatMBusFrame((byte)addressPrimary, addressSecondary, codeFunction, codeFunctionInformation, fieldFCB, arrayFieldUserData);
+        }
+
+        public static MBusFrame FormatMBusFrame(byte addressPrimary, MBusSecondaryAddress addressSecondary, MBusControlFieldFunctionCode codeFunction, MBusControlInformationFieldFunctionCode codeFunctionInformation, bool? fieldFCB = null, byte[] arrayFieldUserData = null)
         {
             MBusFrame newFrame = new MBusFrame();
 

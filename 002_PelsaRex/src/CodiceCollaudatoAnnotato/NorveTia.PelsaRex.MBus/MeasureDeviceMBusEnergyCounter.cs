@@ -31,7 +31,7 @@ namespace NorveTia.PelsaRex.MBus
             boardMessage.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             boardMessage.UasDevice = this.Uas;
-            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.Process;
+            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
             boardMessage.DataCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
@@ -41,29 +41,29 @@ namespace NorveTia.PelsaRex.MBus
             else
                 boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes),
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.OutOfService));
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
 
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalInformations,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.ActualTariff));
 
              boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.None));
+                ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
 
 
             switch (data.Data[0])
             {
                 case 0x01:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                          Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyTariffTypes),
-                         ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyTariffTypes.OffPeak));
+                         ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2));
                     break;
                 case 0x02:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                          Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyTariffTypes),
-                         ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyTariffTypes.Peak));
+                         ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy counter tariff");
@@ -89,7 +89,7 @@ namespace NorveTia.PelsaRex.MBus
             boardMessage.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             boardMessage.UasDevice = this.Uas;
-            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.Process;
+            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
             boardMessage.DataCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
@@ -99,10 +99,10 @@ namespace NorveTia.PelsaRex.MBus
             else
                 boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes),
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.OutOfService));
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
 
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalInformations,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.SerialNumber));
 
@@ -110,7 +110,7 @@ namespace NorveTia.PelsaRex.MBus
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.String));
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 Encoding.ASCII.GetString(data.Data, 0, data.Data.Length));
 
             return boardMessage;
@@ -133,7 +133,7 @@ namespace NorveTia.PelsaRex.MBus
             boardMessage.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             boardMessage.UasDevice = this.Uas;
-            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.Process;
+            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
             boardMessage.DataCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
@@ -143,78 +143,78 @@ namespace NorveTia.PelsaRex.MBus
             else
                 boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes),
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.OutOfService));
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
 
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalInformations,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.Model));
 
              boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.None));
+                ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
 
             switch (data.Data[0])
             {
                 case 0x01:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Unknown));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model46P));
                     break;
                 case 0x02:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergaEVftt));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model46U));
                     break;
                 case 0x03:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergaEVqttt));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model46E));
                     break;
                 case 0x04:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyCDsRAy));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model36P));
                     break;
                 case 0x05:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyCDqRAy));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model36U));
                     break;
                 case 0x06:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyCDqtttRAy));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model36E));
                     break;
                 case 0x07:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyCSks270cqc2rvRax));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model48U));
                     break;
                 case 0x08:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyCSks270cqc2qtttRax));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model48E));
                     break;
                 case 0x09:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyCHckShksRax));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model38U));
                     break;
                 case 0x0A:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyCQc2E350hwdrR100Max));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model38E));
                     break;
                 case 0x0B:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyE350hwdrR100));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model18U));
                     break;
                 case 0x0C:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels),
-                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.EnergyQtttHwdrR100));
+                        ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterModels.Model18E));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy counter model");
@@ -240,7 +240,7 @@ namespace NorveTia.PelsaRex.MBus
             boardMessage.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             boardMessage.UasDevice = this.Uas;
-            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.Process;
+            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
             boardMessage.DataCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
@@ -250,65 +250,65 @@ namespace NorveTia.PelsaRex.MBus
             else
                 boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes),
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.OutOfService));
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
 
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalInformations,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.Type));
 
              boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.None));
+                ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
 
             switch (data.Data[0])
             {
                 case 0x00:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "NoMID, with RESET");
                     break;
                 case 0x01:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "NoMID");
                     break;
                 case 0x02:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "MID");
                     break;                
                 case 0x03:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "NoMID, Wiring");
                     break;
                 case 0x04:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "NoMID, DispProfiles, Wiring");
                     break;
                 case 0x05:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "MID, NoReactive");
                     break;
                 case 0x06:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "NoMID, DispProfiles");
                     break;
                 case 0x07:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "MID, DispProfiles, Wiring");
                     break;
                 case 0x08:
-                     boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                     boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "MID, DispProfiles");
                     break;
                 case 0x09:
-                     boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                     boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "MID, Wiring");
                      break;
                 case 0x0A:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "MID, Wiring, NoReactive");
                     break;
                 case 0x0B:
-                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+                    boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         "NoMID, with RESET, Wiring");
                     break;
                 default:
@@ -335,7 +335,7 @@ namespace NorveTia.PelsaRex.MBus
             boardMessage.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             boardMessage.UasDevice = this.Uas;
-            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.Process;
+            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
             boardMessage.DataCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
@@ -345,10 +345,10 @@ namespace NorveTia.PelsaRex.MBus
             else
                 boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes),
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.OutOfService));
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
 
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalInformations,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.FirmwareRelease));
 
@@ -356,7 +356,7 @@ namespace NorveTia.PelsaRex.MBus
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.String));
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 data.Data[1].ToString() + "." + data.Data[0].ToString("00"));
 
             return boardMessage;
@@ -378,7 +378,7 @@ namespace NorveTia.PelsaRex.MBus
             boardMessage.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             boardMessage.UasDevice = this.Uas;
-            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.Process;
+            boardMessage.DataType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
             boardMessage.DataCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
@@ -388,10 +388,10 @@ namespace NorveTia.PelsaRex.MBus
             else
                 boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes),
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.OutOfService));
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
 
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalInformations,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType,
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.FirmwareRelease2));
 
@@ -399,7 +399,7 @@ namespace NorveTia.PelsaRex.MBus
                 Enum.GetName(typeof(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes),
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.String));
 
-            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.SignalValue,
+            boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 data.Data[1].ToString() + "." + data.Data[0].ToString("00"));
 
             return boardMessage;

@@ -20,62 +20,62 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DATA,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.METER,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 result.DataCollection.Add(
-                    ConnectionPointTypeDeviceData.DataIdentifier.STATE,
-                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.REALTIME)
+                    ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
+                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated)
                     );
             }
             else
             {
                 result.DataCollection.Add(
-                    ConnectionPointTypeDeviceData.DataIdentifier.STATE,
-                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.RECORDED)
+                    ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
+                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old)
                     );
             }
 
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.ACTIVE)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Active)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_COUNTER_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CUMULATIVE)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Exported)
                 );
 
             switch (data.Vife[3] & 0x0F)
             {
                 case 0:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ONE)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)
                         );
                     break;
                 case 1:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.TWO)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)
                         );
                     break;
                 case 2:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.THREE)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)
                         );
                     break;
                 case 3:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.THREE_PHASE_SYSTEM)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)
                         );
                     break;
                 default:
@@ -83,17 +83,17 @@ namespace NorveTia.PelsaRex.MBus
             }
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_TARIFF_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.TWO)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.MEASURE_UNIT_TYPE,
-                Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.kWh)
+                ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
+                Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.MEASURE,
+                ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 6)
                 );
 
@@ -108,62 +108,62 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DATA,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.METER,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 result.DataCollection.Add(
-                    ConnectionPointTypeDeviceData.DataIdentifier.STATE,
-                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.REALTIME)
+                    ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
+                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated)
                     );
             }
             else
             {
                 result.DataCollection.Add(
-                    ConnectionPointTypeDeviceData.DataIdentifier.STATE,
-                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.RECORDED)
+                    ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
+                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old)
                     );
             }
 
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.REACTIVE)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Apparent)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_COUNTER_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.APPARENT)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveImported)
                 );
 
             switch (data.Vife[2] & 0x0F)
             {
                 case 0:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ONE)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)
                         );
                     break;
                 case 1:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.TWO)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)
                         );
                     break;
                 case 2:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.THREE)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)
                         );
                     break;
                 case 3:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.THREE_PHASE_SYSTEM)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)
                         );
                     break;
                 default:
@@ -171,17 +171,17 @@ namespace NorveTia.PelsaRex.MBus
             }
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_TARIFF_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.TWO)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.MEASURE_UNIT_TYPE,
-                Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.kVArh)
+                ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
+                Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.MEASURE,
+                ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 6)
                 );
 
@@ -196,62 +196,62 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DATA,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.METER,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 result.DataCollection.Add(
-                    ConnectionPointTypeDeviceData.DataIdentifier.STATE,
-                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.REALTIME)
+                    ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
+                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated)
                     );
             }
             else
             {
                 result.DataCollection.Add(
-                    ConnectionPointTypeDeviceData.DataIdentifier.STATE,
-                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.RECORDED)
+                    ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
+                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old)
                     );
             }
 
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.REACTIVE)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Apparent)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_COUNTER_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.APPARENT_CYCLE)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveExported)
                 );
 
             switch (data.Vife[2] & 0x0F)
             {
                 case 0:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ONE)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)
                         );
                     break;
                 case 1:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.TWO)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)
                         );
                     break;
                 case 2:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.THREE)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)
                         );
                     break;
                 case 3:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.THREE_PHASE_SYSTEM)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)
                         );
                     break;
                 default:
@@ -259,17 +259,17 @@ namespace NorveTia.PelsaRex.MBus
             }
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_TARIFF_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.TWO)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.MEASURE_UNIT_TYPE,
-                Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.kVArh)
+                ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
+                Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.MEASURE,
+                ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 6)
                 );
 
@@ -284,62 +284,62 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DATA,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.METER,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 result.DataCollection.Add(
-                    ConnectionPointTypeDeviceData.DataIdentifier.STATE,
-                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.REALTIME)
+                    ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
+                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated)
                     );
             }
             else
             {
                 result.DataCollection.Add(
-                    ConnectionPointTypeDeviceData.DataIdentifier.STATE,
-                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.RECORDED)
+                    ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
+                    Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old)
                     );
             }
 
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.REACTIVE)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Apparent)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_COUNTER_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.APPARENT_CAPACITIVE)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveImported)
                 );
 
             switch (data.Vife[2] & 0x0F)
             {
                 case 0:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ONE)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)
                         );
                     break;
                 case 1:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.TWO)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)
                         );
                     break;
                 case 2:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.THREE)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)
                         );
                     break;
                 case 3:
                     result.DataCollection.Add(
-                        ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_PHASE_TYPE,
-                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.THREE_PHASE_SYSTEM)
+                        ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                        Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)
                         );
                     break;
                 default:
@@ -347,17 +347,17 @@ namespace NorveTia.PelsaRex.MBus
             }
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.ENERGY_TARIFF_TYPE,
-                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.TWO)
+                ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
+                Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.MEASURE_UNIT_TYPE,
-                Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.kVArh)
+                ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
+                Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh)
                 );
 
             result.DataCollection.Add(
-                ConnectionPointTypeDeviceData.DataIdentifier.MEASURE,
+                ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 6)
                 );
 

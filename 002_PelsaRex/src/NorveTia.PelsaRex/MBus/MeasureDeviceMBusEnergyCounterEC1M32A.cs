@@ -36,7 +36,7 @@ namespace NorveTia.PelsaRex.MBus
     {
       switch (command.CommandType)
       {
-        case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Reset:
+        case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Pulse:
           break;
         default:
           return;
@@ -267,13 +267,13 @@ namespace NorveTia.PelsaRex.MBus
     private void InitializeVocabularyCommand()
     {
       _dictionaryHandlersCommand = new Dictionary<ConnectionPointTypeDeviceCommand.CommandTypeIdentifier, ConverterDedaloCommandToFieldDeviceCommand>();
-      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.DevEnergyResetCounter, HandlerHostToFieldResetDeviceEnergyCounter);
-      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.DevEnergyResetPartialCounters, HandlerHostToFieldResetDevicePartialEnergyCounters);
-      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GenSetBaudRate, HandlerHostToFieldSetDeviceBaudRate);
-      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GenSetLogicalAddress, HandlerHostToFieldSetDeviceLogicalAddress);
-      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GenSetPhysicalAddress, HandlerHostToFieldSetDevicePhysicalAddress);
-      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.DevEnergyStartPartialCounters, HandlerHostToFieldStartDevicePartialEnergyCounters);
-      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.DevEnergyStopPartialCounters, HandlerHostToFieldStopDevicePartialEnergyCounters);
+      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter, HandlerHostToFieldResetDeviceEnergyCounter);
+      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters, HandlerHostToFieldResetDevicePartialEnergyCounters);
+      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate, HandlerHostToFieldSetDeviceBaudRate);
+      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress, HandlerHostToFieldSetDeviceLogicalAddress);
+      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress, HandlerHostToFieldSetDevicePhysicalAddress);
+      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters, HandlerHostToFieldStartDevicePartialEnergyCounters);
+      _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters, HandlerHostToFieldStopDevicePartialEnergyCounters);
     }
 
     private void SendToFieldDevice(MBusFrame frameMBus)
@@ -329,15 +329,15 @@ namespace NorveTia.PelsaRex.MBus
       {
         if (_outstandingStandardCommand != null)
         {
-          if (_outstandingStandardCommand.CommandType != ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.DevEnergyAcknowledge
-              && _outstandingStandardCommand.CommandType != ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.DevEnergyCommunicationFailed)
+          if (_outstandingStandardCommand.CommandType != ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.EnquiryDeviceMeasure
+              && _outstandingStandardCommand.CommandType != ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.InitializeDevice)
           {
             ConnectionPointTypeDeviceCommandReply output = new ConnectionPointTypeDeviceCommandReply();
 
             output.Sender = this;
             output.TimeStamp = DateTime.Now;
 
-            output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceCommandReply;
+            output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
 
             output.UasDevice = Uas;
             output.CommandIdentifier = _outstandingStandardCommand.CommandIdentifier;
@@ -454,9 +454,9 @@ namespace NorveTia.PelsaRex.MBus
       {
         switch (sentStandardCommand.CommandType)
         {
-          case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GenSetPhysicalAddress:
-            _mbusPrimaryAddress = Convert.ToByte(sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.IPField_PrimaryAddress]);
-            if (sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.IPField_AddressingMode] == "Primary")
+          case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress:
+            _mbusPrimaryAddress = Convert.ToByte(sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DevicePhysicalAddress]);
+            if (sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceAddressingMode] == "Primary")
             {
               _addressingInUseMode = AddressingMode.Primary;
             }
@@ -465,8 +465,8 @@ namespace NorveTia.PelsaRex.MBus
               _addressingInUseMode = AddressingMode.Secondary;
             }
             break;
-          case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GenSetLogicalAddress:
-            _mbusSecondaryAddress = new MBusSecondaryAddress(sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.IPField_SecondaryAddress]);
+          case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress:
+            _mbusSecondaryAddress = new MBusSecondaryAddress(sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceLogicalAddress]);
             break;
           default:
             break;
@@ -477,11 +477,11 @@ namespace NorveTia.PelsaRex.MBus
         output.Sender = this;
         output.TimeStamp = DateTime.Now;
 
-        output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceCommandReply;
+        output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
 
         output.UasDevice = Uas;
         output.CommandIdentifier = sentStandardCommand.CommandIdentifier;
-        output.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Accepted;
+        output.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Executed;
         output.DataCollection = null;
 
         _outputForHost.Send(output, this);
@@ -1064,9 +1064,9 @@ namespace NorveTia.PelsaRex.MBus
       ConnectionPointTypeDeviceCommand command = (ConnectionPointTypeDeviceCommand)queue.Peek();
       _outstandingStandardCommand = command;
 
-      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]));
+      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]));
 
-      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary)
+      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
       {
         lock(_lockOwnerSelectedDeviceAsTargetForSecondaryAddressMessages)
         {
@@ -1131,7 +1131,7 @@ namespace NorveTia.PelsaRex.MBus
 
           bool isChangeBaudRateCommand = false;
 
-          if (_outstandingStandardCommand.CommandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GenSetBaudRate)
+          if (_outstandingStandardCommand.CommandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate)
           {
             isChangeBaudRateCommand = true;
           }
@@ -1405,9 +1405,9 @@ namespace NorveTia.PelsaRex.MBus
     {
       bool operateOnSecondaryAddressingMode = false;
 
-      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]));
+      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]));
 
-      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary)
+      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
       {
         operateOnSecondaryAddressingMode = true;
       }
@@ -1415,7 +1415,7 @@ namespace NorveTia.PelsaRex.MBus
       byte[] frameData = new byte[3];
       frameData[0] = 0x01;
       frameData[1] = 0x7A;
-      frameData[2] = Convert.ToByte(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.IPField_PrimaryAddress]);
+      frameData[2] = Convert.ToByte(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DevicePhysicalAddress]);
 
       MBusFrame frameMBus = MBusFrame.FormatMBusFrame((_addressingInUseMode == AddressingMode.Primary ? _mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress), (operateOnSecondaryAddressingMode ? _mbusSecondaryAddress : null), MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, (operateOnSecondaryAddressingMode ? _mbusSecondaryAddressMaster2SlaveFrameFCB : _mbusPrimaryAddressMaster2SlaveFrameFCB), frameData);
 
@@ -1426,14 +1426,14 @@ namespace NorveTia.PelsaRex.MBus
     {
       bool operateOnSecondaryAddressingMode = false;
 
-      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]));
+      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]));
 
-      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary)
+      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
       {
         operateOnSecondaryAddressingMode = true;
       }
 
-      MBusSecondaryAddress mbusSecondaryAddress = new MBusSecondaryAddress(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.IPField_SecondaryAddress]);
+      MBusSecondaryAddress mbusSecondaryAddress = new MBusSecondaryAddress(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceLogicalAddress]);
       byte[] secondaryAddress = mbusSecondaryAddress.ConvertToArray();
 
       byte[] frameData = new byte[6];
@@ -1453,14 +1453,14 @@ namespace NorveTia.PelsaRex.MBus
     {
       bool operateOnSecondaryAddressingMode = false;
 
-      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]));
+      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]));
 
-      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary)
+      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
       {
         operateOnSecondaryAddressingMode = true;
       }
 
-      int commandParameterBaudRate = int.Parse(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.IPField_BaudRate]);
+      int commandParameterBaudRate = int.Parse(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceBaudRate]);
 
       MBusFrame.MBusControlInformationFieldFunctionCode commandParameterBaudRateNative;
 
@@ -1503,9 +1503,9 @@ namespace NorveTia.PelsaRex.MBus
     {
       bool operateOnSecondaryAddressingMode = false;
 
-      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]));
+      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]));
 
-      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary)
+      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
       {
         operateOnSecondaryAddressingMode = true;
       }
@@ -1525,9 +1525,9 @@ namespace NorveTia.PelsaRex.MBus
     {
       bool operateOnSecondaryAddressingMode = false;
 
-      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]));
+      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]));
 
-      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary)
+      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
       {
         operateOnSecondaryAddressingMode = true;
       }
@@ -1549,9 +1549,9 @@ namespace NorveTia.PelsaRex.MBus
     {
       bool operateOnSecondaryAddressingMode = false;
 
-      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]));
+      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]));
 
-      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary)
+      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
       {
         operateOnSecondaryAddressingMode = true;
       }
@@ -1573,9 +1573,9 @@ namespace NorveTia.PelsaRex.MBus
     {
       bool operateOnSecondaryAddressingMode = false;
 
-      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]));
+      ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), (command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]));
 
-      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary)
+      if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
       {
         operateOnSecondaryAddressingMode = true;
       }
@@ -1600,29 +1600,29 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Voltage.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Volt.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mV.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, StringConverter.ByteArray2Hex(data.Data, 0, 3));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 3));
 
       return output;
     }
@@ -1634,29 +1634,29 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Current.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Ampere.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.A.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, StringConverter.ByteArray2Hex(data.Data, 0, 4));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 4));
 
       return output;
     }
@@ -1668,29 +1668,29 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PowerFactor.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Dimensionless.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, StringConverter.ByteArray2Hex(data.Data, 0, 2));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 2));
 
       return output;
     }
@@ -1702,28 +1702,28 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Unspecified.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Watt.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mW.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
       return output;
     }
@@ -1735,28 +1735,28 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Unspecified.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ActiveElectricalEnergy.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, ConnectionPointTypeDeviceData.EnergyTariffTypes.Total.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.WattHour.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Active.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Total.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
       return output;
     }
@@ -1768,28 +1768,28 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Unspecified.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ActiveElectricalEnergy.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, ConnectionPointTypeDeviceData.EnergyTariffTypes.Partial.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.WattHour.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Active.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Partial.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
       return output;
     }
@@ -1801,30 +1801,30 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Frequency.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType, ConnectionPointTypeDeviceData.EnergyPhaseTypes.NotSpecified.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.NotSpecified.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Hertz.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mHz.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, StringConverter.ByteArray2Hex(data.Data, 0, 2));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 2));
 
       return output;
     }
@@ -1836,27 +1836,27 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.SerialNumber.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, Encoding.ASCII.GetString(data.Data, 0, (int) data.SizeData));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, Encoding.ASCII.GetString(data.Data, 0, (int) data.SizeData));
 
       return output;
     }
@@ -1868,29 +1868,29 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.FirmwareRelease.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
 
       UInt16 firmwareRelease = (UInt16)(data.Data[1] << 8 | data.Data[0]);
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, ((UInt16)(firmwareRelease / 100)).ToString() + "." + ((UInt16)(firmwareRelease % 100)).ToString("00"));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ((UInt16)(firmwareRelease / 100)).ToString() + "." + ((UInt16)(firmwareRelease % 100)).ToString("00"));
 
       return output;
     }
@@ -1902,28 +1902,28 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.HardwareRelease.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
 
       UInt16 hardwareRelease = (UInt16)(data.Data[1] << 8 | data.Data[0]);
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, ((UInt16)(hardwareRelease / 100)).ToString() + "." + ((UInt16)(hardwareRelease % 100)).ToString("00"));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ((UInt16)(hardwareRelease / 100)).ToString() + "." + ((UInt16)(hardwareRelease % 100)).ToString("00"));
 
       return output;
     }
@@ -1935,93 +1935,42 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.ErrorCode.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Dimensionless.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number.ToString());
 
       if ((data.Data[0] & 0x01) != 0)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.SupplyFootItemTooMuchUnderVoltage.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.SupplyFootItemTooMuchUnderVoltage.ToString());
       }
       else if ((data.Data[0] & 0x02) != 0)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.FlameItemTooMuchDown.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.FlameItemTooMuchDown.ToString());
       }
       else if ((data.Data[0] & 0x04) != 0)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.TemperatureItemTooMuchHigh.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.TemperatureItemTooMuchHigh.ToString());
       }
       else
       {
         throw new ArgumentOutOfRangeException("Unexpected value for energy counter error code");
       }
-
-      return output;
-    }
-
-    private ConnectionPointTypeDeviceData OnApplicationData_PartialCounterStatus(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
-    {
-      ConnectionPointTypeDeviceData output = new ConnectionPointTypeDeviceData();
-
-      output.Sender = this;
-      output.TimeStamp = DateTime.Now;
-
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
-
-      output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
-
-      output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
-
-      if (isFrameMadeOfUpdatedMeasure)
-      {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
-      }
-      else
-      {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
-      }
-
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.PartialCountersStatus.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Boolean.ToString());
-
-      string dataValue = string.Empty;
-
-      byte[] specificDataByte = new byte[2];
-      specificDataByte[0] = data.Data[0];
-      specificDataByte[1] = data.Data[1];
-
-      BitArray bitArrayData = new BitArray(specificDataByte);
-
-      for (int index = 0; index < 1; index++)
-      {
-        if (bitArrayData[index] == false)
-        {
-          dataValue += "0";
-        }
-        else
-        {
-          dataValue += "1";
-        }
-      }
-
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, dataValue);
 
       return output;
     }
@@ -2033,32 +1982,32 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.Model.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Dimensionless.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number.ToString());
 
       switch (data.Data[0])
       {
         case 0x0D:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, ConnectionPointTypeDeviceData.EnergyCounterModels.D_EC_TS_RS_XX.ToString());
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ConnectionPointTypeDeviceData.EnergyCounterModels.Model13U.ToString());
           break;
         case 0x0E:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, ConnectionPointTypeDeviceData.EnergyCounterModels.D_EX_TS_RS_XX.ToString());
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ConnectionPointTypeDeviceData.EnergyCounterModels.Model13E.ToString());
           break;
         default:
           throw new ArgumentOutOfRangeException("Unexpected value for energy counter model");
@@ -2074,62 +2023,62 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.Type.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Dimensionless.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number.ToString());
 
       switch (data.Data[0])
       {
         case 0:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "NoMID, with RESET");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "NoMID, with RESET");
           break;
         case 1:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "NoMID");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "NoMID");
           break;
         case 2:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "MID");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "MID");
           break;
         case 3:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "NoMID, Wiring");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "NoMID, Wiring");
           break;
         case 4:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "NoMID, DispProfiles, Wiring");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "NoMID, DispProfiles, Wiring");
           break;
         case 5:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "MID, NoReactive");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "MID, NoReactive");
           break;
         case 6:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "NoMID, DispProfiles");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "NoMID, DispProfiles");
           break;
         case 7:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "MID, DispProfiles, Wiring");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "MID, DispProfiles, Wiring");
           break;
         case 8:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "MID, DispProfiles");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "MID, DispProfiles");
           break;
         case 9:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "MID, Wiring");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "MID, Wiring");
           break;
         case 10:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "MID, Wiring, NoReactive");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "MID, Wiring, NoReactive");
           break;
         case 11:
-          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, "NoMID, with RESET, Wiring");
+          output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "NoMID, with RESET, Wiring");
           break;
         default:
           throw new ArgumentOutOfRangeException("Unexpected value for energy counter type");
@@ -2145,27 +2094,27 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.OemCode.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, Encoding.ASCII.GetString(data.Data, 0, (int) data.SizeData));
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, Encoding.ASCII.GetString(data.Data, 0, (int) data.SizeData));
 
       return output;
     }
@@ -2177,24 +2126,24 @@ namespace NorveTia.PelsaRex.MBus
       output.Sender = this;
       output.TimeStamp = DateTime.Now;
 
-      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DeviceData;
+      output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
       output.UasDevice = Uas;
-      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterConfiguration;
+      output.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 
       output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
       if (isFrameMadeOfUpdatedMeasure)
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
       }
       else
       {
-        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureStateType, ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated.ToString());
+        output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
       }
 
       output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.S0Status.ToString());
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, ConnectionPointTypeDeviceData.MeasureUnitTypes.Boolean.ToString());
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Boolean.ToString());
 
       string dataValue = string.Empty;
 
@@ -2215,7 +2164,7 @@ namespace NorveTia.PelsaRex.MBus
         }
       }
 
-      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.DataValue, dataValue);
+      output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, dataValue);
 
       return output;
     }

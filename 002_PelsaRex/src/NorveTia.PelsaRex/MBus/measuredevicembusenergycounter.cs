@@ -60,7 +60,7 @@ namespace NorveTia.PelsaRex.MBus
         {
             switch (command.CommandType)
             {
-                case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Start:
+                case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Pulse:
                 {
                     // Round-robin order: is this device my turn?
                     lock (_lockOwnerExclusiveEnquireMultiframeData)
@@ -245,14 +245,14 @@ namespace NorveTia.PelsaRex.MBus
         {
             this._dictionaryHandlersCommand = new Dictionary<ConnectionPointTypeDeviceCommand.CommandTypeIdentifier, ConverterDedaloCommandToFieldDeviceCommand>();
 
-            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetCounters, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldResetDeviceEnergyCounter));
-            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetPartialCounters, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldResetDevicePartialEnergyCounters));
-            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetBaudRate, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldSetDeviceBaudRate));
-            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetAddress, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldSetDeviceLogicalAddress));
-            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetPhysicalAddress, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldSetDevicePhysicalAddress));
-            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetPublishedInformation, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldSetDevicePublishedInformation));
-            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartCampaignPartialCounters, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldStartDevicePartialEnergyCounters));
-            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopCampaignPartialCounters, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldStopDevicePartialEnergyCounters));
+            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldResetDeviceEnergyCounter));
+            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldResetDevicePartialEnergyCounters));
+            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldSetDeviceBaudRate));
+            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldSetDeviceLogicalAddress));
+            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldSetDevicePhysicalAddress));
+            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePublishedInformation, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldSetDevicePublishedInformation));
+            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldStartDevicePartialEnergyCounters));
+            _dictionaryHandlersCommand.Add(ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters, new ConverterDedaloCommandToFieldDeviceCommand(this.HandlerHostToFieldStopDevicePartialEnergyCounters));
         }
 
         private void SendToFieldDevice(MBusFrame frameMBus)
@@ -304,18 +304,18 @@ namespace NorveTia.PelsaRex.MBus
                 // timeout
                 _outstandingNativeCommand = null;
                 if (_outstandingStandardCommand != null &&
-                    _outstandingStandardCommand.CommandType != ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetData &&
-                    _outstandingStandardCommand.CommandType != ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetCampaignedData)
+                    _outstandingStandardCommand.CommandType != ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.EnquiryDeviceMeasure &&
+                    _outstandingStandardCommand.CommandType != ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.InitializeDevice)
                 {
                     ConnectionPointTypeDeviceCommandReply connectionPointTypeDeviceCommandReply =
                         new ConnectionPointTypeDeviceCommandReply();
                     connectionPointTypeDeviceCommandReply.Sender = this;
                     connectionPointTypeDeviceCommandReply.TimeStamp = DateTime.Now;
-                    connectionPointTypeDeviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Reply;
+                    connectionPointTypeDeviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                     connectionPointTypeDeviceCommandReply.UasDevice = Uas;
                     connectionPointTypeDeviceCommandReply.CommandIdentifier = _outstandingStandardCommand.CommandIdentifier;
                     connectionPointTypeDeviceCommandReply.CommandState =
-                        ConnectionPointTypeDeviceCommandReply.CommandExecutionState.NotExecutedDeviceDoesNotReplyCommand;
+                        ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                     connectionPointTypeDeviceCommandReply.DataCollection = null;
                     _outputForHost.Send(connectionPointTypeDeviceCommandReply, this);       
                 }
@@ -415,25 +415,25 @@ namespace NorveTia.PelsaRex.MBus
             {
                 switch (sentStandardCommand.CommandType)
                 {
-                    case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetPhysicalAddress:
-                        _mbusPrimaryAddress = Convert.ToByte(sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.PhysicalAddress]);
-                        if (sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.PrimaryAddressingEnabledDisabled] == "Primary")
+                    case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress:
+                        _mbusPrimaryAddress = Convert.ToByte(sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DevicePhysicalAddress]);
+                        if (sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceAddressingMode] == "Primary")
                             _addressingInUseMode = AddressingMode.Primary;
                         else
                             _addressingInUseMode = AddressingMode.Secondary;
                         break;
 
-                    case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetAddress:
-                        _mbusSecondaryAddress = new MBusSecondaryAddress(sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.SecondaryAddress]);
+                    case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress:
+                        _mbusSecondaryAddress = new MBusSecondaryAddress(sentStandardCommand.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceLogicalAddress]);
                         break;
                 }
                 ConnectionPointTypeDeviceCommandReply connectionPointTypeDeviceCommandReply = new ConnectionPointTypeDeviceCommandReply();
                 connectionPointTypeDeviceCommandReply.Sender = this;
                 connectionPointTypeDeviceCommandReply.TimeStamp = DateTime.Now;
-                connectionPointTypeDeviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Reply;
+                connectionPointTypeDeviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                 connectionPointTypeDeviceCommandReply.UasDevice = Uas;
                 connectionPointTypeDeviceCommandReply.CommandIdentifier = sentStandardCommand.CommandIdentifier;
-                connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.SuccessfulAck;
+                connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Executed;
                 connectionPointTypeDeviceCommandReply.DataCollection = null;
  
                 _outputForHost.Send(connectionPointTypeDeviceCommandReply, this);

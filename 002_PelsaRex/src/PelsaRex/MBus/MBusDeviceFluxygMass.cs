@@ -18,11 +18,11 @@ namespace NorveTia.PelsaRex.MBus
 	    private MBusFrame HandlerHostToFieldSetDevicePhysicalAddress(ConnectionPointTypeDeviceCommand command)
 	    {
 	    	bool useSecondaryAddress = false;
-	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]);
+	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]);
 	    	
 	    	// verifico qual è la modalità di indirizzamento che devo usare
             // considero prioritaria quella specificata nel comando rispetto quella indicata dall'ultimo indirizzamento
-	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary))
+	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress))
 	    	{
 	    		useSecondaryAddress = true;
 	    	}
@@ -31,7 +31,7 @@ namespace NorveTia.PelsaRex.MBus
             byte[] dataMBusSendDataToSlave = new byte[3];
             dataMBusSendDataToSlave[0] = 0x01;
             dataMBusSendDataToSlave[1] = 0x7A;
-           dataMBusSendDataToSlave[2] = Convert.ToByte(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.PrimaryAddress]);
+           dataMBusSendDataToSlave[2] = Convert.ToByte(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DevicePhysicalAddress]);
 	    	
 	    	// preparo il frame M-Bus
 	        MBusFrame mbusFrame = MBusFrame.FormatMBusFrame((int)_addressingInUseMode == (int)AddressingMode.Primary ? (int)_mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress, !useSecondaryAddress ? null : _mbusSecondaryAddress, MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, !useSecondaryAddress ? _mbusPrimaryAddressMaster2SlaveFrameFCB : _mbusSecondaryAddressMaster2SlaveFrameFCB, dataMBusSendDataToSlave);
@@ -42,16 +42,16 @@ namespace NorveTia.PelsaRex.MBus
 	    private MBusFrame HandlerHostToFieldSetDeviceLogicalAddress(ConnectionPointTypeDeviceCommand command)
 	    {
 	    	bool useSecondaryAddress = false;
-	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]);
+	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]);
 	    	
 	    	// verifico qual è la modalità di indirizzamento che devo usare
             // considero prioritaria quella specificata nel comando rispetto quella indicata dall'ultimo indirizzamento
-	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary))
+	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress))
 	    	{
 	    		useSecondaryAddress = true;
 	    	}
 
-            MBusSecondaryAddress secondaryAddress = new MBusSecondaryAddress(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.SecondaryAddress]);
+            MBusSecondaryAddress secondaryAddress = new MBusSecondaryAddress(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceLogicalAddress]);
             
 	    	// preparo i dati MBus
             byte[] secondaryAddressMBusArray = secondaryAddress.ConvertToArray();
@@ -72,16 +72,16 @@ namespace NorveTia.PelsaRex.MBus
 	    private MBusFrame HandlerHostToFieldSetDeviceBaudRate(ConnectionPointTypeDeviceCommand command)
 	    {
 	    	bool useSecondaryAddress = false;
-	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]);
+	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]);
 	    	
 	    	// verifico qual è la modalità di indirizzamento che devo usare
             // considero prioritaria quella specificata nel comando rispetto quella indicata dall'ultimo indirizzamento
-	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary))
+	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress))
 	    	{
 	    		useSecondaryAddress = true;
 	    	}
 
-            int baudrate = Int32.Parse(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.Baudrate]);
+            int baudrate = Int32.Parse(command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceBaudRate]);
             MBusFrame.MBusControlInformationFieldFunctionCode controlInformationFieldFunctionCode;
             switch (baudrate)
             {
@@ -123,11 +123,11 @@ namespace NorveTia.PelsaRex.MBus
 	    private MBusFrame HandlerHostToFieldResetDeviceEnergyCounter(ConnectionPointTypeDeviceCommand command)
 	    {
 	    	bool useSecondaryAddress = false;
-	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]);
+	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]);
 	    	
 	    	// verifico qual è la modalità di indirizzamento che devo usare
             // considero prioritaria quella specificata nel comando rispetto quella indicata dall'ultimo indirizzamento
-	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary))
+	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress))
 	    	{
 	    		useSecondaryAddress = true;
 	    	}
@@ -143,7 +143,7 @@ namespace NorveTia.PelsaRex.MBus
             dataMBusSendDataToSlave[2] = 0x70;
             switch (energyTariff)
             {
-                case ConnectionPointTypeDeviceCommand.EnergyTariffTypes.NotSet:
+                case ConnectionPointTypeDeviceCommand.EnergyTariffTypes.Total:
                     dataMBusSendDataToSlave[3] = (byte)0x03;
                     break;
                 case ConnectionPointTypeDeviceCommand.EnergyTariffTypes.Tariff1:
@@ -152,7 +152,7 @@ namespace NorveTia.PelsaRex.MBus
                 case ConnectionPointTypeDeviceCommand.EnergyTariffTypes.Tariff2:
                     dataMBusSendDataToSlave[3] = (byte)0x02;
                     break;
-                case ConnectionPointTypeDeviceCommand.EnergyTariffTypes.Both:
+                case ConnectionPointTypeDeviceCommand.EnergyTariffTypes.All:
                     dataMBusSendDataToSlave[3] = (byte)0x00;
                     break;
             }
@@ -166,17 +166,17 @@ namespace NorveTia.PelsaRex.MBus
         private MBusFrame HandlerHostToFieldResetDevicePartialEnergyCounters(ConnectionPointTypeDeviceCommand command)
         {
 	    	bool useSecondaryAddress = false;
-	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.AddressingMode]);
+	    	ConnectionPointTypeDeviceCommand.CommandAddressingModes commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]);
 	    	
 	    	// verifico qual è la modalità di indirizzamento che devo usare
             // considero prioritaria quella specificata nel comando rispetto quella indicata dall'ultimo indirizzamento
-	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary))
+	    	if ((_addressingInUseMode == AddressingMode.Secondary) || (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress))
 	    	{
 	    		useSecondaryAddress = true;
 	    	}
 	    	
             ConnectionPointTypeDeviceCommand.EnergyTypes energyType = (ConnectionPointTypeDeviceCommand.EnergyTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.EnergyTypes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType]);
-            ConnectionPointTypeDeviceCommand.EnergyCounterTypes energyCounterType = (ConnectionPointTypeDeviceCommand.EnergyCounterTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.EnergyCounterTypes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounterType]);
+            ConnectionPointTypeDeviceCommand.EnergyCounterTypes energyCounterType = (ConnectionPointTypeDeviceCommand.EnergyCounterTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.EnergyCounterTypes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter]);
 	    	
 	    	MBusFrame mbusFrame = null;
 
@@ -185,7 +185,7 @@ namespace NorveTia.PelsaRex.MBus
                 case ConnectionPointTypeDeviceCommand.EnergyTypes.Active:
                     switch (energyCounterType)
                     {
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Both:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Exported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -200,7 +200,7 @@ namespace NorveTia.PelsaRex.MBus
                                 mbusFrame = MBusFrame.FormatMBusFrame((int)_addressingInUseMode == (int)AddressingMode.Primary ? (int)_mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress, !useSecondaryAddress ? null : _mbusSecondaryAddress, MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, !useSecondaryAddress ? _mbusPrimaryAddressMaster2SlaveFrameFCB : _mbusSecondaryAddressMaster2SlaveFrameFCB, dataMBusSendDataToSlave);
                                 break;
                             }
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Installation:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Imported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -224,7 +224,7 @@ namespace NorveTia.PelsaRex.MBus
                                 connectionPointTypeDeviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                                 connectionPointTypeDeviceCommandReply.UasDevice = Uas;
                                 connectionPointTypeDeviceCommandReply.CommandIdentifier = command.CommandIdentifier;
-                                connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.CommandRejected;
+                                connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                                 connectionPointTypeDeviceCommandReply.DataCollection = null;
                                 _outputForHost.Send(connectionPointTypeDeviceCommandReply, this);
 
@@ -232,10 +232,10 @@ namespace NorveTia.PelsaRex.MBus
                             }
                     }
                     break;
-                case ConnectionPointTypeDeviceCommand.EnergyTypes.ActivePartial:
+                case ConnectionPointTypeDeviceCommand.EnergyTypes.All:
                     switch (energyCounterType)
                     {
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.P1:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveImported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -250,7 +250,7 @@ namespace NorveTia.PelsaRex.MBus
                                 mbusFrame = MBusFrame.FormatMBusFrame((int)_addressingInUseMode == (int)AddressingMode.Primary ? (int)_mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress, !useSecondaryAddress ? null : _mbusSecondaryAddress, MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, !useSecondaryAddress ? _mbusPrimaryAddressMaster2SlaveFrameFCB : _mbusSecondaryAddressMaster2SlaveFrameFCB, dataMBusSendDataToSlave);
                                 break;
                             }
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.P2:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveExported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -265,7 +265,7 @@ namespace NorveTia.PelsaRex.MBus
                                 mbusFrame = MBusFrame.FormatMBusFrame((int)_addressingInUseMode == (int)AddressingMode.Primary ? (int)_mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress, !useSecondaryAddress ? null : _mbusSecondaryAddress, MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, !useSecondaryAddress ? _mbusPrimaryAddressMaster2SlaveFrameFCB : _mbusSecondaryAddressMaster2SlaveFrameFCB, dataMBusSendDataToSlave);
                                 break;
                             }
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.P3:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveImported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -280,7 +280,7 @@ namespace NorveTia.PelsaRex.MBus
                                 mbusFrame = MBusFrame.FormatMBusFrame((int)_addressingInUseMode == (int)AddressingMode.Primary ? (int)_mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress, !useSecondaryAddress ? null : _mbusSecondaryAddress, MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, !useSecondaryAddress ? _mbusPrimaryAddressMaster2SlaveFrameFCB : _mbusSecondaryAddressMaster2SlaveFrameFCB, dataMBusSendDataToSlave);
                                 break;
                             }
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.P4:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveExported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -304,7 +304,7 @@ namespace NorveTia.PelsaRex.MBus
                                 connectionPointTypeDeviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                                 connectionPointTypeDeviceCommandReply.UasDevice = Uas;
                                 connectionPointTypeDeviceCommandReply.CommandIdentifier = command.CommandIdentifier;
-                                connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.CommandRejected;
+                                connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                                 connectionPointTypeDeviceCommandReply.DataCollection = null;
                                 _outputForHost.Send(connectionPointTypeDeviceCommandReply, this);
 
@@ -315,7 +315,7 @@ namespace NorveTia.PelsaRex.MBus
                 case ConnectionPointTypeDeviceCommand.EnergyTypes.Reactive:
                     switch (energyCounterType)
                     {
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.P1:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveImported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -330,7 +330,7 @@ namespace NorveTia.PelsaRex.MBus
                                 mbusFrame = MBusFrame.FormatMBusFrame((int)_addressingInUseMode == (int)AddressingMode.Primary ? (int)_mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress, !useSecondaryAddress ? null : _mbusSecondaryAddress, MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, !useSecondaryAddress ? _mbusPrimaryAddressMaster2SlaveFrameFCB : _mbusSecondaryAddressMaster2SlaveFrameFCB, dataMBusSendDataToSlave);
                                 break;
                             }
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.P2:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveExported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -345,7 +345,7 @@ namespace NorveTia.PelsaRex.MBus
                                 mbusFrame = MBusFrame.FormatMBusFrame((int)_addressingInUseMode == (int)AddressingMode.Primary ? (int)_mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress, !useSecondaryAddress ? null : _mbusSecondaryAddress, MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, !useSecondaryAddress ? _mbusPrimaryAddressMaster2SlaveFrameFCB : _mbusSecondaryAddressMaster2SlaveFrameFCB, dataMBusSendDataToSlave);
                                 break;
                             }
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.P3:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveImported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -360,7 +360,7 @@ namespace NorveTia.PelsaRex.MBus
                                 mbusFrame = MBusFrame.FormatMBusFrame((int)_addressingInUseMode == (int)AddressingMode.Primary ? (int)_mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress, !useSecondaryAddress ? null : _mbusSecondaryAddress, MBusFrame.MBusControlFieldFunctionCode.SendDataToSlave, MBusFrame.MBusControlInformationFieldFunctionCode.DataSend, !useSecondaryAddress ? _mbusPrimaryAddressMaster2SlaveFrameFCB : _mbusSecondaryAddressMaster2SlaveFrameFCB, dataMBusSendDataToSlave);
                                 break;
                             }
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.P4:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveExported:
                             {
                                 // preparo i dati MBus
                                 byte[] dataMBusSendDataToSlave = new byte[6];
@@ -384,7 +384,7 @@ namespace NorveTia.PelsaRex.MBus
                                 connectionPointTypeDeviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                                 connectionPointTypeDeviceCommandReply.UasDevice = Uas;
                                 connectionPointTypeDeviceCommandReply.CommandIdentifier = command.CommandIdentifier;
-                                connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.CommandRejected;
+                                connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                                 connectionPointTypeDeviceCommandReply.DataCollection = null;
                                 _outputForHost.Send(connectionPointTypeDeviceCommandReply, this);
 
@@ -394,7 +394,7 @@ namespace NorveTia.PelsaRex.MBus
                     break;
                 case ConnectionPointTypeDeviceCommand.EnergyTypes.Apparent:
                     {
-                        if (energyCounterType == ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Total)
+                        if (energyCounterType == ConnectionPointTypeDeviceCommand.EnergyCounterTypes.All)
                         {
                             // preparo i dati MBus
                             byte[] dataMBusSendDataToSlave = new byte[6];
@@ -417,7 +417,7 @@ namespace NorveTia.PelsaRex.MBus
                             connectionPointTypeDeviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             connectionPointTypeDeviceCommandReply.UasDevice = Uas;
                             connectionPointTypeDeviceCommandReply.CommandIdentifier = command.CommandIdentifier;
-                            connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.CommandRejected;
+                            connectionPointTypeDeviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                             connectionPointTypeDeviceCommandReply.DataCollection = null;
                             _outputForHost.Send(connectionPointTypeDeviceCommandReply, this);
                         }

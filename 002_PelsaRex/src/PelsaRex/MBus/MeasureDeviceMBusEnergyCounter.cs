@@ -17,9 +17,9 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DataMessage,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = this.Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ModbusMConfigV2,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
@@ -27,13 +27,13 @@ namespace NorveTia.PelsaRex.MBus
             {
                 measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof (ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.CachedMeasure));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
@@ -46,7 +46,7 @@ namespace NorveTia.PelsaRex.MBus
 
             switch (data.Vife[3] & 0x0f )
             {
-                case 0x00: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Total));
+                case 0x00: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                     break;
                 case 0x01: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                     break;
@@ -65,7 +65,7 @@ namespace NorveTia.PelsaRex.MBus
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
                     ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh));
 
-            measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return measure;
         }
@@ -76,9 +76,9 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DataMessage,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = this.Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ModbusMConfigV2,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
@@ -86,26 +86,26 @@ namespace NorveTia.PelsaRex.MBus
             {
                 measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.CachedMeasure));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes),
-                    ConnectionPointTypeDeviceData.EnergyTypes.ApparentInductive));
+                    ConnectionPointTypeDeviceData.EnergyTypes.Apparent));
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ImportedInductive));
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveImported));
 
             switch (data.Vife[2] & 0x0f)
             {
-                case 0x00: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Total));
+                case 0x00: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                     break;
                 case 0x01: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                     break;
@@ -122,9 +122,9 @@ namespace NorveTia.PelsaRex.MBus
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.VARh));
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh));
 
-            measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return measure;
         }
@@ -135,9 +135,9 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DataMessage,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = this.Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ModbusMConfigV2,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
@@ -145,26 +145,26 @@ namespace NorveTia.PelsaRex.MBus
             {
                 measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.CachedMeasure));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes),
-                    ConnectionPointTypeDeviceData.EnergyTypes.ApparentInductive));
+                    ConnectionPointTypeDeviceData.EnergyTypes.Apparent));
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ExportedInductive));
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveExported));
 
             switch (data.Vife[2] & 0x0f)
             {
-                case 0x00: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Total));
+                case 0x00: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                     break;
                 case 0x01: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                     break;
@@ -181,9 +181,9 @@ namespace NorveTia.PelsaRex.MBus
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.VARh));
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh));
 
-            measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return measure;
         }
@@ -194,9 +194,9 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DataMessage,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = this.Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ModbusMConfigV2,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
@@ -204,26 +204,26 @@ namespace NorveTia.PelsaRex.MBus
             {
                 measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.CachedMeasure));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes),
-                    ConnectionPointTypeDeviceData.EnergyTypes.ApparentInductive));
+                    ConnectionPointTypeDeviceData.EnergyTypes.Apparent));
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ImportedCapacitive));
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveImported));
 
             switch (data.Vife[2] & 0x0f)
             {
-                case 0x00: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Total));
+                case 0x00: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                     break;
                 case 0x01: measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                     break;
@@ -240,9 +240,9 @@ namespace NorveTia.PelsaRex.MBus
 
             measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.VARh));
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh));
 
-            measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            measure.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return measure;
         }

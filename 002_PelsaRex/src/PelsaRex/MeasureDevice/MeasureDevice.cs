@@ -33,7 +33,7 @@ namespace NorveTia.PelsaRex
             switch (command.CommandType)  
             {
                     //-- Start Power on command --
-                case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.StartPowerOn:
+                case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Pulse:
                     {
                         //-- Put command in queue  --
 
@@ -43,7 +43,7 @@ namespace NorveTia.PelsaRex
                         deviceCmd.TimeStamp = DateTime.Now;
                         deviceCmd.CommandIdentifier = Guid.NewGuid();
                         deviceCmd.CommandParameterCollection = null;
-                        deviceCmd.CommandType = ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartPowerOn;
+                        deviceCmd.CommandType = ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.InitializeDevice;
 
                         Queue q = Queue.Synchronized(_queueCommandAddressedMeasureDevice);
                         q.Enqueue(deviceCmd);
@@ -88,7 +88,7 @@ namespace NorveTia.PelsaRex
                     alarmData.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
                     alarmData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.AlarmId,Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.QualityControlAlarms) );
                     alarmData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.AlarmState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.IgnitionCharge));
-                    alarmData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Unit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.J));
+                    alarmData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.J));
                     alarmData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureOriginatorId, "1234");
 
                     _outputForHost.Send(alarmData, this);
@@ -102,7 +102,7 @@ namespace NorveTia.PelsaRex
                     cmdReply.TimeStamp = DateTime.Now;
                     cmdReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
                     cmdReply.CommandIdentifier = _outstandingCommand.CommandIdentifier;
-                    cmdReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Succeeded;
+                    cmdReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Executed;
                     cmdReply.DataCollection = new Dictionary<ConnectionPointTypeDeviceCommandReply.DataIdentifier, string>();
                     cmdReply.DataCollection.Add(ConnectionPointTypeDeviceCommandReply.DataIdentifier.DeviceName, Name );
                     cmdReply.DataCollection.Add(ConnectionPointTypeDeviceCommandReply.DataIdentifier.DeviceAddress, "1234");
@@ -153,7 +153,7 @@ namespace NorveTia.PelsaRex
         void InitializeVocabularyCommand()
         {
             _vocabularyCommand = new Dictionary<ConnectionPointTypeDeviceCommand.CommandTypeIdentifier, string>();
-            _vocabularyCommand.Add( ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartPowerOn , "R63");
+            _vocabularyCommand.Add( ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.InitializeDevice , "R63");
         }
 
         void InitializeVocabularyCommandParameter()

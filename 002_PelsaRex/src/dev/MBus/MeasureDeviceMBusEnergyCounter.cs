@@ -28,40 +28,40 @@ namespace NorveTia.PelsaRex.MBus
             var message = new ConnectionPointTypeDeviceData();
             message.Sender = this;
             message.TimeStamp = DateTime.Now;
-            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MBusApplicationFrame;
+            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             message.UasDevice = Uas;
-            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             message.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, String>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateValid));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateBlocked));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes),
-                    ConnectionPointTypeDeviceData.EnergyTypes.EnergyTypeActive));
+                    ConnectionPointTypeDeviceData.EnergyTypes.Active));
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.BalanceRegistering));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.All));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                 Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes),
-                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhaseType));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes),
-                    ConnectionPointTypeDeviceData.EnergyTariffTypes.WindowValueA));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType,
+                    ConnectionPointTypeDeviceData.EnergyTariffTypes.Balance));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.KWh));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return message;
@@ -77,52 +77,52 @@ namespace NorveTia.PelsaRex.MBus
             var message = new ConnectionPointTypeDeviceData();
             message.Sender = this;
             message.TimeStamp = DateTime.Now;
-            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MBusApplicationFrame;
+            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             message.UasDevice = Uas;
-            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             message.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, String>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateValid));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateBlocked));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                 Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyTypes),
-                    ConnectionPointTypeDeviceData.EnergyTypes.EnergyTypeApparent));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    ConnectionPointTypeDeviceData.EnergyTypes.Apparent));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                 Enum.GetName(typeof (ConnectionPointTypeDeviceData.EnergyPhaseTypes),
-                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhaseType));
+                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
             switch ((data.Vife[4] & 0x0F0)>>4)
             {
                 case 2:
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveRegistering));
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Inductive));
                     break;
                 case 4:
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveRegistering));
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Capacitive));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase");
             }
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes),
-                    ConnectionPointTypeDeviceData.EnergyTariffTypes.WindowValueA));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType,
+                    ConnectionPointTypeDeviceData.EnergyTariffTypes.Balance));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.kWh));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return message;
@@ -139,52 +139,52 @@ namespace NorveTia.PelsaRex.MBus
             var message = new ConnectionPointTypeDeviceData();
             message.Sender = this;
             message.TimeStamp = DateTime.Now;
-            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MBusApplicationFrame;
+            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             message.UasDevice = Uas;
-            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             message.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, String>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateValid));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateBlocked));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes),
-                    ConnectionPointTypeDeviceData.EnergyTypes.EnergyTypeReactive));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
-                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhaseType));
+                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
             switch ((data.Vife[4] & 0x0F0) >> 4)
             {
                 case 2:
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveRegistering));
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Inductive));
                     break;
                 case 4:
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveRegistering));
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Capacitive));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase");
             }
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes),
-                    ConnectionPointTypeDeviceData.EnergyTariffTypes.WindowValueA));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType,
+                    ConnectionPointTypeDeviceData.EnergyTariffTypes.Balance));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.kvar));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return message;
@@ -198,40 +198,40 @@ namespace NorveTia.PelsaRex.MBus
             var message = new ConnectionPointTypeDeviceData();
             message.Sender = this;
             message.TimeStamp = DateTime.Now;
-            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MBusApplicationFrame;
+            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             message.UasDevice = Uas;
-            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             message.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, String>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateValid));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateBlocked));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes),
-                    ConnectionPointTypeDeviceData.EnergyTypes.EnergyTypeCT));
+                    ConnectionPointTypeDeviceData.EnergyTypes.Electric));
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Instantaneous));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CT));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
-                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.OnePhaseType));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes),
                     ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType,
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.Unit));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 2));
 
             return message;
@@ -245,48 +245,48 @@ namespace NorveTia.PelsaRex.MBus
             var message = new ConnectionPointTypeDeviceData();
             message.Sender = this;
             message.TimeStamp = DateTime.Now;
-            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MBusApplicationFrame;
+            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             message.UasDevice = Uas;
-            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ConfigurationValueDeviceInstallationType;
+            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             message.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, String>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateValid));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateBlocked));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Balance));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType,
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.FSA));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.vt));
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
 
             switch (data.Data[0])
             {
                 case 0x00:
-                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.FSAValueModes),
-                            ConnectionPointTypeDeviceData.FSAValueModes.FlazAB));
+                            ConnectionPointTypeDeviceData.FSAValueModes.one));
                     break;
                 case 0x01:
-                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.FSAValueModes),
-                            ConnectionPointTypeDeviceData.FSAValueModes.FlazCB));
+                            ConnectionPointTypeDeviceData.FSAValueModes.five));
                     break;
                 case 0x02:
-                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.FSAValueModes),
-                            ConnectionPointTypeDeviceData.FSAValueModes.FlazAC));
+                            ConnectionPointTypeDeviceData.FSAValueModes.eighty));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for FSA");
@@ -303,41 +303,41 @@ namespace NorveTia.PelsaRex.MBus
             var message = new ConnectionPointTypeDeviceData();
             message.Sender = this;
             message.TimeStamp = DateTime.Now;
-            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MBusApplicationFrame;
+            message.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 
             message.UasDevice = Uas;
-            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measure;
+            message.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             message.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, String>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateValid));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
                     Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                        ConnectionPointTypeDeviceData.MeasureStateTypes.StateBlocked));
+                        ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes),
-                    ConnectionPointTypeDeviceData.EnergyTypes.EnergyTypeCT));
+                    ConnectionPointTypeDeviceData.EnergyTypes.Electric));
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PTValue));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PT));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
-                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.OnePhaseType));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+                    ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes),
                     ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType,
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                    ConnectionPointTypeDeviceData.MeasureUnitTypes.Unit));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                    ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                 StringConverter.ByteArray2Hex(data.Data, 0, 3));
 
             return message;

@@ -156,7 +156,9 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
     public enum DataIdentifier { 
       DeviceName = 0,
       VoltageV1 = 1,
-      VoltageV2 = 2
+      VoltageV2 = 2,
+      DeviceAddress = 3,
+      DeviceSerialNumber = 4
     }; 
     #endregion
     /////////////////////////////////////////////////////////////////////////
@@ -224,12 +226,16 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
       EnergyTariff = 4,
       MeasureUnit = 5,
       MeasureState = 6,
-      Value = 7 
+      Value = 7,
+      AlarmId = 8,
+      AlarmState = 9,
+      MeasureOriginatorId = 10
     };
     /////////////////////////////////////////////////////////////////////////
     public enum DataTypeIdentifier {
       EnergyCounterMeasure = 0,
-      EnergyCounterInformation = 1  
+      EnergyCounterInformation = 1,
+      Alarms = 2
     }; 
     /////////////////////////////////////////////////////////////////////////
     public enum EnergyCounterErrorCodes {
@@ -237,7 +243,12 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
       MemoryError = 1,
       EepromError = 2,
       RamError = 3,
-      CsError = 4
+      CsError = 4,
+      NoError = 5,
+      Error = 6,
+      SupplyFootItemTooMuchUnderVoltage = 7,
+      FlameItemTooMuchDown = 8,
+      TemperatureItemTooMuchHigh = 9
     }; 
     /////////////////////////////////////////////////////////////////////////
     public enum EnergyCounterInformationTypes {
@@ -278,7 +289,9 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
       PT = 14,
       Inductive = 15,
       Capacitive = 16,
-      All = 17
+      All = 17,
+      Current = 18,
+      IgnitionCharge = 19
     }; 
     /////////////////////////////////////////////////////////////////////////
     public enum EnergyCounterModels {
@@ -334,7 +347,8 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
       Line12 = 5, 
       Line23 = 6, 
       Line31 = 7, 
-      All = 8 
+      All = 8,
+      NotSpecified = 9
     };
     /////////////////////////////////////////////////////////////////////////
     public enum EnergyTariffTypes{
@@ -343,14 +357,17 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
       Tariff2 = 2,
       Partial = 3,
       Balance = 4,
-      All = 5
+      All = 5,
+      NotSpecified = 6
     };
     /////////////////////////////////////////////////////////////////////////
     public enum EnergyTypes {
       Active = 0,
       Reactive = 1,
       Apparent = 2,
-      All = 3
+      All = 3,
+      Electric = 4,
+      QualityControlAlarms = 5
     }; 
     /////////////////////////////////////////////////////////////////////////
     public enum FSAValueModes {
@@ -378,7 +395,8 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
       mVA = 10, 
       mvar = 11, 
       mHz = 12,
-      A = 13
+      A = 13,
+      J = 14
     };
     #endregion
     /////////////////////////////////////////////////////////////////////////

@@ -14,17 +14,17 @@ namespace NorveTia.PelsaRex.MBus
 			var outMessage = new ConnectionPointTypeDeviceData();
 			outMessage.Sender = this;
 			outMessage.TimeStamp = DateTime.Now;
-			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MessageUasDelivery;
+			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 			outMessage.UasDevice = Uas;
-			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Hardware;
+			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 			outMessage.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 			if (isFrameMadeOfUpdatedMeasure == true)
 				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
 			else
-				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.InformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.Release));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.NaturalMeasureUnit));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, data.Data[1].ToString() + "." + data.Data[0].ToString("00"));
+				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.HardwareRelease));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, data.Data[1].ToString() + "." + data.Data[0].ToString("00"));
 			return outMessage;
 		}
 
@@ -33,23 +33,23 @@ namespace NorveTia.PelsaRex.MBus
 			var outMessage = new ConnectionPointTypeDeviceData();
 			outMessage.Sender = this;
 			outMessage.TimeStamp = DateTime.Now;
-			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MessageUasDelivery;
+			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 			outMessage.UasDevice = Uas;
-			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Hardware;
+			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 			outMessage.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 			if (isFrameMadeOfUpdatedMeasure == true)
 				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
 			else
-				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.InformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.PrimaryOrSecondaryValue));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Multiplier));
+				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.CounterValueMode));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
 			switch (data.Data[0])
 			{
 				case 0:
-					outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterValueModes), ConnectionPointTypeDeviceData.EnergyCounterValueModes.Primary));
+					outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterValueModes), ConnectionPointTypeDeviceData.EnergyCounterValueModes.Primary));
 					break;
 				case 1:
-					outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterValueModes), ConnectionPointTypeDeviceData.EnergyCounterValueModes.Secondary));
+					outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterValueModes), ConnectionPointTypeDeviceData.EnergyCounterValueModes.Secondary));
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("Unexpected value for energy counter value mode");
@@ -62,23 +62,23 @@ namespace NorveTia.PelsaRex.MBus
 			var outMessage = new ConnectionPointTypeDeviceData();
 			outMessage.Sender = this;
 			outMessage.TimeStamp = DateTime.Now;
-			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MessageUasDelivery;
+			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 			outMessage.UasDevice = Uas;
-			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Hardware;
+			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 			outMessage.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 			if (isFrameMadeOfUpdatedMeasure == true)
 				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
 			else
-				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.InformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.ErrorCode));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Multiplier));
+				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.ErrorCode));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
 			switch (data.Data[0])
 			{
 				case 1:
-					outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterErrorCodes), ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.NoError));
+					outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterErrorCodes), ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.NoError));
 					break;
 				case 2:
-					outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterErrorCodes), ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.Error));
+					outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterErrorCodes), ConnectionPointTypeDeviceData.EnergyCounterErrorCodes.Error));
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("Unexpected value for energy counter error code");
@@ -91,16 +91,16 @@ namespace NorveTia.PelsaRex.MBus
 			var outMessage = new ConnectionPointTypeDeviceData();
 			outMessage.Sender = this;
 			outMessage.TimeStamp = DateTime.Now;
-			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MessageUasDelivery;
+			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 			outMessage.UasDevice = Uas;
-			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Hardware;
+			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 			outMessage.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 			if (isFrameMadeOfUpdatedMeasure == true)
 				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
 			else
-				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.InformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.FrequencyOutOfRange));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.None));
+				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.OutOfRange));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
 
 			string outMessageInformation = String.Empty;
 			// Exceeding frequency mask - the most significant bit
@@ -147,7 +147,7 @@ namespace NorveTia.PelsaRex.MBus
 				else
 					outMessageInformation += "1";
 			}
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, outMessageInformation);
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, outMessageInformation);
 			return outMessage;
 		}
 
@@ -156,16 +156,16 @@ namespace NorveTia.PelsaRex.MBus
 			var outMessage = new ConnectionPointTypeDeviceData();
 			outMessage.Sender = this;
 			outMessage.TimeStamp = DateTime.Now;
-			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MessageUasDelivery;
+			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 			outMessage.UasDevice = Uas;
-			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Hardware;
+			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 			outMessage.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 			if (isFrameMadeOfUpdatedMeasure == true)
 				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
 			else
-				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.InformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.FabbricationNumber));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.NaturalMeasureUnit));
+				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.FabricationNumber));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
 			string outMessageInformation;
 			outMessageInformation = StringConverter.HexDigit2String((byte)((data.Data[3] & 0xf0) >> 4));
 			outMessageInformation += StringConverter.HexDigit2String((byte)(data.Data[3] & 0x0f));
@@ -175,7 +175,7 @@ namespace NorveTia.PelsaRex.MBus
 			outMessageInformation += StringConverter.HexDigit2String((byte)(data.Data[1] & 0x0f));
 			outMessageInformation += StringConverter.HexDigit2String((byte)((data.Data[0] & 0xf0) >> 4));
 			outMessageInformation += StringConverter.HexDigit2String((byte)(data.Data[0] & 0x0f));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, outMessageInformation);
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, outMessageInformation);
 			return outMessage;
 		}
 
@@ -184,17 +184,17 @@ namespace NorveTia.PelsaRex.MBus
 			var outMessage = new ConnectionPointTypeDeviceData();
 			outMessage.Sender = this;
 			outMessage.TimeStamp = DateTime.Now;
-			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MessageUasDelivery;
+			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 			outMessage.UasDevice = Uas;
-			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Hardware;
+			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 			outMessage.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 			if (isFrameMadeOfUpdatedMeasure == true)
 				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
 			else
-				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.InformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.MBusModuleFirmwareRelease));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.NaturalMeasureUnit));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, data.Data[1].ToString() + "." + data.Data[0].ToString("00"));
+				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.MBusModuleFirmwareRelease));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, data.Data[1].ToString() + "." + data.Data[0].ToString("00"));
 			return outMessage;
 
 		}
@@ -204,17 +204,17 @@ namespace NorveTia.PelsaRex.MBus
 			var outMessage = new ConnectionPointTypeDeviceData();
 			outMessage.Sender = this;
 			outMessage.TimeStamp = DateTime.Now;
-			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MessageUasDelivery;
+			outMessage.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
 			outMessage.UasDevice = Uas;
-			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Hardware;
+			outMessage.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation;
 			outMessage.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 			if (isFrameMadeOfUpdatedMeasure == true)
 				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
 			else
-				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.InformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.MBusModuleHardwareRelease));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.NaturalMeasureUnit));
-			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Data, data.Data[1].ToString() + "." + data.Data[0].ToString("00"));
+				outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterInformationTypes), ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.MBusModuleHardwareRelease));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Number));
+			outMessage.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, data.Data[1].ToString() + "." + data.Data[0].ToString("00"));
 			return outMessage;
 		}
 	}

@@ -15,42 +15,42 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData data2Send = new ConnectionPointTypeDeviceData();
             data2Send.Sender = this;
             data2Send.TimeStamp = DateTime.Now;
-            data2Send.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MeasureData;
+            data2Send.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             data2Send.UasDevice = this.Uas;
-            data2Send.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ActiveMeasure;
+            data2Send.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
             data2Send.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
             if (isFrameMadeOfUpdatedMeasure)
             {
                 data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, 
-                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.MeasureUpdated));
+                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.MeasureNotUpdated));
+                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.EnergyCounter));
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Apparent));
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, 
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ExportedCapacitiveApparentEnergy));
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveExported));
             switch (data.Vife[2] & 0x0F)
             {
                 case 0:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
-                                                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.NotApplicable));
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                                                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                 break;
                 case 1:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                 break;
                 case 2:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2));
                 break;
                 case 3:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3));
                 break;
                 default:
@@ -58,11 +58,11 @@ namespace NorveTia.PelsaRex.MBus
                     throw new System.ArgumentOutOfRangeException("Unexpected value for energy phase type");
                 }
             }
-            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VarH));
-            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh));
+            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                                          StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return data2Send;
@@ -73,42 +73,42 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData data2Send = new ConnectionPointTypeDeviceData();
             data2Send.Sender = this;
             data2Send.TimeStamp = DateTime.Now;
-            data2Send.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MeasureData;
+            data2Send.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             data2Send.UasDevice = this.Uas;
-            data2Send.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ActiveMeasure;
+            data2Send.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             
             data2Send.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
             if (isFrameMadeOfUpdatedMeasure)
             {
                 data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, 
-                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.MeasureUpdated));
+                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.MeasureNotUpdated));
+                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.InductiveReactiveEnergy));
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, 
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ImportedInductiveReactiveEnergy));
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveImported));
             switch (data.Vife[2] & 0x0F)
             {
                 case 0:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
-                                                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.NotApplicable));
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                                                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                 break;
                 case 1:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                 break;
                 case 2:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2));
                 break;
                 case 3:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3));
                 break;
                 default:
@@ -116,11 +116,11 @@ namespace NorveTia.PelsaRex.MBus
                     throw new System.ArgumentOutOfRangeException("Unexpected value for energy phase type");
                 }
             }
-            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VarAh));
-            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
+            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                                          StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return data2Send;
@@ -131,43 +131,43 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData data2Send = new ConnectionPointTypeDeviceData();
             data2Send.Sender = this;
             data2Send.TimeStamp = DateTime.Now;
-            data2Send.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MeasureData;
+            data2Send.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             data2Send.UasDevice = this.Uas;
-            data2Send.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ActiveMeasure;
+            data2Send.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             
             data2Send.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
             if (isFrameMadeOfUpdatedMeasure)
             {
                 data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, 
-                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.MeasureUpdated));
+                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.MeasureNotUpdated));
+                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             
             
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.InductiveReactiveEnergy));
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, 
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ExportedInductiveReactiveEnergy));
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveExported));
             switch (data.Vife[2] & 0x0F)
             {
                 case 0:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
-                                                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.NotApplicable));
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                                                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                 break;
                 case 1:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                 break;
                 case 2:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2));
                 break;
                 case 3:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3));
                 break;
                 default:
@@ -175,11 +175,11 @@ namespace NorveTia.PelsaRex.MBus
                     throw new System.ArgumentOutOfRangeException("Unexpected value for energy phase type");
                 }
             }
-            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VarAh));
-            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
+            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                                          StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return data2Send;
@@ -190,43 +190,43 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData data2Send = new ConnectionPointTypeDeviceData();
             data2Send.Sender = this;
             data2Send.TimeStamp = DateTime.Now;
-            data2Send.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MeasureData;
+            data2Send.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             data2Send.UasDevice = this.Uas;
-            data2Send.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.ActiveMeasure;
+            data2Send.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             
             data2Send.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
             if (isFrameMadeOfUpdatedMeasure)
             {
                 data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, 
-                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.MeasureUpdated));
+                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.MeasureNotUpdated));
+                                             Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             
             
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.InductiveReactiveEnergy));
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, 
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ImportedCapacitiveReactiveEnergy));
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveImported));
             switch (data.Vife[2] & 0x0F)
             {
                 case 0:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
-                                                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.NotApplicable));
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                                                 Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                 break;
                 case 1:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                 break;
                 case 2:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2));
                 break;
                 case 3:
-                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                    data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                  Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3));
                 break;
                 default:
@@ -234,11 +234,11 @@ namespace NorveTia.PelsaRex.MBus
                     throw new System.ArgumentOutOfRangeException("Unexpected value for energy phase type");
                 }
             }
-            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
             data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
-                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VarAh));
-            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+                                         Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
+            data2Send.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                                          StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return data2Send;

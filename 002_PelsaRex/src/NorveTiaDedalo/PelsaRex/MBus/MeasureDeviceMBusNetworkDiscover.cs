@@ -74,7 +74,7 @@ namespace NorveTia.PelsaRex.MBus
                 default:
                     break;
 
-                case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.StartRun:
+                case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Pulse:
                     {
                         // perform processing locked
                         lock (_lockPerformNetworkDiscoverMethod)
@@ -263,9 +263,9 @@ namespace NorveTia.PelsaRex.MBus
 
             ConnectionPointTypeModuleCommand command = new ConnectionPointTypeModuleCommand();
             command.CommandIdentifier = Guid.NewGuid();
-            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.SetDeviceCommunicationSetup;
+            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.ChangeConfiguration;
             command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.Baudrate, baudrate.ToString());
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.BaudRate, baudrate.ToString());
             command.MessageType = ConnectionPointTypeModuleMessage.MessageTypeIdentifier.Command;
             command.Sender = this;
             command.TimeStamp = DateTime.Now;
@@ -472,7 +472,7 @@ namespace NorveTia.PelsaRex.MBus
                                 {
                                     switch (framesAvailable.FrameType)
                                     {
-                                        case MBusFrame.MBusFrameType.Ack:
+                                        case MBusFrame.MBusFrameType.SingleCharacter:
                                             {
                                                 frameMBus = framesAvailable;
                                             }
@@ -673,7 +673,7 @@ namespace NorveTia.PelsaRex.MBus
                                     // only the first received frame is evaluated
                                     foreach (MBusFrame framesAvailable in frames)
                                     {
-                                        if (framesAvailable.FrameType == MBusFrame.MBusFrameType.Ack)
+                                        if (framesAvailable.FrameType == MBusFrame.MBusFrameType.SingleCharacter)
                                         {
                                             isDataFrame = true;
                                         }
@@ -891,14 +891,14 @@ namespace NorveTia.PelsaRex.MBus
 
             deviceDiscovered.Sender = this;
             deviceDiscovered.TimeStamp = DateTime.Now;
-            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticType = ConnectionPointTypeDeviceDiagnostic.DiagnosticTypeIdentifier.DeviceDiscovered;
+            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticType = ConnectionPointTypeDeviceDiagnostic.DiagnosticTypeIdentifier.DiscoveredSerialLineFieldDevice;
 
             (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection = new Dictionary<ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier, string>();
-            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceType, typeof(MeasureDeviceMBusEnergyCounter).ToString());
-            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceDiagnosticMBusPrimaryAddress, discoveredPrimaryAddress.ToString());
-            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceDiagnosticMBusFriendlyPrimaryAddress, friendlyPrimaryAddress.ToString());
-            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceDiagnosticMBusSecondaryAddress, discoveredSecondaryAddress != null ? discoveredSecondaryAddress.ToString() : string.Empty);
-            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceDiagnosticMBusBaudrate, discoveredBaudrate.ToString());
+            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceHandlerType, typeof(MeasureDeviceMBusEnergyCounter).ToString());
+            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DevicePhysicalAddress, discoveredPrimaryAddress.ToString());
+            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DevicePhysicalAddressUserFriendly, friendlyPrimaryAddress.ToString());
+            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceLogicalAddress, discoveredSecondaryAddress != null ? discoveredSecondaryAddress.ToString() : string.Empty);
+            (deviceDiscovered as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceBaudRate, discoveredBaudrate.ToString());
             _outputForHost.Send(deviceDiscovered,
                                 this);
         }
@@ -912,11 +912,11 @@ namespace NorveTia.PelsaRex.MBus
 
             deviceDiscovering.Sender = this;
             deviceDiscovering.TimeStamp = DateTime.Now;
-            (deviceDiscovering as ConnectionPointTypeDeviceDiagnostic).DiagnosticType = ConnectionPointTypeDeviceDiagnostic.DiagnosticTypeIdentifier.DeviceDiscovering;
+            (deviceDiscovering as ConnectionPointTypeDeviceDiagnostic).DiagnosticType = ConnectionPointTypeDeviceDiagnostic.DiagnosticTypeIdentifier.SearchingSerialLineFieldDevice;
 
             (deviceDiscovering as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection = new Dictionary<ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier, string>();
-            (deviceDiscovering as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceDiagnosticMBusPrimaryAddress, searchingPrimaryAddress.ToString());
-            (deviceDiscovering as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceDiagnosticMBusSecondaryAddress, searchingSecondaryAddress != null ? searchingSecondaryAddress.ToString() : string.Empty);
+            (deviceDiscovering as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DevicePhysicalAddress, searchingPrimaryAddress.ToString());
+            (deviceDiscovering as ConnectionPointTypeDeviceDiagnostic).DiagnosticParameterCollection.Add(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceLogicalAddress, searchingSecondaryAddress != null ? searchingSecondaryAddress.ToString() : string.Empty);
             _outputForHost.Send(deviceDiscovering,
                                 this);
         }

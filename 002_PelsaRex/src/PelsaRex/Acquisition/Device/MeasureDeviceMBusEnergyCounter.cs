@@ -94,7 +94,7 @@ namespace NorveTia.PelsaRex.MBus
                             if (timeElapsedFromBaudRateChangeCommand.TotalSeconds > 5)
                             {
                                 _timestampBaudRateChangeCommand = null;
-                                if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                if (_addressingInUseMode == AddressingMode.Primary)
                                 {
                                     _phaseNetworkProtocol = NetworkProtocolPhase.EnquireStandardData;
                                 }
@@ -136,7 +136,7 @@ namespace NorveTia.PelsaRex.MBus
 
             _logger.DebugFormat("Device {0} (Uas {1}) Send field device initialization command (SND_NKE)", base.Name, Uas.ToString());
             MBusFrame nativeCommand = MBusFrame.FormatMBusFrame(_mbusPrimaryAddress,
-                                                                _addressingInUseMode == AddressingMode.PrimaryAddress ? null : _mbusSecondaryAddress,
+                                                                _addressingInUseMode == AddressingMode.Primary ? null : _mbusSecondaryAddress,
                                                                 MBusFrame.MBusControlFieldFunctionCode.SlaveInitialization,
                                                                 MBusFrame.MBusControlInformationFieldFunctionCode.NoValue);
             SendToFieldDevice(nativeCommand);
@@ -197,11 +197,11 @@ namespace NorveTia.PelsaRex.MBus
             queueReceiveData.Clear();
 
             _logger.DebugFormat("Device {0} (Uas {1}) Send enquiry class 1 data (REQ_UD1)", base.Name, Uas.ToString());
-            MBusFrame nativeCommand = MBusFrame.FormatMBusFrame(_addressingInUseMode == AddressingMode.PrimaryAddress ? _mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress,
-                                                                _addressingInUseMode == AddressingMode.PrimaryAddress ? null : _mbusSecondaryAddress,
+            MBusFrame nativeCommand = MBusFrame.FormatMBusFrame(_addressingInUseMode == AddressingMode.Primary ? _mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress,
+                                                                _addressingInUseMode == AddressingMode.Primary ? null : _mbusSecondaryAddress,
                                                                 MBusFrame.MBusControlFieldFunctionCode.RequestClass1DataToSlave,
                                                                 MBusFrame.MBusControlInformationFieldFunctionCode.NoValue,
-                                                                _addressingInUseMode == AddressingMode.PrimaryAddress ? _mbusPrimaryAddressSlave2MasterFrameFCB : _mbusSecondaryAddressSlave2MasterFrameFCB);
+                                                                _addressingInUseMode == AddressingMode.Primary ? _mbusPrimaryAddressSlave2MasterFrameFCB : _mbusSecondaryAddressSlave2MasterFrameFCB);
             SendToFieldDevice(nativeCommand);
 
             _counterTransmissionError = 0;
@@ -247,7 +247,7 @@ namespace NorveTia.PelsaRex.MBus
                             Queue queueCommand = Queue.Synchronized(_queueCommandAddressedMeasureDevice);
                             if (queueCommand.Count > 0)
                             {
-                                if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                if (_addressingInUseMode == AddressingMode.Primary)
                                 {
                                     _phaseNetworkProtocol = NetworkProtocolPhase.SendDeviceCommand;
                                 }
@@ -259,7 +259,7 @@ namespace NorveTia.PelsaRex.MBus
                             }
                             else
                             {
-                                if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                if (_addressingInUseMode == AddressingMode.Primary)
                                 {
                                     _phaseNetworkProtocol = NetworkProtocolPhase.EnquireStandardData;
                                     _timestampLastDeviceEnquiry = DateTime.Now;
@@ -285,7 +285,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             _logger.DebugFormat("Device {0} (Uas {1}) Receive reply with data for class 1 enquiry", base.Name, Uas.ToString());
 
-                            if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                            if (_addressingInUseMode == AddressingMode.Primary)
                             {
                                 _mbusPrimaryAddressSlave2MasterFrameFCB = !_mbusPrimaryAddressSlave2MasterFrameFCB;
                             }
@@ -330,7 +330,7 @@ namespace NorveTia.PelsaRex.MBus
                             Queue queueCommand = Queue.Synchronized(_queueCommandAddressedMeasureDevice);
                             if (queueCommand.Count > 0 && nativeData.FrameDFC == false)
                             {
-                                if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                if (_addressingInUseMode == AddressingMode.Primary)
                                 {
                                     _phaseNetworkProtocol = NetworkProtocolPhase.SendDeviceCommand;
                                 }
@@ -344,7 +344,7 @@ namespace NorveTia.PelsaRex.MBus
                             {
                                 if (nativeData.FrameACD == true)
                                 {
-                                    if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                    if (_addressingInUseMode == AddressingMode.Primary)
                                     {
                                         _phaseNetworkProtocol = NetworkProtocolPhase.EnquireTimeCriticalData;
                                     }
@@ -356,7 +356,7 @@ namespace NorveTia.PelsaRex.MBus
                                 }
                                 else
                                 {
-                                    if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                    if (_addressingInUseMode == AddressingMode.Primary)
                                     {
                                         _phaseNetworkProtocol = NetworkProtocolPhase.EnquireStandardData;
                                         _timestampLastDeviceEnquiry = DateTime.Now;
@@ -398,11 +398,11 @@ namespace NorveTia.PelsaRex.MBus
             queueReceiveData.Clear();
 
             _logger.DebugFormat("Device {0} (Uas {1}) Send enquiry class 2 data (REQ_UD2)", base.Name, Uas.ToString());
-            MBusFrame nativeCommand = MBusFrame.FormatMBusFrame(_addressingInUseMode == AddressingMode.PrimaryAddress ? _mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress,
-                                                                _addressingInUseMode == AddressingMode.PrimaryAddress ? null : _mbusSecondaryAddress,
+            MBusFrame nativeCommand = MBusFrame.FormatMBusFrame(_addressingInUseMode == AddressingMode.Primary ? _mbusPrimaryAddress : MBusPrimaryAddress.PrimaryAddressSelectSecondaryAddress,
+                                                                _addressingInUseMode == AddressingMode.Primary ? null : _mbusSecondaryAddress,
                                                                 MBusFrame.MBusControlFieldFunctionCode.RequestClass2DataToSlave,
                                                                 MBusFrame.MBusControlInformationFieldFunctionCode.NoValue,
-                                                                _addressingInUseMode == AddressingMode.PrimaryAddress ? _mbusPrimaryAddressSlave2MasterFrameFCB : _mbusSecondaryAddressSlave2MasterFrameFCB);
+                                                                _addressingInUseMode == AddressingMode.Primary ? _mbusPrimaryAddressSlave2MasterFrameFCB : _mbusSecondaryAddressSlave2MasterFrameFCB);
             SendToFieldDevice(nativeCommand);
 
             _counterTransmissionError = 0;
@@ -448,7 +448,7 @@ namespace NorveTia.PelsaRex.MBus
                             Queue queueCommand = Queue.Synchronized(_queueCommandAddressedMeasureDevice);
                             if (queueCommand.Count > 0)
                             {
-                                if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                if (_addressingInUseMode == AddressingMode.Primary)
                                 {
                                     _phaseNetworkProtocol = NetworkProtocolPhase.SendDeviceCommand;
                                 }
@@ -460,7 +460,7 @@ namespace NorveTia.PelsaRex.MBus
                             }
                             else
                             {
-                                if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                if (_addressingInUseMode == AddressingMode.Primary)
                                 {
                                     _phaseNetworkProtocol = NetworkProtocolPhase.EnquireStandardData;
                                     _timestampLastDeviceEnquiry = DateTime.Now;
@@ -486,7 +486,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             _logger.DebugFormat("Device {0} (Uas {1}) Receive reply with data for class 2 enquiry", base.Name, Uas.ToString());
 
-                            if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                            if (_addressingInUseMode == AddressingMode.Primary)
                             {
                                 _mbusPrimaryAddressSlave2MasterFrameFCB = !_mbusPrimaryAddressSlave2MasterFrameFCB;
                             }
@@ -531,7 +531,7 @@ namespace NorveTia.PelsaRex.MBus
                             Queue queueCommand = Queue.Synchronized(_queueCommandAddressedMeasureDevice);
                             if (queueCommand.Count > 0 && nativeData.FrameDFC == false)
                             {
-                                if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                if (_addressingInUseMode == AddressingMode.Primary)
                                 {
                                     _phaseNetworkProtocol = NetworkProtocolPhase.SendDeviceCommand;
                                 }
@@ -545,7 +545,7 @@ namespace NorveTia.PelsaRex.MBus
                             {
                                 if (nativeData.FrameACD == true)
                                 {
-                                    if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                    if (_addressingInUseMode == AddressingMode.Primary)
                                     {
                                         _phaseNetworkProtocol = NetworkProtocolPhase.EnquireTimeCriticalData;
                                     }
@@ -557,7 +557,7 @@ namespace NorveTia.PelsaRex.MBus
                                 }
                                 else
                                 {
-                                    if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                                    if (_addressingInUseMode == AddressingMode.Primary)
                                     {
                                         _phaseNetworkProtocol = NetworkProtocolPhase.EnquireStandardData;
                                         _timestampLastDeviceEnquiry = DateTime.Now;
@@ -590,7 +590,7 @@ namespace NorveTia.PelsaRex.MBus
                 //
                 // Goes back for enquiry
                 //
-                if (_addressingInUseMode == AddressingMode.PrimaryAddress)
+                if (_addressingInUseMode == AddressingMode.Primary)
                 {
                     _phaseNetworkProtocol = NetworkProtocolPhase.EnquireStandardData;
                 }

@@ -18,9 +18,9 @@ namespace NorveTia.PelsaRex.MBus
                 {
                     Sender = this,
                     TimeStamp = System.DateTime.Now,
-                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MeasureSentAsIs,
+                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                     UasDevice = Uas,
-                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measures,
+                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                     DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
                 };
 
@@ -30,7 +30,7 @@ namespace NorveTia.PelsaRex.MBus
             }
             else
             {
-                deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
+                deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveExported));
@@ -40,15 +40,15 @@ namespace NorveTia.PelsaRex.MBus
                 case 0x00: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)); break;
                 case 0x01: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)); break;
                 case 0x02: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)); break;
-                case 0x03: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Total)); break;
+                case 0x03: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)); break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.ReactiveVAR));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
 
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasuredValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return deviceData;
         }
@@ -59,9 +59,9 @@ namespace NorveTia.PelsaRex.MBus
                 {
                     Sender = this,
                     TimeStamp = System.DateTime.Now,
-                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MeasureSentAsIs,
+                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                     UasDevice = Uas,
-                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measures,
+                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                     DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
                 };
 
@@ -71,7 +71,7 @@ namespace NorveTia.PelsaRex.MBus
             }
             else
             {
-                deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
+                deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Active));
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported));
@@ -80,14 +80,14 @@ namespace NorveTia.PelsaRex.MBus
                 case 0x00: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)); break;
                 case 0x01: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)); break;
                 case 0x02: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)); break;
-                case 0x03: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Total)); break;
+                case 0x03: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)); break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1));
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.ActiveWATT));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh));
 
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasuredValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return deviceData;
         }
@@ -98,9 +98,9 @@ namespace NorveTia.PelsaRex.MBus
                 {
                     Sender = this,
                     TimeStamp = System.DateTime.Now,
-                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MeasureSentAsIs,
+                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                     UasDevice = Uas,
-                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measures,
+                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                     DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
                 };
 
@@ -110,7 +110,7 @@ namespace NorveTia.PelsaRex.MBus
             }
             else
             {
-                deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
+                deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Active));
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Exported));
@@ -119,15 +119,15 @@ namespace NorveTia.PelsaRex.MBus
                 case 0x00: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)); break;
                 case 0x01: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)); break;
                 case 0x02: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)); break;
-                case 0x03: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Total)); break;
+                case 0x03: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)); break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1));
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.ActiveWATT));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh));
 
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasuredValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return deviceData;
         }
@@ -138,9 +138,9 @@ namespace NorveTia.PelsaRex.MBus
                 {
                     Sender = this,
                     TimeStamp = System.DateTime.Now,
-                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.MeasureSentAsIs,
+                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                     UasDevice = Uas,
-                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Measures,
+                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                     DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
                 };
 
@@ -149,7 +149,7 @@ namespace NorveTia.PelsaRex.MBus
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }else
             {
-                deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.NotUpdated));
+                deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Apparent));
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveImported));
@@ -158,14 +158,14 @@ namespace NorveTia.PelsaRex.MBus
                 case 0x00: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)); break;
                 case 0x01: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)); break;
                 case 0x02: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)); break;
-                case 0x03: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Total)); break;
+                case 0x03: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)); break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1));
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.ApparentVoltAmpere));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh));
 
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasuredValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return deviceData;
         }

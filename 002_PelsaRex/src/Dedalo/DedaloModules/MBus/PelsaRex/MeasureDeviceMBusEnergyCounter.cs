@@ -58,51 +58,51 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData deviceData = new ConnectionPointTypeDeviceData();
             deviceData.Sender = (this as ModuleLibrary.Modules.ModuleBase);
             deviceData.TimeStamp = DateTime.Now;
-            deviceData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DataMessage;
+            deviceData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             deviceData.UasDevice = Uas;
-            deviceData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Actual;
+            deviceData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             deviceData.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             #region DataIdentifier.MeasureState
             if (isFrameMadeOfUpdatedMeasure == true)
             {
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Valid));
+                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Stored));
+                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             #endregion
 
             #region DataIdentifier.Energy
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Energy,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
                        Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Apparent));
             #endregion
 
             #region DataIdentifier.EnergyCounterMeasureType
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType,
-                                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ExportedCapacitive));
+                                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveExported));
             #endregion
 
             #region DataIdentifier.EnergyPhaseType
             switch (data.Vife[2] & 0x0F) // take the last word of the byte - vedi 8.12 Coding of VIF (3rd byte) pagina 195 manuale Elettra
             {
-                case 0: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 0: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)); break;
-                case 1: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 1: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)); break;
-                case 2: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 2: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)); break;
-                case 3: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
-                                                      Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1_Phase2_Phase3)); break;
+                case 3: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                                                      Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
             #endregion
 
             #region DataIdentifier.EnergyTariffType
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                           Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2));
             #endregion
 
@@ -112,7 +112,7 @@ namespace NorveTia.PelsaRex.MBus
             #endregion
 
             #region DataIdentifier.MeasureValue
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                           StringConverter.ByteArray2Hex(data.Data, 0, 6));
             #endregion
 
@@ -145,27 +145,27 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData deviceData = new ConnectionPointTypeDeviceData();
             deviceData.Sender = (this as ModuleLibrary.Modules.ModuleBase);
             deviceData.TimeStamp = DateTime.Now;
-            deviceData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DataMessage;
+            deviceData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             deviceData.UasDevice = Uas;
-            deviceData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Actual;
+            deviceData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             deviceData.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             #region DataIdentifier.MeasureState
             if (isFrameMadeOfUpdatedMeasure == true)
             {
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Valid));
+                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Stored));
+                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             #endregion
 
             #region DataIdentifier.Energy
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Energy,
-                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Inductive));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
+                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
             #endregion
 
             #region DataIdentifier.EnergyCounterMeasureType
@@ -176,30 +176,30 @@ namespace NorveTia.PelsaRex.MBus
             #region DataIdentifier.EnergyPhaseType
             switch (data.Vife[2] & 0x0F) // take the last word of the byte - vedi 8.12 Coding of VIF (3rd byte) pagina 195 manuale Elettra
             {
-                case 0: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 0: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)); break;
-                case 1: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 1: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)); break;
-                case 2: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 2: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)); break;
-                case 3: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
-                                                      Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1_Phase2_Phase3)); break;
+                case 3: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                                                      Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
             #endregion
 
             #region DataIdentifier.EnergyTariffType
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                           Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2));
             #endregion
 
             #region DataIdentifier.MeasureUnit
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
-                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Varh));
+                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
             #endregion
 
             #region DataIdentifier.MeasureValue
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                           StringConverter.ByteArray2Hex(data.Data, 0, 6));
             #endregion
 
@@ -229,27 +229,27 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData deviceData = new ConnectionPointTypeDeviceData();
             deviceData.Sender = (this as ModuleLibrary.Modules.ModuleBase);
             deviceData.TimeStamp = DateTime.Now;
-            deviceData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DataMessage;
+            deviceData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             deviceData.UasDevice = Uas;
-            deviceData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Actual;
+            deviceData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             deviceData.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             #region DataIdentifier.MeasureState
             if (isFrameMadeOfUpdatedMeasure == true)
             {
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Valid));
+                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Stored));
+                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             #endregion
 
             #region DataIdentifier.Energy
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Energy,
-                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Inductive));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
+                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
             #endregion
 
             #region DataIdentifier.EnergyCounterMeasureType
@@ -260,30 +260,30 @@ namespace NorveTia.PelsaRex.MBus
             #region DataIdentifier.EnergyPhaseType
             switch (data.Vife[2] & 0x0F) // take the last word of the byte - vedi 8.12 Coding of VIF (3rd byte) pagina 195 manuale Elettra
             {
-                case 0: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 0: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)); break;
-                case 1: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 1: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)); break;
-                case 2: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 2: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)); break;
-                case 3: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
-                                                      Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1_Phase2_Phase3)); break;
+                case 3: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                                                      Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
             #endregion
 
             #region DataIdentifier.EnergyTariffType
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                           Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2));
             #endregion
 
             #region DataIdentifier.MeasureUnit
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
-                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Varh));
+                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
             #endregion
 
             #region DataIdentifier.MeasureValue
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                           StringConverter.ByteArray2Hex(data.Data, 0, 6));
             #endregion
 
@@ -300,27 +300,27 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData deviceData = new ConnectionPointTypeDeviceData();
             deviceData.Sender = (this as ModuleLibrary.Modules.ModuleBase);
             deviceData.TimeStamp = DateTime.Now;
-            deviceData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.DataMessage;
+            deviceData.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             deviceData.UasDevice = Uas;
-            deviceData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Actual;
+            deviceData.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             deviceData.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             #region DataIdentifier.MeasureState
             if (isFrameMadeOfUpdatedMeasure == true)
             {
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Valid));
+                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
                 deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState,
-                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Stored));
+                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
             #endregion
 
             #region DataIdentifier.Energy
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Energy,
-                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Inductive));
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType,
+                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
             #endregion
 
             #region DataIdentifier.EnergyCounterMeasureType
@@ -331,30 +331,30 @@ namespace NorveTia.PelsaRex.MBus
             #region DataIdentifier.EnergyPhaseType
             switch (data.Vife[2] & 0x0F) // take the last word of the byte - vedi 8.12 Coding of VIF (3rd byte) pagina 195 manuale Elettra
             {
-                case 0: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 0: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1)); break;
-                case 1: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 1: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2)); break;
-                case 2: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
+                case 2: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
                                                       Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3)); break;
-                case 3: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType,
-                                                      Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1_Phase2_Phase3)); break;
+                case 3: deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase,
+                                                      Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase)); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
             #endregion
 
             #region DataIdentifier.EnergyTariffType
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff,
                           Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2));
             #endregion
 
             #region DataIdentifier.MeasureUnit
             deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit,
-                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Varh));
+                          Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
             #endregion
 
             #region DataIdentifier.MeasureValue
-            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue,
+            deviceData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value,
                           StringConverter.ByteArray2Hex(data.Data, 0, 6));
             #endregion
 

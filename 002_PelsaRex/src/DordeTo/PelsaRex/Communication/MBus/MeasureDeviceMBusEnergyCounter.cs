@@ -24,7 +24,7 @@ namespace NorveTia.PelsaRex.MBus
                                ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.
                                    CommandAddressingMode]);
             if ((_addressingInUseMode == AddressingMode.Secondary) || 
-                (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary))
+                (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress))
             {
                 isSecondayAddressingMode = true;
             }
@@ -39,7 +39,7 @@ namespace NorveTia.PelsaRex.MBus
                energyCounterType = (ConnectionPointTypeDeviceCommand.EnergyCounterTypes)
                                    Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.EnergyCounterTypes),
                                      command.CommandParameterCollection[
-                                     ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounterType]);
+                                     ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter]);
 
             //Format Frame 
             MBusFrame frameToSend = null;
@@ -101,7 +101,7 @@ namespace NorveTia.PelsaRex.MBus
                             deviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             deviceCommandReply.UasDevice = Uas;
                             deviceCommandReply.CommandIdentifier = command.CommandIdentifier;
-                            deviceCommandReply.CommandState =ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Undefined;
+                            deviceCommandReply.CommandState =ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Unsupported;
                             deviceCommandReply.DataCollection = null;
 
                             //Send the "stop device partial energy counters" command outcome to the higher layer
@@ -115,7 +115,7 @@ namespace NorveTia.PelsaRex.MBus
                     switch (energyCounterType)
                     {
                         #region Case: energy counter type is "Q1" (commad with energy type "Reactive")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Q1:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveImported:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -136,7 +136,7 @@ namespace NorveTia.PelsaRex.MBus
                         }
                         #endregion
                         #region Case: energy counter type is "Q2" (commad with energy type "Reactive")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Q2:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveExported:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -157,7 +157,7 @@ namespace NorveTia.PelsaRex.MBus
                         }
                         #endregion
                         #region Case: energy counter type is "Q3" (commad with energy type "Reactive")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Q3:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveImported:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -178,7 +178,7 @@ namespace NorveTia.PelsaRex.MBus
                         }
                         #endregion
                         #region Case: energy counter type is "Q4" (commad with energy type "Reactive")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Q4:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveExported:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -208,7 +208,7 @@ namespace NorveTia.PelsaRex.MBus
                             deviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             deviceCommandReply.UasDevice = Uas;
                             deviceCommandReply.CommandIdentifier = command.CommandIdentifier;
-                            deviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Undefined;
+                            deviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Unsupported;
                             deviceCommandReply.DataCollection = null;
 
                             //Send the "stop device partial energy counters" command outcome to the higher layer
@@ -218,11 +218,11 @@ namespace NorveTia.PelsaRex.MBus
                         #endregion
                     }
                     break; 
-                case ConnectionPointTypeDeviceCommand.EnergyTypes.Potential:
+                case ConnectionPointTypeDeviceCommand.EnergyTypes.Apparent:
                     switch (energyCounterType)
                     {
                         #region Case: energy counter type is "Q1" (commad with energy type "Potential")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Q1:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveImported:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -243,7 +243,7 @@ namespace NorveTia.PelsaRex.MBus
                         }
                         #endregion
                         #region Case: energy counter type is "Q2" (commad with energy type "Potential")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Q2:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveExported:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -264,7 +264,7 @@ namespace NorveTia.PelsaRex.MBus
                         }
                         #endregion
                         #region Case: energy counter type is "Q3" (commad with energy type "Potential")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Q3:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveImported:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -285,7 +285,7 @@ namespace NorveTia.PelsaRex.MBus
                         }
                         #endregion
                         #region Case: energy counter type is "Q4" (commad with energy type "Potential")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Q4:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveExported:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -315,7 +315,7 @@ namespace NorveTia.PelsaRex.MBus
                             deviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             deviceCommandReply.UasDevice = Uas;
                             deviceCommandReply.CommandIdentifier = command.CommandIdentifier;
-                            deviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Undefined;
+                            deviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Unsupported;
                             deviceCommandReply.DataCollection = null;
 
                             //Send the "stop device partial energy counters" command outcome to the higher layer
@@ -325,11 +325,11 @@ namespace NorveTia.PelsaRex.MBus
                         #endregion
                     }
                     break; 
-                case ConnectionPointTypeDeviceCommand.EnergyTypes.Nominal:
+                case ConnectionPointTypeDeviceCommand.EnergyTypes.All:
                     switch (energyCounterType)
                     {
                         #region Case: energy counter type is "Total" (commad with energy type "Nominal")
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Total:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.All:
                         {
                             byte[] dataBlock = new byte[6];
                             dataBlock[0] = 0x01; //DIF Length & Encoding
@@ -359,7 +359,7 @@ namespace NorveTia.PelsaRex.MBus
                             deviceCommandReply.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             deviceCommandReply.UasDevice = Uas;
                             deviceCommandReply.CommandIdentifier = command.CommandIdentifier;
-                            deviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Undefined;
+                            deviceCommandReply.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Unsupported;
                             deviceCommandReply.DataCollection = null;
 
                             //Send the "stop device partial energy counters" command outcome to the higher layer
@@ -384,7 +384,7 @@ namespace NorveTia.PelsaRex.MBus
                                ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.
                                    CommandAddressingMode]);
             if ((_addressingInUseMode == AddressingMode.Secondary) ||
-                (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary))
+                (commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress))
             {
                 isSecondayAddressingMode = true;
             }
@@ -394,12 +394,12 @@ namespace NorveTia.PelsaRex.MBus
             //Check if the command contains the "published energy counters" to program or
             //this command is only to remove all programming
             if (command.CommandParameterCollection.ContainsKey(
-                ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.PublishedEnergyCounters))
+                ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceRequiredPublishInformation))
             {
                 //Yes, the command contains the "published energy counters" & consider this 
                 //command like a new programming not additive regarding the preceding ones
                 string strPublishedEnergyCounterObjectsFromCommand = command.CommandParameterCollection[
-                    ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.PublishedEnergyCounters];
+                    ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceRequiredPublishInformation];
                 string[] strCollectionPublishedEnergyCounterObjectsFromCommand =
                     strPublishedEnergyCounterObjectsFromCommand.Split(',');
                 if (strCollectionPublishedEnergyCounterObjectsFromCommand.Count() != 8)
@@ -459,7 +459,7 @@ namespace NorveTia.PelsaRex.MBus
             unitDataToSend.TimeStamp = DateTime.Now; 
             unitDataToSend.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
             unitDataToSend.UasDevice = Uas; 
-            unitDataToSend.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCountersCurrentValues;
+            unitDataToSend.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
             unitDataToSend.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             //data to send: MeasureState
@@ -471,7 +471,7 @@ namespace NorveTia.PelsaRex.MBus
             else
             {
                 unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes),
-                                                                                                                          ConnectionPointTypeDeviceData.MeasureStateTypes.Current));
+                                                                                                                          ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
             //data to send: EnergyType
@@ -486,19 +486,19 @@ namespace NorveTia.PelsaRex.MBus
             switch (data.Vife[3] & 0x0F)
             {
                 case 0: //VIFE: 0000: phase all
-                    unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
-                                                                                                                                 ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1_2_3_4));
+                    unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
+                                                                                                                                 ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                     break;
                 case 1: //VIFE: 0001: phase 1
-                    unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
+                    unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
                                                                                                                                  ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1));
                     break;
                 case 2: //VIFE: 0010: phase 2
-                    unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
+                    unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
                                                                                                                                  ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2));
                     break;
                 case 3: //VIFE: 0011: phase 3
-                    unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
+                    unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes),
                                                                                                                                  ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3));
                     break;
                 default:
@@ -506,16 +506,16 @@ namespace NorveTia.PelsaRex.MBus
             }
 
             //data to send: EnergyTariffType
-            unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes),
+            unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes),
                                                                                                                           ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
 
             //data to send: MeasureUnitType
-            unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
-                                                                                                                          ConnectionPointTypeDeviceData.MeasureUnitTypes.KiloWatt));
+            unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes),
+                                                                                                                          ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh));
 
             //data to send: MeasureCumulativeValue
             //data bytes used to represent the counter value: data: bytes from 0(LSB) to 5(MSB)
-            unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureCumulativeValue, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return unitDataToSend;
         }
         #endregion

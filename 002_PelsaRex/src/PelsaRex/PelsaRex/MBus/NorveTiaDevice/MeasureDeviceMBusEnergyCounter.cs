@@ -21,39 +21,39 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.ApplicationData,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.RN12345,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>(),
             };
 
             if (isFrameMadeOfUpdatedMeasure)
                 result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             else
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Instantaneous.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Instantaneous.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ExportedInductiveReactiveEnergy.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Reactive.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveExported.ToString());
 
             switch (data.Vife[2] & 0x0f)    // PUSFFFF
             {
                 case 0x00:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
                     break;
                 case 0x01:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
                     break;
                 case 0x02:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
                     break;
                 case 0x03:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1Phase2Phase3.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.ReactivePower.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.varh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }
@@ -72,39 +72,39 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.ApplicationData,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.RN12345,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>(),
             };
 
             if (isFrameMadeOfUpdatedMeasure)
                 result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             else
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Instantaneous.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Instantaneous.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ImportedCapacitiveReactiveEnergy.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Reactive.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveImported.ToString());
 
             switch (data.Vife[2] & 0x0f)    // PUSFFFF
             {
                 case 0x00:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
                     break;
                 case 0x01:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
                     break;
                 case 0x02:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
                     break;
                 case 0x03:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1Phase2Phase3.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.ReactivePower.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.varh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }
@@ -123,39 +123,39 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.ApplicationData,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.RN12345,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>(),
             };
 
             if (isFrameMadeOfUpdatedMeasure)
                 result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             else
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Instantaneous.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Instantaneous.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ExportedCapacitiveReactiveEnergy.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Reactive.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveExported.ToString());
 
             switch (data.Vife[2] & 0x0f)    // PUSFFFF
             {
                 case 0x00:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
                     break;
                 case 0x01:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
                     break;
                 case 0x02:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
                     break;
                 case 0x03:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1Phase2Phase3.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff1.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.ReactivePower.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.varh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }
@@ -174,39 +174,39 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.ApplicationData,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.RN12345,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>(),
             };
 
             if (isFrameMadeOfUpdatedMeasure)
                 result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             else
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Instantaneous.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Cumulative.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ImportedActiveEnergy.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Active.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported.ToString());
 
             switch (data.Vife[3] & 0x0f)    // PUSFFFF
             {
                 case 0x00:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
                     break;
                 case 0x01:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
                     break;
                 case 0x02:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
                     break;
                 case 0x03:
-                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Phase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1Phase2Phase3.ToString());
+                    result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.ActivePower.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }

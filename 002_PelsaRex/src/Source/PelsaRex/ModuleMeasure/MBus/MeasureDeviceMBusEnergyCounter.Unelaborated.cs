@@ -21,7 +21,7 @@ namespace NorveTia.PelsaRex.MBus
             var commandAddressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)
                  Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), deviceCommandStandard.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]);
 
-            if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.SecondaryAddress)
+            if (_addressingInUseMode == AddressingMode.Secondary || commandAddressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress)
             {
                 lock (_lockOwnerSelectedDeviceAsTargetForSecondaryAddressMessages)
                 {
@@ -75,7 +75,7 @@ namespace NorveTia.PelsaRex.MBus
             {
                 MBusFrame reply = (MBusFrame)sharedQueueFromFieldDevice.Dequeue();
 
-                if (reply.FrameType == MBusFrame.Types.Acknowledge)
+                if (reply.FrameType == MBusFrame.MBusFrameType.SingleCharacter)
                 {
                     _logger.DebugFormat("Device {0} (Uas {1}) Receive acknowledge reply for device command transmission", Name, Uas.ToString());
 
@@ -85,7 +85,7 @@ namespace NorveTia.PelsaRex.MBus
 
                     bool baudRateChanged = false;
 
-                    if (_outstandingStandardCommand.CommandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetBaudRate)
+                    if (_outstandingStandardCommand.CommandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate)
                         baudRateChanged = true;
 
                     _outstandingNativeCommand = null;
@@ -191,7 +191,7 @@ namespace NorveTia.PelsaRex.MBus
             while (sharedQueueFromFieldDevice.Count > 0)
             {
                 MBusFrame reply = (MBusFrame)sharedQueueFromFieldDevice.Dequeue();
-                if (reply.FrameType == MBusFrame.Types.Acknowledge)
+                if (reply.FrameType == MBusFrame.MBusFrameType.SingleCharacter)
                 {
                     _logger.DebugFormat("Device {0} (Uas {1}) Receive reply for device selection by secondary address", Name, Uas.ToString());
 

@@ -22,23 +22,23 @@ namespace NorveTia.PelsaRex.MBus
                 {
                     Sender = this,
                     TimeStamp = DateTime.Now,
-                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Measure,
+                    MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                     UasDevice = Uas,
-                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Header,
+                    DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                     DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
                 };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.PartiallyUpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.ReactiveEnergy));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.ReadModeMeasure, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CumulativeMeasure));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Reactive));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveExported));
 
             switch (data.Vife[2] & 15)
             {
@@ -52,14 +52,14 @@ namespace NorveTia.PelsaRex.MBus
                     message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3));
                     break;
                 case 3:
-                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.AdditiveAllPhases));
+                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Tariff2));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.KilovarHour));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.varh));
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
 
             return message;
@@ -71,23 +71,23 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Measure,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Header,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.PartiallyUpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Voltage));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.ReadModeMeasure, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ActualMeasure));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Electric));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Voltage));
             
             switch (data.Vife[2] & 15)
             {
@@ -101,14 +101,14 @@ namespace NorveTia.PelsaRex.MBus
                     message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3));
                     break;
                 case 3:
-                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.AdditiveAllPhases));
+                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.CumulativeMeasure));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Volt));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.mV));
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 3));
 
             return message;
@@ -120,23 +120,23 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Measure,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Header,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.PartiallyUpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Voltage));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.ReadModeMeasure, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ActualMeasure));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Electric));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Voltage));
 
             switch (data.Vife[2] & 15)
             {
@@ -153,8 +153,8 @@ namespace NorveTia.PelsaRex.MBus
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.CumulativeMeasure));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Volt));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.mV));
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 3));
 
             return message;
@@ -166,23 +166,23 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Measure,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Header,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.PartiallyUpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Voltage));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.ReadModeMeasure, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.NeutralCurrent));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Electric));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.NeutralCurrent));
             
             switch (data.Vife[2] & 15)
             {
@@ -196,7 +196,7 @@ namespace NorveTia.PelsaRex.MBus
                     message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3));
                     break;
                 case 3:
-                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.AdditiveAllPhases));
+                    message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
                     break;
                 case 4:
                     message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.Neutral));
@@ -205,8 +205,8 @@ namespace NorveTia.PelsaRex.MBus
                     throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
             }
 
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.CumulativeMeasure));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Ampere));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.A));
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 4));
 
             return message;
@@ -218,26 +218,26 @@ namespace NorveTia.PelsaRex.MBus
             {
                 Sender = this,
                 TimeStamp = DateTime.Now,
-                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Measure,
+                MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data,
                 UasDevice = Uas,
-                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.Header,
+                DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure,
                 DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>()
             };
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.PartiallyUpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Updated));
             }
             else
             {
-                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.UpdatedMeasure));
+                message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), ConnectionPointTypeDeviceData.MeasureStateTypes.Old));
             }
 
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Voltage));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.ReadModeMeasure, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PowerLineFrequency));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.NotDefined));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.CumulativeMeasure));
-            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Hertz));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTypes), ConnectionPointTypeDeviceData.EnergyTypes.Electric));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes), ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Frequency));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.NotSpecified));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified));
+            message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.mHz));
             message.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 2));
 
             return message;

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 
 using NorveTia.ModuleLibrary.ConnectionPoints;
 using NorveTia.ModuleLibrary.Modules;
+using NorveTia.UtilityLibrary;
 
 namespace NorveTia.PelsaRex.MBus
 {
@@ -965,6 +967,174 @@ namespace NorveTia.PelsaRex.MBus
                 #endregion TESTED
 
             }
+        }
+
+        /// <summary>
+        /// Phase order record.
+        /// </summary>
+        private ConnectionPointTypeDeviceData OnApplicationData_Phaseorder(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
+        {
+            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PhaseOrder.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 1));
+            return output;
+        }
+
+        /// <summary>
+        /// Power factor record, three phase or by phase.
+        /// </summary>
+        private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_PowerFactor(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
+        {
+            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PowerFactor.ToString());
+            switch (data.Vife[2] & 0x0F)
+            {
+                case 0:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+                    break;
+                case 1:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
+                    break;
+                case 2:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
+                    break;
+                case 3:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
+            }
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 2));
+            return output;
+        }
+
+        /// <summary>
+        /// Active power record, three phase or by phase.
+        /// </summary>
+        private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_ActivePower(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
+        {
+            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Active.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power.ToString());
+            switch (data.Vife[1] & 0x0F)
+            {
+                case 0:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+                    break;
+                case 1:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
+                    break;
+                case 2:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
+                    break;
+                case 3:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
+            }
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mW.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            return output;
+        }
+
+        /// <summary>
+        /// Apparent power record, three phase or by phase.
+        /// </summary>
+        private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_ApparentPower(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
+        {
+            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Apparent.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power.ToString());
+            switch (data.Vife[2] & 0x0F)
+            {
+                case 0:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+                    break;
+                case 1:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
+                    break;
+                case 2:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
+                    break;
+                case 3:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
+            }
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mVA.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            return output;
+        }
+
+        /// <summary>
+        /// Reactive power record, three phase or by phase.
+        /// </summary>
+        private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_ReactivePower(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
+        {
+            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Reactive.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power.ToString());
+            switch (data.Vife[2] & 0x0F)
+            {
+                case 0:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+                    break;
+                case 1:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
+                    break;
+                case 2:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
+                    break;
+                case 3:
+                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
+            }
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mvar.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
+            return output;
+        }
+
+        /// <summary>
+        /// Wiring mode record.
+        /// </summary>
+        private ConnectionPointTypeDeviceData OnApplicationData_WiringMode(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
+        {
+            if (!Enum.IsDefined(typeof(ConnectionPointTypeDeviceData.EnergyCounterWiringModes), (int)data.Data[0]))
+            {
+                throw new ArgumentOutOfRangeException("Unexpected value for energy counter wiring mode");
+            }
+            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation);
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.WiringMode.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ((ConnectionPointTypeDeviceData.EnergyCounterWiringModes)data.Data[0]).ToString());
+            return output;
+        }
+
+        private ConnectionPointTypeDeviceData NewDeviceData(bool isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier dataType)
+        {
+            ConnectionPointTypeDeviceData output = new ConnectionPointTypeDeviceData();
+            output.Sender = this;
+            output.TimeStamp = DateTime.Now;
+            output.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data;
+            output.UasDevice = Uas;
+            output.DataType = dataType;
+            output.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, isFrameMadeOfUpdatedMeasure ? ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString() : ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
+            return output;
         }
     }
 }

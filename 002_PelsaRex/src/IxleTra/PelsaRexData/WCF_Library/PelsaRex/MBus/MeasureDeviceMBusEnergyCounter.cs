@@ -15,34 +15,34 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData result = new ConnectionPointTypeDeviceData();
             result.Sender = this;
             result.TimeStamp = DateTime.Now;
-            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.DeviceData;
+            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.Data;
 
             result.UasDevice = this.Uas;
-            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.DataCollection;
+            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
             result.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_1.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             }
             else
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_0.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
             }
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TypeEnergy, ConnectionPointTypeDeviceData.EnergyTypes.Energy_0.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Active.ToString());
 
             switch (data.Vife[1] & 0x7f)
             {
-                case 0: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ImportedActiveEnergy_0.ToString()); break;
-                case 1: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ExportedActiveEnergy_1.ToString()); break;
+                case 0: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported.ToString()); break;
+                case 1: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Exported.ToString()); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy type");
             }
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.PhaseEnergy, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhases.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TariffEnergy, ConnectionPointTypeDeviceData.EnergyTariffTypes.MainTariff_Day.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.kWh.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Partial.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }
@@ -52,36 +52,36 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData result = new ConnectionPointTypeDeviceData();
             result.Sender = this;
             result.TimeStamp = DateTime.Now;
-            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.DeviceData;
+            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.Data;
 
             result.UasDevice = this.Uas;
-            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.DataCollection;
+            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
             result.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_1.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             }
             else
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_0.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
             }
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TypeEnergy, ConnectionPointTypeDeviceData.EnergyTypes.Energy_2.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Apparent.ToString());
 
 
             switch ((data.Vife[4] & 0xf0) >> 4)
             {
-                case 1: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveApparentEnergy_Import_2.ToString()); break;
-                case 2: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveApparentEnergy_Export_3.ToString()); break;
+                case 1: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveImported.ToString()); break;
+                case 2: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveExported.ToString()); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy type");
             }
 
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.PhaseEnergy, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhases.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TariffEnergy, ConnectionPointTypeDeviceData.EnergyTariffTypes.MainTariff_Day.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.kvarh.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Partial.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }
@@ -91,36 +91,36 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData result = new ConnectionPointTypeDeviceData();
             result.Sender = this;
             result.TimeStamp = DateTime.Now;
-            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.DeviceData;
+            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.Data;
 
             result.UasDevice = this.Uas;
-            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.DataCollection;
+            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
             result.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_1.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             }
             else
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_0.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
             }
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TypeEnergy, ConnectionPointTypeDeviceData.EnergyTypes.Energy_2.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Apparent.ToString());
 
 
             switch ((data.Vife[4] & 0xf0) >> 4)
             {
-                case 3: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveApparentEnergy_Import_4.ToString()); break;
-                case 4: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveApparentEnergy_Export_5.ToString()); break;
+                case 3: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveImported.ToString()); break;
+                case 4: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveExported.ToString()); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy type");
             }
 
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.PhaseEnergy, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhases.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TariffEnergy, ConnectionPointTypeDeviceData.EnergyTariffTypes.MainTariff_Day.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.kvarh.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Partial.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }
@@ -130,34 +130,34 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData result = new ConnectionPointTypeDeviceData();
             result.Sender = this;
             result.TimeStamp = DateTime.Now;
-            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.DeviceData;
+            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.Data;
 
             result.UasDevice = this.Uas;
-            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.DataCollection;
+            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
             result.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_1.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             }
             else
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_0.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
             }
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TypeEnergy, ConnectionPointTypeDeviceData.EnergyTypes.Energy_1.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Reactive.ToString());
             switch ((data.Vife[4] & 0xf0) >> 4)
             {
-                case 1: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveReactiveEnergy_Import_2.ToString()); break;
-                case 2: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveReactiveEnergy_Export_3.ToString()); break;
+                case 1: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveImported.ToString()); break;
+                case 2: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveExported.ToString()); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy type");
             }
 
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.PhaseEnergy, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhases.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TariffEnergy, ConnectionPointTypeDeviceData.EnergyTariffTypes.MainTariff_Day.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.kvarh_Inductive.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Partial.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.varh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }
@@ -168,34 +168,34 @@ namespace NorveTia.PelsaRex.MBus
             ConnectionPointTypeDeviceData result = new ConnectionPointTypeDeviceData();
             result.Sender = this;
             result.TimeStamp = DateTime.Now;
-            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.DeviceData;
+            result.MessageType = ConnectionPointTypeDeviceData.MessageTypeIdentifier.Data;
 
             result.UasDevice = this.Uas;
-            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.DataCollection;
+            result.DataType = ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure;
 
             result.DataCollection = new Dictionary<ConnectionPointTypeDeviceData.DataIdentifier, string>();
 
             if (isFrameMadeOfUpdatedMeasure)
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_1.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Updated.ToString());
             }
             else
             {
-                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.MeasurementState_0.ToString());
+                result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureState, ConnectionPointTypeDeviceData.MeasureStateTypes.Old.ToString());
             }
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TypeEnergy, ConnectionPointTypeDeviceData.EnergyTypes.Energy_1.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Reactive.ToString());
             switch ((data.Vife[4] & 0xf0) >> 4)
             {
-                case 3: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveReactiveEnergy_Import_4.ToString()); break;
-                case 4: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveReactiveEnergy_Export_5.ToString()); break;
+                case 3: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveImported.ToString()); break;
+                case 4: result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CapacitiveExported.ToString()); break;
                 default: throw new ArgumentOutOfRangeException("Unexpected value for energy type");
             }
 
 
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.PhaseEnergy, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhases.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.TariffEnergy, ConnectionPointTypeDeviceData.EnergyTariffTypes.MainTariff_Day.ToString());
-            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.kvarh_Inductive.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.Partial.ToString());
+            result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.varh.ToString());
             result.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
             return result;
         }

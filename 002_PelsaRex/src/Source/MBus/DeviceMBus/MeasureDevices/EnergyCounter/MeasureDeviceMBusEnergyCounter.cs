@@ -12,13 +12,13 @@ namespace NorveTia.PelsaRex.MBus
             Boolean addressingUsingSecondaryAddress = false;
             ConnectionPointTypeDeviceCommand.CommandAddressingModes addressingMode = (ConnectionPointTypeDeviceCommand.CommandAddressingModes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.CommandAddressingModes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode]);
             
-            if ((_addressingInUseMode == AddressingMode.Secondary) || (addressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.Secondary))
+            if ((_addressingInUseMode == AddressingMode.Secondary) || (addressingMode == ConnectionPointTypeDeviceCommand.CommandAddressingModes.DeviceLogicalAddress))
             {
                 addressingUsingSecondaryAddress = true;
             }
 
             ConnectionPointTypeDeviceCommand.EnergyTypes commandEnergyType = (ConnectionPointTypeDeviceCommand.EnergyTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.EnergyTypes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType]);
-            ConnectionPointTypeDeviceCommand.EnergyCounterTypes commandEnergyCounterType = (ConnectionPointTypeDeviceCommand.EnergyCounterTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.EnergyCounterTypes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounterType]);
+            ConnectionPointTypeDeviceCommand.EnergyCounterTypes commandEnergyCounterType = (ConnectionPointTypeDeviceCommand.EnergyCounterTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceCommand.EnergyCounterTypes), command.CommandParameterCollection[ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter]);
 
             MBusFrame request = null;
             switch (commandEnergyType)
@@ -26,7 +26,7 @@ namespace NorveTia.PelsaRex.MBus
                 case ConnectionPointTypeDeviceCommand.EnergyTypes.Active:
                     switch (commandEnergyCounterType)
                     {
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Current:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Exported:
                             Byte[] buffer1 = new Byte[6];
                             buffer1[0] = 0x01;
                             buffer1[1] = 0xFF;
@@ -45,7 +45,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             break;
 
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.PeakCurrent:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Imported:
 
                             Byte[] buffer2 = new Byte[6];
                             buffer2[0] = 0x01;
@@ -70,10 +70,10 @@ namespace NorveTia.PelsaRex.MBus
                             ConnectionPointTypeDeviceCommandReply errorMessageCommand = new ConnectionPointTypeDeviceCommandReply();
                             errorMessageCommand.Sender = this;
                             errorMessageCommand.TimeStamp = DateTime.Now;
-                            errorMessageCommand.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.NotificationReply;
+                            errorMessageCommand.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             errorMessageCommand.UasDevice = Uas;
                             errorMessageCommand.CommandIdentifier = command.CommandIdentifier;
-                            errorMessageCommand.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Failed;
+                            errorMessageCommand.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                             errorMessageCommand.DataCollection = null;
                             _outputForHost.Send(errorMessageCommand, this);
                             break;
@@ -84,7 +84,7 @@ namespace NorveTia.PelsaRex.MBus
                 case ConnectionPointTypeDeviceCommand.EnergyTypes.Reactive:
                     switch (commandEnergyCounterType)
                     {
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Total:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveImported:
 
                             Byte[] buffer1 = new Byte[6];
                             buffer1[0] = 0x01;
@@ -104,7 +104,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             break;
 
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Inductive:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveExported:
 
                             Byte[] buffer2 = new Byte[6];
                             buffer2[0] = 0x01;
@@ -124,7 +124,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             break;
 
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Capacitive:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveImported:
 
                             Byte[] buffer3 = new Byte[6];
                             buffer3[0] = 0x01;
@@ -144,7 +144,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             break;
 
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveMax:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveExported:
 
                             Byte[] buffer4 = new Byte[6];
                             buffer4[0] = 0x01;
@@ -169,10 +169,10 @@ namespace NorveTia.PelsaRex.MBus
                             ConnectionPointTypeDeviceCommandReply errorMessageCommand = new ConnectionPointTypeDeviceCommandReply();
                             errorMessageCommand.Sender = this;
                             errorMessageCommand.TimeStamp = DateTime.Now;
-                            errorMessageCommand.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.NotificationReply;
+                            errorMessageCommand.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             errorMessageCommand.UasDevice = Uas;
                             errorMessageCommand.CommandIdentifier = command.CommandIdentifier;
-                            errorMessageCommand.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Failed;
+                            errorMessageCommand.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                             errorMessageCommand.DataCollection = null;
                             _outputForHost.Send(errorMessageCommand, this);
                             break;
@@ -183,7 +183,7 @@ namespace NorveTia.PelsaRex.MBus
                 case ConnectionPointTypeDeviceCommand.EnergyTypes.Apparent:
                     switch (commandEnergyCounterType)
                     {
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Total:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveImported:
 
                             Byte[] buffer1 = new Byte[6];
                             buffer1[0] = 0x01;
@@ -203,7 +203,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             break;
 
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Inductive:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveExported:
 
                             Byte[] buffer2 = new Byte[6];
                             buffer2[0] = 0x01;
@@ -223,7 +223,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             break;
 
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Capacitive:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveImported:
 
                             Byte[] buffer3 = new Byte[6];
                             buffer3[0] = 0x01;
@@ -243,7 +243,7 @@ namespace NorveTia.PelsaRex.MBus
 
                             break;
 
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveMax:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveExported:
 
                             Byte[] buffer4 = new Byte[6];
                             buffer4[0] = 0x01;
@@ -268,10 +268,10 @@ namespace NorveTia.PelsaRex.MBus
                             ConnectionPointTypeDeviceCommandReply errorMessageCommand = new ConnectionPointTypeDeviceCommandReply();
                             errorMessageCommand.Sender = this;
                             errorMessageCommand.TimeStamp = DateTime.Now;
-                            errorMessageCommand.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.NotificationReply;
+                            errorMessageCommand.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             errorMessageCommand.UasDevice = Uas;
                             errorMessageCommand.CommandIdentifier = command.CommandIdentifier;
-                            errorMessageCommand.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Failed;
+                            errorMessageCommand.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                             errorMessageCommand.DataCollection = null;
                             _outputForHost.Send(errorMessageCommand, this);
                             break;
@@ -279,10 +279,10 @@ namespace NorveTia.PelsaRex.MBus
 
                     break;
 
-                case ConnectionPointTypeDeviceCommand.EnergyTypes.TotalPower:
+                case ConnectionPointTypeDeviceCommand.EnergyTypes.All:
                     switch (commandEnergyCounterType)
                     {
-                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Maximum:
+                        case ConnectionPointTypeDeviceCommand.EnergyCounterTypes.All:
 
                             Byte[] buffer1 = new Byte[6];
                             buffer1[0] = 0x01;
@@ -307,10 +307,10 @@ namespace NorveTia.PelsaRex.MBus
                             ConnectionPointTypeDeviceCommandReply errorMessageCommand = new ConnectionPointTypeDeviceCommandReply();
                             errorMessageCommand.Sender = this;
                             errorMessageCommand.TimeStamp = DateTime.Now;
-                            errorMessageCommand.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.NotificationReply;
+                            errorMessageCommand.MessageType = ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.CommandReply;
                             errorMessageCommand.UasDevice = Uas;
                             errorMessageCommand.CommandIdentifier = command.CommandIdentifier;
-                            errorMessageCommand.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Failed;
+                            errorMessageCommand.CommandState = ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Refused;
                             errorMessageCommand.DataCollection = null;
                             _outputForHost.Send(errorMessageCommand, this);
                             break;
