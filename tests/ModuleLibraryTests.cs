@@ -48,6 +48,7 @@ namespace NorveTia.Tests {
 
     [Fact]
     public void PulseGeneratorSendsPulsesEveryPulseFrequency() {
+      DateTime start = DateTime.Now;
       ModuleLoader loader = new ModuleLoader(WriteConfiguration(NewDirectory(),
         string.Format(Probe, "Probe") +
         "<Module assembly=\"ModuleLibrary\" type=\"NorveTia.ModuleLibrary.Modules.PulseGenerator\" nickname=\"Pulse\"><Configuration><Property name=\"PulseFrequency\" value=\"50\"/></Configuration></Module>",
@@ -57,7 +58,7 @@ namespace NorveTia.Tests {
 
       Assert.True(pulses.Count >= 3);
       Assert.All(pulses, pulse => Assert.Equal(ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Pulse, pulse.CommandType));
-      Assert.True(pulses[2].TimeStamp - pulses[1].TimeStamp >= TimeSpan.FromMilliseconds(30));
+      Assert.True(pulses[2].TimeStamp - start >= TimeSpan.FromMilliseconds(140));
     }
 
     [Fact]

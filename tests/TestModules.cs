@@ -4,6 +4,9 @@ using System.Threading;
 using NorveTia.ModuleLibrary.ConnectionPoints;
 using NorveTia.ModuleLibrary.Modules;
 
+// The modules run on timers and thread-pool threads: tests that block while they wait must not starve them.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NorveTia.Tests {
   /// <summary>
   /// Records what reaches its inputs, sends on its outputs what a test asks, and holds configurable properties of several kinds.
@@ -23,6 +26,24 @@ namespace NorveTia.Tests {
 
     [AttributeConnectionPointOutput("OutputString")]
     public ConnectionPointOutput<ConnectionPointTypeString> OutputString = new ConnectionPointOutput<ConnectionPointTypeString>("OutputString");
+
+    [AttributeConnectionPointOutput("OutputModuleCommand")]
+    public ConnectionPointOutput<ConnectionPointTypeModuleCommand> OutputModuleCommand = new ConnectionPointOutput<ConnectionPointTypeModuleCommand>("OutputModuleCommand");
+
+    [AttributeConnectionPointOutput("OutputModuleCommandReply")]
+    public ConnectionPointOutput<ConnectionPointTypeModuleCommandReply> OutputModuleCommandReply = new ConnectionPointOutput<ConnectionPointTypeModuleCommandReply>("OutputModuleCommandReply");
+
+    [AttributeConnectionPointOutput("OutputDeviceMessage")]
+    public ConnectionPointOutput<ConnectionPointTypeDeviceMessage> OutputDeviceMessage = new ConnectionPointOutput<ConnectionPointTypeDeviceMessage>("OutputDeviceMessage");
+
+    [AttributeConnectionPointOutput("OutputDeviceCommand")]
+    public ConnectionPointOutput<ConnectionPointTypeDeviceCommand> OutputDeviceCommand = new ConnectionPointOutput<ConnectionPointTypeDeviceCommand>("OutputDeviceCommand");
+
+    [AttributeConnectionPointInput("InputModuleCommandReply", false)]
+    private void OnInputModuleCommandReply(ConnectionPointTypeModuleCommandReply data, ModuleBase sender) { Record(data); }
+
+    [AttributeConnectionPointInput("InputDeviceMessage", false)]
+    private void OnInputDeviceMessage(ConnectionPointTypeDeviceMessage data, ModuleBase sender) { Record(data); }
 
     [AttributeConnectionPointInput("InputString", false)]
     private void OnInputString(ConnectionPointTypeString data, ModuleBase sender) { Record(data); }

@@ -55,6 +55,7 @@ namespace NorveTia.PelsaRex
 		[AttributeConnectionPointInput("InputFieldDeviceMessage", false)]
 		private void OnInputFieldDeviceMessage(ConnectionPointTypeDeviceMessage data, ModuleBase module)
 		{
+			_outputFieldDeviceMessage.Send(data, this);
 		}
 
 		/// <summary>
@@ -65,6 +66,7 @@ namespace NorveTia.PelsaRex
 		[AttributeConnectionPointInput("InputModuleCommandReply", false)]
 		private void OnInputModuleCommandReply(ConnectionPointTypeModuleCommandReply data, ModuleBase module)
 		{
+			_outputModuleCommandReply.Send(data, this);
 		}
 
 		/// <summary>
@@ -75,6 +77,7 @@ namespace NorveTia.PelsaRex
 		[AttributeConnectionPointInput("InputModuleCommand", false)]
 		private void OnInputModuleCommand(ConnectionPointTypeModuleCommand data, ModuleBase module)
 		{
+			_outputModuleCommand.Send(data, this);
 		}
 
 		/// <summary>
@@ -85,6 +88,7 @@ namespace NorveTia.PelsaRex
 		[AttributeConnectionPointInput("InputFieldDeviceCommand", false)]
 		private void OnInputFieldDeviceCommand(ConnectionPointTypeDeviceMessage data, ModuleBase module)
 		{
+			_outputFieldDeviceCommand.Send(data, this);
 		}
 
 		/// <summary>
