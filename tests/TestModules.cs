@@ -45,6 +45,9 @@ namespace NorveTia.Tests {
     [AttributeConnectionPointInput("InputDeviceMessage", false)]
     private void OnInputDeviceMessage(ConnectionPointTypeDeviceMessage data, ModuleBase sender) { Record(data); }
 
+    [AttributeConnectionPointInput("InputDeviceCommand", false)]
+    private void OnInputDeviceCommand(ConnectionPointTypeDeviceCommand data, ModuleBase sender) { Record(data); }
+
     [AttributeConnectionPointInput("InputString", false)]
     private void OnInputString(ConnectionPointTypeString data, ModuleBase sender) { Record(data); }
 

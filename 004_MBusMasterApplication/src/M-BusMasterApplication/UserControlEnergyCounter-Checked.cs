@@ -639,5 +639,501 @@ namespace NorveTia.M_BusMasterApplication
 				}
 			}
 		}
+
+		private void chkboxLkVAh2LT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAh2LT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAh2LT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxLkVAh2LT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxLkVAh3LT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAh3LT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAh3LT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxLkVAh3LT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxLkVAhSYSLT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAhSYSLT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAhSYSLT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxLkVAhSYSLT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxHkVAh1CT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxHkVAh1CT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxHkVAh1CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxHkVAh1CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxHkVAh2CT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxHkVAh2CT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxHkVAh2CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxHkVAh2CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxHkVAh3CT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxHkVAh3CT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxHkVAh3CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxHkVAh3CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxHkVAhSYSCT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxHkVAhSYSCT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxHkVAhSYSCT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxHkVAhSYSCT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxLkVAh1CT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAh1CT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAh1CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxLkVAh1CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxLkVAh2CT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAh2CT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAh2CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxLkVAh2CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxLkVAh3CT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAh3CT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAh3CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxLkVAh3CT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxLkVAhSYSCT2_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAhSYSCT2.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAhSYSCT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveT2.IsChecked == true)
+				{
+					chkboxLkVAhSYSCT2.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactiveT2IsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxHkVAhSYSLPAR_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxHkVAhSYSLPAR.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxHkVAhSYSLPAR.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactivePartial.IsChecked == true)
+				{
+					chkboxHkVAhSYSLPAR.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactivePartialIsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxLkVAhSYSLPAR_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAhSYSLPAR.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAhSYSLPAR.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactivePartial.IsChecked == true)
+				{
+					chkboxLkVAhSYSLPAR.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactivePartialIsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxHkVAhSYSCPAR_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxHkVAhSYSCPAR.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxHkVAhSYSCPAR.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactivePartial.IsChecked == true)
+				{
+					chkboxHkVAhSYSCPAR.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactivePartialIsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxLkVAhSYSCPAR_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxLkVAhSYSCPAR.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxLkVAhSYSCPAR.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactivePartial.IsChecked == true)
+				{
+					chkboxLkVAhSYSCPAR.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxAllApparentReactivePartialIsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxkVAhSYSLBIL_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxkVAhSYSLBIL.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxkVAhSYSLBIL.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveBalance.IsChecked == true)
+				{
+					chkboxkVAhSYSLBIL.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxkvarhSYSLBILIsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxkVAhSYSCBIL_Checked(object sender, RoutedEventArgs e)
+		{
+			if (chkboxkVAhSYSCBIL.IsChecked == true)
+			{
+				if (IsReactiveEnergySelected())
+				{
+					chkboxkVAhSYSCBIL.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_IsReactiveEnergySelected").ToString());
+				}
+				if (chkboxAllApparentReactiveBalance.IsChecked == true)
+				{
+					chkboxkVAhSYSCBIL.IsChecked = false;
+					_callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_chkboxkvarhSYSLBILIsChecked").ToString());
+				}
+			}
+		}
+
+		private void chkboxAllApparentReactiveTotal_Checked(object sender, RoutedEventArgs e)
+		{
+			// All the apparent and reactive energies are published: the single ones are cleared
+			SetCheckBoxGroup(false,
+				chkboxHkVAh1L, chkboxHkVAh2L, chkboxHkVAh3L, chkboxHkVAhSYSL,
+				chkboxLkVAh1L, chkboxLkVAh2L, chkboxLkVAh3L, chkboxLkVAhSYSL,
+				chkboxHkVAh1C, chkboxHkVAh2C, chkboxHkVAh3C, chkboxHkVAhSYSC,
+				chkboxLkVAh1C, chkboxLkVAh2C, chkboxLkVAh3C, chkboxLkVAhSYSC,
+				chkboxHkvarh1L, chkboxHkvarh2L, chkboxHkvarh3L, chkboxHkvarhSYSL,
+				chkboxLkvarh1L, chkboxLkvarh2L, chkboxLkvarh3L, chkboxLkvarhSYSL,
+				chkboxHkvarh1C, chkboxHkvarh2C, chkboxHkvarh3C, chkboxHkvarhSYSC,
+				chkboxLkvarh1C, chkboxLkvarh2C, chkboxLkvarh3C, chkboxLkvarhSYSC);
+		}
+
+		private void chkboxAllApparentReactiveT1_Checked(object sender, RoutedEventArgs e)
+		{
+			// All the apparent and reactive energies are published: the single ones are cleared
+			SetCheckBoxGroup(false,
+				chkboxHkVAh1LT1, chkboxHkVAh2LT1, chkboxHkVAh3LT1, chkboxHkVAhSYSLT1,
+				chkboxLkVAh1LT1, chkboxLkVAh2LT1, chkboxLkVAh3LT1, chkboxLkVAhSYSLT1,
+				chkboxHkVAh1CT1, chkboxHkVAh2CT1, chkboxHkVAh3CT1, chkboxHkVAhSYSCT1,
+				chkboxLkVAh1CT1, chkboxLkVAh2CT1, chkboxLkVAh3CT1, chkboxLkVAhSYSCT1,
+				chkboxHkvarh1LT1, chkboxHkvarh2LT1, chkboxHkvarh3LT1, chkboxHkvarhSYSLT1,
+				chkboxLkvarh1LT1, chkboxLkvarh2LT1, chkboxLkvarh3LT1, chkboxLkvarhSYSLT1,
+				chkboxHkvarh1CT1, chkboxHkvarh2CT1, chkboxHkvarh3CT1, chkboxHkvarhSYSCT1,
+				chkboxLkvarh1CT1, chkboxLkvarh2CT1, chkboxLkvarh3CT1, chkboxLkvarhSYSCT1);
+		}
+
+		private void chkboxAllApparentReactiveT2_Checked(object sender, RoutedEventArgs e)
+		{
+			// All the apparent and reactive energies are published: the single ones are cleared
+			SetCheckBoxGroup(false,
+				chkboxHkVAh1LT2, chkboxHkVAh2LT2, chkboxHkVAh3LT2, chkboxHkVAhSYSLT2,
+				chkboxLkVAh1LT2, chkboxLkVAh2LT2, chkboxLkVAh3LT2, chkboxLkVAhSYSLT2,
+				chkboxHkVAh1CT2, chkboxHkVAh2CT2, chkboxHkVAh3CT2, chkboxHkVAhSYSCT2,
+				chkboxLkVAh1CT2, chkboxLkVAh2CT2, chkboxLkVAh3CT2, chkboxLkVAhSYSCT2,
+				chkboxHkvarh1LT2, chkboxHkvarh2LT2, chkboxHkvarh3LT2, chkboxHkvarhSYSLT2,
+				chkboxLkvarh1LT2, chkboxLkvarh2LT2, chkboxLkvarh3LT2, chkboxLkvarhSYSLT2,
+				chkboxHkvarh1CT2, chkboxHkvarh2CT2, chkboxHkvarh3CT2, chkboxHkvarhSYSCT2,
+				chkboxLkvarh1CT2, chkboxLkvarh2CT2, chkboxLkvarh3CT2, chkboxLkvarhSYSCT2);
+		}
+
+		private void chkboxAllApparentReactivePartial_Checked(object sender, RoutedEventArgs e)
+		{
+			// All the apparent and reactive energies are published: the single ones are cleared
+			SetCheckBoxGroup(false,
+				chkboxHkVAhSYSLPAR, chkboxLkVAhSYSLPAR, chkboxHkVAhSYSCPAR, chkboxLkVAhSYSCPAR,
+				chkboxHkvarhSYSLPAR, chkboxLkvarhSYSLPAR, chkboxHkvarhSYSCPAR, chkboxLkvarhSYSCPAR);
+		}
+
+		private void chkboxAllApparentReactiveBalance_Checked(object sender, RoutedEventArgs e)
+		{
+			// All the apparent and reactive energies are published: the single ones are cleared
+			SetCheckBoxGroup(false,
+				chkboxkVAhSYSLBIL, chkboxkVAhSYSCBIL, chkboxkvarhSYSLBIL, chkboxkvarhSYSCBIL);
+		}
+
+		private void chkboxSN_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter information is published as a whole
+			SetCheckBoxGroup(true, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxSN_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxMODEL_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter information is published as a whole
+			SetCheckBoxGroup(true, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxMODEL_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxTYPE_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter information is published as a whole
+			SetCheckBoxGroup(true, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxTYPE_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxFWRELEC_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter information is published as a whole
+			SetCheckBoxGroup(true, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxFWRELEC_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxHWVERRC_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter information is published as a whole
+			SetCheckBoxGroup(true, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxHWVERRC_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxSN, chkboxMODEL, chkboxTYPE, chkboxFWRELEC, chkboxHWVERRC);
+		}
+
+		private void chkboxCTVALUE_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter configuration is published as a whole
+			SetCheckBoxGroup(true, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+		}
+
+		private void chkboxCTVALUE_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+		}
+
+		private void chkboxFSAVALUE_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter configuration is published as a whole
+			SetCheckBoxGroup(true, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+		}
+
+		private void chkboxFSAVALUE_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+		}
+
+		private void chkboxFWREL2_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter configuration is published as a whole
+			SetCheckBoxGroup(true, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+		}
+
+		private void chkboxFWREL2_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+		}
+
+		private void chkboxWiringMode_Checked(object sender, RoutedEventArgs e)
+		{
+			// the energy counter configuration is published as a whole
+			SetCheckBoxGroup(true, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+		}
+
+		private void chkboxWiringMode_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+		}
+
+		private void chkboxFWRELMBUSMODULE_Checked(object sender, RoutedEventArgs e)
+		{
+			// the M-Bus module information is published as a whole
+			SetCheckBoxGroup(true, chkboxFWRELMBUSMODULE, chkboxHWRELMBUSMODULE, chkboxFABRICATIONNUMBER);
+		}
+
+		private void chkboxFWRELMBUSMODULE_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxFWRELMBUSMODULE, chkboxHWRELMBUSMODULE, chkboxFABRICATIONNUMBER);
+		}
+
+		private void chkboxHWRELMBUSMODULE_Checked(object sender, RoutedEventArgs e)
+		{
+			// the M-Bus module information is published as a whole
+			SetCheckBoxGroup(true, chkboxFWRELMBUSMODULE, chkboxHWRELMBUSMODULE, chkboxFABRICATIONNUMBER);
+		}
+
+		private void chkboxHWRELMBUSMODULE_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxFWRELMBUSMODULE, chkboxHWRELMBUSMODULE, chkboxFABRICATIONNUMBER);
+		}
+
+		private void chkboxFABRICATIONNUMBER_Checked(object sender, RoutedEventArgs e)
+		{
+			// the M-Bus module information is published as a whole
+			SetCheckBoxGroup(true, chkboxFWRELMBUSMODULE, chkboxHWRELMBUSMODULE, chkboxFABRICATIONNUMBER);
+		}
+
+		private void chkboxFABRICATIONNUMBER_Unchecked(object sender, RoutedEventArgs e)
+		{
+			SetCheckBoxGroup(false, chkboxFWRELMBUSMODULE, chkboxHWRELMBUSMODULE, chkboxFABRICATIONNUMBER);
+		}
+
+		private void radiobuttonDeviceCommandAddressingModePrimary_Checked(object sender, RoutedEventArgs e)
+		{
+			// The addressing mode is read when the command is sent (buttonSendCommand_ClickAS)
+		}
+
+		private void radiobuttonDeviceCommandAddressingModeSecondary_Checked(object sender, RoutedEventArgs e)
+		{
+			// The addressing mode is read when the command is sent (buttonSendCommand_ClickAS)
+		}
+
+		private static void SetCheckBoxGroup(bool isChecked, params System.Windows.Controls.CheckBox[] group)
+		{
+			foreach (System.Windows.Controls.CheckBox checkBox in group)
+			{
+				checkBox.IsChecked = isChecked;
+			}
+		}
 	}
 }

@@ -2,6 +2,7 @@ using NorveTia.UtilityLibrary;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace NorveTia.M_BusMasterApplication
@@ -756,11 +757,27 @@ namespace NorveTia.M_BusMasterApplication
         {
             listFieldDeviceData = new ListView();
             listFieldDeviceData.SelectionChanged += listFieldDeviceData_SelectionChanged;
+            listFieldDeviceData.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("ObservableCollectionFieldDeviceData"));
+            listFieldDeviceData.View = CreateDeviceDataColumns();
 
             stackDeviceData = CreateColumn(
                 listFieldDeviceData,
                 buttonClearFieldDeviceData = CreateButton("Clear", buttonClearFieldDeviceData_Click));
             return stackDeviceData;
+        }
+
+        private static GridView CreateDeviceDataColumns()
+        {
+            var columns = new[,]
+            {
+                { "Time", "TimeStamp" }, { "Data", "DataType" }, { "Information", "InformationType" },
+                { "Energy", "EnergyType" }, { "Phase", "EnergyPhase" }, { "Tariff", "EnergyTariff" },
+                { "Measure", "MeasureType" }, { "Value", "MeasureValue" }, { "Unit", "MeasureUnit" }
+            };
+            var gridView = new GridView();
+            for (int i = 0; i < columns.GetLength(0); i++)
+                gridView.Columns.Add(new GridViewColumn { Header = columns[i, 0], DisplayMemberBinding = new Binding(columns[i, 1]) });
+            return gridView;
         }
 
         private static TabItem CreateTab(string header, UIElement content)

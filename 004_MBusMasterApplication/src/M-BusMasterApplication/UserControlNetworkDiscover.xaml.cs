@@ -107,73 +107,73 @@ namespace NorveTia.M_BusMasterApplication
 			command.MessageType = ConnectionPointTypeModuleCommand.MessageTypeIdentifier.Command;
 			command.Sender = null;
 			command.TimeStamp = System.DateTime.Now;
-			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.CreateModule;
+			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleInstance;
 			command.CommandIdentifier = Guid.NewGuid();
 			command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.OwnerModuleNickname, "PelsaRex");
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleName, @"NorveTia.PelsaRex.MBus.MeasureDeviceMBusNetworkDiscover");
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleNickname, @"MBusNetworkDiscover");
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleInitializationProperties, @"<Property name=""PeriodSchedulingNetworkDiscovery"" value=""1000""/>" + @"<Property name=""TimeoutWaitDeviceReply"" value=""3000""/>" + @"<Property name=""BaudRate"" value=""" + this.SerialPortBaudrate + @"""/>" );
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleAssembly, "PelsaRex");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleType, @"NorveTia.PelsaRex.MBus.MeasureDeviceMBusNetworkDiscover");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.InstanceNickname, @"MBusNetworkDiscover");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleConfiguration, @"<Property name=""PeriodSchedulingNetworkDiscovery"" value=""1000""/>" + @"<Property name=""TimeoutWaitDeviceReply"" value=""3000""/>" + @"<Property name=""BaudRate"" value=""" + this.SerialPortBaudrate + @"""/>" );
 			this._callbackMainWindow.ExecuteServerCommand(command);
 
 			command = new ConnectionPointTypeModuleCommand();
 			command.MessageType = ConnectionPointTypeModuleCommand.MessageTypeIdentifier.Command;
 			command.Sender = null;
 			command.TimeStamp = System.DateTime.Now;
-			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.CreateWire;
+			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 			command.CommandIdentifier = System.Guid.NewGuid();
 			command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.Wiring, @"<Wire sourceModuleNickname=""PulseGenerator"" sourceConnectionPoint=""Output"" targetModuleNickname=""MBusNetworkDiscover"" targetConnectionPoint=""InputCommand""/>");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, @"<Wire sourceModuleNickname=""PulseGenerator"" sourceConnectionPoint=""Output"" targetModuleNickname=""MBusNetworkDiscover"" targetConnectionPoint=""InputCommand""/>");
 			this._callbackMainWindow.ExecuteServerCommand(command);
 		
 			command = new ConnectionPointTypeModuleCommand();
 			command.MessageType = ConnectionPointTypeModuleCommand.MessageTypeIdentifier.Command;
 			command.Sender = null;
 			command.TimeStamp = System.DateTime.Now;
-			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.CreateWire;
+			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 			command.CommandIdentifier = System.Guid.NewGuid();
 			command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.Wiring, @"<Wire sourceModuleNickname=""MBusNetworkDiscover"" sourceConnectionPoint=""OutputCommand"" targetModuleNickname=""MediaHandlerRs232"" targetConnectionPoint=""InputCommand""/>");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, @"<Wire sourceModuleNickname=""MBusNetworkDiscover"" sourceConnectionPoint=""OutputCommand"" targetModuleNickname=""MediaHandlerRs232"" targetConnectionPoint=""InputCommand""/>");
 			this._callbackMainWindow.ExecuteServerCommand(command);
 
 			command = new ConnectionPointTypeModuleCommand();
 			command.MessageType = ConnectionPointTypeModuleCommand.MessageTypeIdentifier.Command;
 			command.Sender = null;
 			command.TimeStamp = System.DateTime.Now;
-			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.CreateWire;
+			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 			command.CommandIdentifier = System.Guid.NewGuid();
 			command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.Wiring, @"<Wire sourceModuleNickname=""MBusNetworkDiscover"" sourceConnectionPoint=""OutputForDevice"" targetModuleNickname=""DeviceSelector"" targetConnectionPoint=""InputFromHost""/>");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, @"<Wire sourceModuleNickname=""MBusNetworkDiscover"" sourceConnectionPoint=""OutputForDevice"" targetModuleNickname=""DeviceSelector"" targetConnectionPoint=""InputFromHost""/>");
 			this._callbackMainWindow.ExecuteServerCommand(command);
 		
 			command = new ConnectionPointTypeModuleCommand();
 			command.MessageType = ConnectionPointTypeModuleCommand.MessageTypeIdentifier.Command;
 			command.Sender = null;
 			command.TimeStamp = System.DateTime.Now;
-			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.CreateWire;
+			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 			command.CommandIdentifier = System.Guid.NewGuid();
 			command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.Wiring, @"<Wire sourceModuleNickname=""DeviceSelector"" sourceConnectionPoint=""?NorveTia.ModuleLibrary.ConnectionPoints.ConnectionPointTypeString"" targetModuleNickname=""MBusNetworkDiscover"" targetConnectionPoint=""InputFromDevice""/>");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, @"<Wire sourceModuleNickname=""DeviceSelector"" sourceConnectionPoint=""?NorveTia.ModuleLibrary.ConnectionPoints.ConnectionPointTypeString"" targetModuleNickname=""MBusNetworkDiscover"" targetConnectionPoint=""InputFromDevice""/>");
 			this._callbackMainWindow.ExecuteServerCommand(command);
 			
 			command = new ConnectionPointTypeModuleCommand();
 			command.MessageType = ConnectionPointTypeModuleCommand.MessageTypeIdentifier.Command;
 			command.Sender = null;
 			command.TimeStamp = System.DateTime.Now;
-			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.CreateWire;
+			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 			command.CommandIdentifier = System.Guid.NewGuid();
 			command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.Wiring, @"<Wire sourceModuleNickname=""MBusNetworkDiscover"" sourceConnectionPoint=""OutputForHost"" targetModuleNickname=""DedaloWcfProxyClient"" targetConnectionPoint=""InputFieldDeviceMessage""/>");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, @"<Wire sourceModuleNickname=""MBusNetworkDiscover"" sourceConnectionPoint=""OutputForHost"" targetModuleNickname=""DedaloWcfProxyClient"" targetConnectionPoint=""InputFieldDeviceMessage""/>");
 			this._callbackMainWindow.ExecuteServerCommand(command);
 
 			command = new ConnectionPointTypeModuleCommand();
 			command.MessageType = ConnectionPointTypeModuleCommand.MessageTypeIdentifier.Command;
 			command.Sender = null;
 			command.TimeStamp = System.DateTime.Now;
-			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.CreateWire;
+			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 			command.CommandIdentifier = System.Guid.NewGuid();
 			command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.Wiring, @"<Wire sourceModuleNickname=""DeviceSelector"" sourceConnectionPoint=""OutputForDevice"" targetModuleNickname=""MBusNetworkDiscover"" targetConnectionPoint=""InputCallbackSendToDevice""/>");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, @"<Wire sourceModuleNickname=""DeviceSelector"" sourceConnectionPoint=""OutputForDevice"" targetModuleNickname=""MBusNetworkDiscover"" targetConnectionPoint=""InputCallbackSendToDevice""/>");
 			this._callbackMainWindow.ExecuteServerCommand(command);
 		}
 
@@ -190,10 +190,10 @@ namespace NorveTia.M_BusMasterApplication
 			command.MessageType = ConnectionPointTypeModuleCommand.MessageTypeIdentifier.Command;
 			command.Sender = null;
 			command.TimeStamp = System.DateTime.Now;
-			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.DeleteModule;
+			command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.RemoveModuleInstance;
 			command.CommandIdentifier = Guid.NewGuid();
 			command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleNickname, @"MBusNetworkDiscover");
+			command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.InstanceNickname, @"MBusNetworkDiscover");
 			this._callbackMainWindow.ExecuteServerCommand(command);
 		}
 
@@ -201,7 +201,7 @@ namespace NorveTia.M_BusMasterApplication
 		{
 			bool isDeviceAlreadyPresentInArchive = false;
 			string deviceNickname = string.Empty;
-            EnergyCounterDevice.DeviceTypes deviceType = EnergyCounterDevice.DeviceTypes.EnergyCounter;
+            EnergyCounterDevice.DeviceTypes deviceType = EnergyCounterDevice.DeviceTypes.Unknown;
 
 			do
 			{
@@ -313,11 +313,11 @@ namespace NorveTia.M_BusMasterApplication
 			//
 			// Extract parameters
 			//
-			string PrimaryAddress = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.EnergyCounterDevicePrimaryAddressHex];
+			string PrimaryAddress = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DevicePhysicalAddress];
 			string SecondaryAddress = string.Empty;
-			if (diagnostic.DiagnosticParameterCollection.ContainsKey(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.EnergyCounterDeviceSecondaryAddress))
+			if (diagnostic.DiagnosticParameterCollection.ContainsKey(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceLogicalAddress))
 			{
-				SecondaryAddress = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.EnergyCounterDeviceSecondaryAddress];
+				SecondaryAddress = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceLogicalAddress];
 			}
 
 			this.Dispatcher.Invoke(new Action( () => 
@@ -344,15 +344,15 @@ namespace NorveTia.M_BusMasterApplication
 			//
 			
 			EnergyCounterDevice device = new EnergyCounterDevice();
-			device.PrimaryAddress = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.EnergyCounterDevicePrimaryAddressHex];
-            device.PrimaryAddressUserFriendly = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.EnergyCounterDevicePrimaryAddressHexUserFriendly];
+			device.PrimaryAddress = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DevicePhysicalAddress];
+            device.PrimaryAddressUserFriendly = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DevicePhysicalAddressUserFriendly];
 
 			//
 			// Secondary address is set into diagnostic message only after it is discovered
 			//
-			if (diagnostic.DiagnosticParameterCollection.ContainsKey(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.EnergyCounterDeviceSecondaryAddress))
+			if (diagnostic.DiagnosticParameterCollection.ContainsKey(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceLogicalAddress))
 			{
-				device.SecondaryAddress = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.EnergyCounterDeviceSecondaryAddress];
+				device.SecondaryAddress = diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceLogicalAddress];
 			}
 			device.AddressMode = EnergyCounterDevice.AddressModes.Primary;
 			device.DelayDeviceEnquiry = "0";

@@ -20,7 +20,6 @@ using NorveTia.ModuleLibrary.Modules;
 using NorveTia.ModuleLibrary.ConnectionPoints;
 using log4net;
 using log4net.Config;
-using NorveTia.ModuleLibrary.Types;
 
 namespace NorveTia.M_BusMasterApplication
 {
@@ -432,7 +431,7 @@ namespace NorveTia.M_BusMasterApplication
                     }
 
                     break;
-                case DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus.Disconnected:
+                case DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus.NotConnected:
                     _isServerReachable = false;
 
                     if (_currentShowedUserControl != null)
@@ -631,10 +630,10 @@ namespace NorveTia.M_BusMasterApplication
         {
             foreach (KeyValuePair<Guid, EnergyCounterDevice> device in _dictionaryFieldDevices)
             {
-                if (device.Value.PrimaryAddress == diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.PrimaryAddress])
+                if (device.Value.PrimaryAddress == diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DevicePhysicalAddress])
                 {
-                    if (!diagnostic.DiagnosticParameterCollection.ContainsKey(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.SecondaryAddress) ||
-                        device.Value.SecondaryAddress == diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.SecondaryAddress])
+                    if (!diagnostic.DiagnosticParameterCollection.ContainsKey(ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceLogicalAddress) ||
+                        device.Value.SecondaryAddress == diagnostic.DiagnosticParameterCollection[ConnectionPointTypeDeviceDiagnostic.DiagnosticParameterIdentifier.DeviceLogicalAddress])
                     {
                         return;
                     }
@@ -1324,17 +1323,17 @@ namespace NorveTia.M_BusMasterApplication
             command1.CommandIdentifier = Guid.NewGuid();
             //Create Module Command
             command1.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyFilename, "PelsaRex"); //Pelsarex module library
+            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleAssembly, "PelsaRex"); //Pelsarex module library
             if (device.DeviceType == (EnergyCounterDevice.DeviceTypes.EC1M32A))
             {
-                command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyApplicationClassFullname, "NorveTia.PelsaRex.MBus.MeasureDeviceMBusEnergyCounterEC1M32A");
+                command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleType, "NorveTia.PelsaRex.MBus.MeasureDeviceMBusEnergyCounterEC1M32A");
             }
             else
             {
-                command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyApplicationClassFullname, "NorveTia.PelsaRex.MBus.MeasureDeviceMBusEnergyCounter");    
+                command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleType, "NorveTia.PelsaRex.MBus.MeasureDeviceMBusEnergyCounter");    
             }                                                               //Pelsarex module
-            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetModuleInstanceNickname,             deviceInstanceNickname);
-            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleProperties,
+            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.InstanceNickname,             deviceInstanceNickname);
+            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleConfiguration,
                                                     "<Property name=\"Uas\" value=\"" + device.Uas.ToString() + "\"/>" +
                                                     "<Property name=\"PrimaryAddress\" value=\"" + device.PrimaryAddress + "\"/>" +
                                                     "<Property name=\"SecondaryAddress\" value=\"" + device.SecondaryAddress + "\"/>" +
@@ -1342,7 +1341,7 @@ namespace NorveTia.M_BusMasterApplication
                                                     "<Property name=\"DelayDeviceEnquiry\" value=\"" + device.DelayDeviceEnquiry + "\"/>" +
                                                     "<Property name=\"AddressMode\" value=\"" + Enum.GetName(typeof(EnergyCounterDevice.AddressModes), device.AddressMode) + "\"/>" +
                                                     "<Property name=\"ExclusiveEnquireMultiframeData\" value=\"true\"/>");
-            command1.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewInstance;
+            command1.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleInstance;
                          
 
             //Wire Pulse generator output to device input
@@ -1353,8 +1352,8 @@ namespace NorveTia.M_BusMasterApplication
 
             command2.CommandIdentifier = Guid.NewGuid();
             command2.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command2.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireDeclaration, "<Wire sourceModuleNickname=\"PulseGenerator\" sourceConnectionPoint=\"Output\" targetModuleNickname=\"" + deviceInstanceNickname + "\" targetConnectionPoint=\"InputCommand\"/>");
-            command2.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewWire;
+            command2.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, "<Wire sourceModuleNickname=\"PulseGenerator\" sourceConnectionPoint=\"Output\" targetModuleNickname=\"" + deviceInstanceNickname + "\" targetConnectionPoint=\"InputCommand\"/>");
+            command2.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 
 
             //Wire Wcf client output to device input
@@ -1365,8 +1364,8 @@ namespace NorveTia.M_BusMasterApplication
 
             command3.CommandIdentifier = Guid.NewGuid();
             command3.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command3.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireDeclaration, "<Wire sourceModuleNickname=\"DedaloWcfProxyClient\" sourceConnectionPoint=\"ClientFieldDeviceCommand\" targetModuleNickname=\"" + deviceInstanceNickname + "\" targetConnectionPoint=\"InputFromHost\"/>");
-            command3.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewWire;
+            command3.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, "<Wire sourceModuleNickname=\"DedaloWcfProxyClient\" sourceConnectionPoint=\"ClientFieldDeviceCommand\" targetModuleNickname=\"" + deviceInstanceNickname + "\" targetConnectionPoint=\"InputFromHost\"/>");
+            command3.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 
 
             //Wire device output to device selector selection
@@ -1377,8 +1376,8 @@ namespace NorveTia.M_BusMasterApplication
 
             command4.CommandIdentifier = Guid.NewGuid();
             command4.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command4.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireDeclaration, "<Wire sourceModuleNickname=\"" + deviceInstanceNickname + "\" sourceConnectionPoint=\"OutputForDevice\" targetModuleNickname=\"DeviceSelector\" targetConnectionPoint=\"InputFromHost\"/>");
-            command4.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewWire;
+            command4.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, "<Wire sourceModuleNickname=\"" + deviceInstanceNickname + "\" sourceConnectionPoint=\"OutputForDevice\" targetModuleNickname=\"DeviceSelector\" targetConnectionPoint=\"InputFromHost\"/>");
+            command4.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 
 
             //Wire device selector output selection to device input selection
@@ -1389,8 +1388,8 @@ namespace NorveTia.M_BusMasterApplication
 
             command5.CommandIdentifier = Guid.NewGuid();
             command5.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command5.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireDeclaration, "<Wire sourceModuleNickname=\"DeviceSelector\" sourceConnectionPoint=\"?NorveTia.ModuleLibrary.ConnectionPoints.ConnectionPointTypeString\" targetModuleNickname=\"" + deviceInstanceNickname + "\" targetConnectionPoint=\"InputFromDevice\"/>");
-            command5.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewWire;
+            command5.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, "<Wire sourceModuleNickname=\"DeviceSelector\" sourceConnectionPoint=\"?NorveTia.ModuleLibrary.ConnectionPoints.ConnectionPointTypeString\" targetModuleNickname=\"" + deviceInstanceNickname + "\" targetConnectionPoint=\"InputFromDevice\"/>");
+            command5.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 
 
             //Wire device output to wcf client input
@@ -1401,8 +1400,8 @@ namespace NorveTia.M_BusMasterApplication
 
             command6.CommandIdentifier = Guid.NewGuid();
             command6.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command6.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireDeclaration, "<Wire sourceModuleNickname=\"" + deviceInstanceNickname + "\" sourceConnectionPoint=\"OutputForHost\" targetModuleNickname=\"DedaloWcfProxyClient\" targetConnectionPoint=\"InputFieldDeviceMessage\"/>");
-            command6.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewWire;
+            command6.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, "<Wire sourceModuleNickname=\"" + deviceInstanceNickname + "\" sourceConnectionPoint=\"OutputForHost\" targetModuleNickname=\"DedaloWcfProxyClient\" targetConnectionPoint=\"InputFieldDeviceMessage\"/>");
+            command6.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
             
             ExecuteServerCommand(command1);
             ExecuteServerCommand(command3);
@@ -1421,8 +1420,8 @@ namespace NorveTia.M_BusMasterApplication
 
             command.CommandIdentifier = Guid.NewGuid();
             command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetModuleInstanceNickname, deviceInstanceNickname); //Module to destroy
-            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.DestroyInstance;    
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.InstanceNickname, deviceInstanceNickname); //Module to destroy
+            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.RemoveModuleInstance;    
         
             ExecuteServerCommand(command);
         }
@@ -1437,12 +1436,12 @@ namespace NorveTia.M_BusMasterApplication
             command.CommandIdentifier = Guid.NewGuid();
             //Create Module Command
             command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyFilename, "ModuleLibrary");
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyApplicationClassFullname, "NorveTia.ModuleLibrary.Modules.PulseGenerator");            
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetModuleInstanceNickname, "PulseGenerator");
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleProperties,
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleAssembly, "ModuleLibrary");
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleType, "NorveTia.ModuleLibrary.Modules.PulseGenerator");            
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.InstanceNickname, "PulseGenerator");
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleConfiguration,
                                                    @"<Property name=""PulseFrequency"" value=""20""/>");
-            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewInstance;            
+            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleInstance;            
             
             ExecuteServerCommand(command);
         }
@@ -1457,13 +1456,13 @@ namespace NorveTia.M_BusMasterApplication
             command1.CommandIdentifier = Guid.NewGuid();
             //Create Module Command
             command1.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyFilename, "PelsaRex"); //Pelsarex module library
-            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyApplicationClassFullname, "NorveTia.PelsaRex.MeasureDeviceSelector");            //Pelsarex module
-            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetModuleInstanceNickname,             "DeviceSelector");
-            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleProperties,
+            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleAssembly, "PelsaRex"); //Pelsarex module library
+            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleType, "NorveTia.PelsaRex.MeasureDeviceSelector");            //Pelsarex module
+            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.InstanceNickname,             "DeviceSelector");
+            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleConfiguration,
                                                     @"<Property name=""TimeoutWaitMeasureDeviceReply"" value=""3000""/>"
                                                     + "<Property name=\"TimeoutWaitMeasureDeviceNextDataReply\" value=\"500\"/>");
-            command1.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewInstance;  
+            command1.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleInstance;  
         
             ExecuteServerCommand(command1);
         }
@@ -1478,10 +1477,10 @@ namespace NorveTia.M_BusMasterApplication
             command.CommandIdentifier = Guid.NewGuid();
             //Create Module Command
             command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyFilename, "ModuleLibrary"); //Module library
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetAssemblyApplicationClassFullname, "NorveTia.ModuleLibrary.Modules.MediaHandlerRs232");            //Module class
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetModuleInstanceNickname,             "MediaHandlerRs232");
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleProperties,
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleAssembly, "ModuleLibrary"); //Module library
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleType, "NorveTia.ModuleLibrary.Modules.MediaHandlerRs232");            //Module class
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.InstanceNickname,             "MediaHandlerRs232");
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.ModuleConfiguration,
                                                     @"<Property name=""PortName"" value=""" + portName + @"""/>"
                                                   + @"<Property name=""BaudRate"" value=""" + portBaudrate + @"""/>"
                                                   + @"<Property name=""Parity"" value=""Even""/>"
@@ -1491,7 +1490,7 @@ namespace NorveTia.M_BusMasterApplication
                                                   + @"<Property name=""DataEncoding"" value=""us-ascii""/>");
                                                                             
 
-            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewInstance;
+            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleInstance;
 
             //Wire serial port as field devices
             ConnectionPointTypeModuleCommand command1 = new ConnectionPointTypeModuleCommand();
@@ -1501,8 +1500,8 @@ namespace NorveTia.M_BusMasterApplication
 
             command1.CommandIdentifier = Guid.NewGuid();
             command1.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireDeclaration, "<Wire sourceModuleNickname=\"DeviceSelector\" sourceConnectionPoint=\"OutputForDevice\" targetModuleNickname=\"MediaHandlerRs232\" targetConnectionPoint=\"Input\"/>");
-            command1.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewWire;
+            command1.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, "<Wire sourceModuleNickname=\"DeviceSelector\" sourceConnectionPoint=\"OutputForDevice\" targetModuleNickname=\"MediaHandlerRs232\" targetConnectionPoint=\"Input\"/>");
+            command1.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;
 
             //Wire serial ports from field devices
             ConnectionPointTypeModuleCommand command2 = new ConnectionPointTypeModuleCommand();
@@ -1512,8 +1511,8 @@ namespace NorveTia.M_BusMasterApplication
 
             command2.CommandIdentifier = Guid.NewGuid();
             command2.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command2.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireDeclaration, "<Wire sourceModuleNickname=\"MediaHandlerRs232\" sourceConnectionPoint=\"Output\" targetModuleNickname=\"DeviceSelector\" targetConnectionPoint=\"InputFromDevice\"/>");
-            command2.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.NewWire;    
+            command2.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.WireConfiguration, "<Wire sourceModuleNickname=\"MediaHandlerRs232\" sourceConnectionPoint=\"Output\" targetModuleNickname=\"DeviceSelector\" targetConnectionPoint=\"InputFromDevice\"/>");
+            command2.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire;    
         
             ExecuteServerCommand(command);
             ExecuteServerCommand(command1);
@@ -1530,8 +1529,8 @@ namespace NorveTia.M_BusMasterApplication
             command.CommandIdentifier = Guid.NewGuid();
             //Create Module Command
             command.CommandParameterCollection = new Dictionary<ConnectionPointTypeModuleCommand.CommandParameterIdentifier, string>();
-            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.TargetModuleInstanceNickname, "MediaHandlerRs232"); //Module to destory
-            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.DestroyInstance;    
+            command.CommandParameterCollection.Add(ConnectionPointTypeModuleCommand.CommandParameterIdentifier.InstanceNickname, "MediaHandlerRs232"); //Module to destory
+            command.CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.RemoveModuleInstance;    
         
             ExecuteServerCommand(command);
         }

@@ -16,13 +16,13 @@ namespace NorveTia.PelsaRex
 
     public interface IPelsaRexNotification
     {
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnCommandReply(ConnectionPointTypeModuleCommandReply reply);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnFieldDeviceData(ConnectionPointTypeDeviceData data);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnFieldDeviceDiagnostic(ConnectionPointTypeDeviceDiagnostic diagnostic);
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void OnFieldDeviceCommandReply(ConnectionPointTypeDeviceCommandReply reply);
     }
 }

@@ -111,7 +111,7 @@ namespace NorveTia.PelsaRex.MBus
                 ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.MeasureUnitTypes.String));
 
             boardMessage.DataCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceData.DataIdentifier.Value,
-                Encoding.ASCII.GetString(data.Data, 0, data.Data.Length));
+                Encoding.ASCII.GetString(data.Data, 0, data.SizeData));
 
             return boardMessage;
         }

@@ -1,8 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using NorveTia.CB_1010_Master_Application;
-using DedaloClient;
+using NorveTia.DedaloClient;
 
 
 namespace NorveTia.M_BusMasterApplication

@@ -10,10 +10,7 @@ using System.Net.NetworkInformation;
 using System.ComponentModel;
 using NorveTia.ModuleLibrary;
 using System.Threading;
-using NorveTia.ModuleLibrary.Configuration;
-using NorveTia.ModuleLibrary.Protocols;
 using log4net;
-using NorveTia.ModuleLibrary.Protocols.M_Bus;
 using System.Windows.Threading;
 
 namespace NorveTia.M_BusMasterApplication
@@ -53,14 +50,14 @@ namespace NorveTia.M_BusMasterApplication
                     break;
             }
 
-            ConnectionPointTypeDeviceData.MeasureStateTypes mstate = ConnectionPointTypeDeviceData.MeasureStateTypes.Available;
+            ConnectionPointTypeDeviceData.MeasureStateTypes mstate = ConnectionPointTypeDeviceData.MeasureStateTypes.Updated;
             foreach (KeyValuePair<ConnectionPointTypeDeviceData.DataIdentifier, string> d in data.DataCollection)
             {
                 switch (d.Key)
                 {
                     case ConnectionPointTypeDeviceData.DataIdentifier.MeasureState:
                         mstate = (ConnectionPointTypeDeviceData.MeasureStateTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceData.MeasureStateTypes), d.Value);
-                        if(mstate == ConnectionPointTypeDeviceData.MeasureStateTypes.Unavailable)
+                        if(mstate == ConnectionPointTypeDeviceData.MeasureStateTypes.Old)
                         {
                             _isFieldDeviceReachable = false;
                             _isFieldDeviceConnectionStatusVisible = true;
@@ -158,10 +155,10 @@ namespace NorveTia.M_BusMasterApplication
                         dataToShow.RawMeasureType = measureType;
                         switch (measureType)
                         {
-                            case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ActiveImported:
+                            case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported:
                                 dataToShow.MeasureType = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyCounterMeasureTypes_Imported").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ActiveExported:
+                            case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Exported:
                                 dataToShow.MeasureType = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyCounterMeasureTypes_Exported").ToString();
                                 break;
                             case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveImported:
@@ -198,7 +195,7 @@ namespace NorveTia.M_BusMasterApplication
                             case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Inductive:
                                 dataToShow.MeasureType = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyCounterMeasureTypes_Inductive").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Capactive:
+                            case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Capacitive:
                                 dataToShow.MeasureType = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyCounterMeasureTypes_Capactive").ToString();
                                 break;
                             case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.CT:
@@ -220,7 +217,7 @@ namespace NorveTia.M_BusMasterApplication
                         if (isToDrop && DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase)
                             return;
                         break;
-                    case ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhaseType:
+                    case ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase:
                         bool isToDropIt = false;
                         ConnectionPointTypeDeviceData.EnergyPhaseTypes energyPhase = (ConnectionPointTypeDeviceData.EnergyPhaseTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), d.Value);
                         dataToShow.RawEnergyPhase = energyPhase;
@@ -245,15 +242,15 @@ namespace NorveTia.M_BusMasterApplication
                                 dataToShow.EnergyPhase = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyPhaseTypes_Phase3").ToString();
                                 isToDropIt = true;
                                 break;
-                            case ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhaseLine12:
+                            case ConnectionPointTypeDeviceData.EnergyPhaseTypes.Line12:
                                 dataToShow.EnergyPhase = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyPhaseTypes_Line12").ToString();
                                 isToDropIt = true;
                                 break;
-                            case ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhaseLine23:
+                            case ConnectionPointTypeDeviceData.EnergyPhaseTypes.Line23:
                                 dataToShow.EnergyPhase = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyPhaseTypes_Line23").ToString();
                                 isToDropIt = true;
                                 break;
-                            case ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhaseLine31:
+                            case ConnectionPointTypeDeviceData.EnergyPhaseTypes.Line31:
                                 dataToShow.EnergyPhase = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyPhaseTypes_Line31").ToString();
                                 isToDropIt = true;
                                 break;
@@ -262,10 +259,10 @@ namespace NorveTia.M_BusMasterApplication
                                 {
                                     switch(dataToShow.RawMeasureType)
                                     {
-                                        case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ActiveImported:
+                                        case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported:
                                             dataToShow.EnergyPhase = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyPhaseTypes_ThreePhase_MeasureTypesImported").ToString();
                                             break;
-                                        case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.ActiveExported:
+                                        case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Exported:
                                             dataToShow.EnergyPhase = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_EnergyPhaseTypes_ThreePhase_MeasureTypesExported").ToString();
                                             break;
                                         case ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.InductiveImported:
@@ -310,7 +307,7 @@ namespace NorveTia.M_BusMasterApplication
                         if (isToDropIt && DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase)
                             return;
                         break;
-                    case ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariffType:
+                    case ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff:
                         ConnectionPointTypeDeviceData.EnergyTariffTypes energyTariff = (ConnectionPointTypeDeviceData.EnergyTariffTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), d.Value);
                         dataToShow.RawEnergyTariff = energyTariff;
                         switch (energyTariff)
@@ -360,7 +357,7 @@ namespace NorveTia.M_BusMasterApplication
                                 break;
                         }
                         break;
-                    case ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnitType:
+                    case ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit:
                         ConnectionPointTypeDeviceData.MeasureUnitTypes measureUnitType = (ConnectionPointTypeDeviceData.MeasureUnitTypes)Enum.Parse(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), d.Value);
                         dataToShow.RawMeasureUnit = measureUnitType;
                         switch (measureUnitType)
@@ -383,25 +380,25 @@ namespace NorveTia.M_BusMasterApplication
                             case ConnectionPointTypeDeviceData.MeasureUnitTypes.VAh:
                                 dataToShow.MeasureUnit = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_MeasureUnitTypes_VAh").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.Varh:
+                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.varh:
                                 dataToShow.MeasureUnit = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_MeasureUnitTypes_varh").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.Millivolt:
+                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.mV:
                                 dataToShow.MeasureUnit = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_MeasureUnitTypes_mV").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.Milliampere:
+                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.mA:
                                 dataToShow.MeasureUnit = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_MeasureUnitTypes_mA").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.Milliwatt:
+                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.mW:
                                 dataToShow.MeasureUnit = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_MeasureUnitTypes_mW").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.Millivoltampere:
+                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.mVA:
                                 dataToShow.MeasureUnit = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_MeasureUnitTypes_mVA").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.Millivar:
+                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.mvar:
                                 dataToShow.MeasureUnit = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_MeasureUnitTypes_mvar").ToString();
                                 break;
-                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.Millihertz:
+                            case ConnectionPointTypeDeviceData.MeasureUnitTypes.mHz:
                                 dataToShow.MeasureUnit = this.FindResource("Globalization_UserControlEnergyCounter_dataToShow_MeasureUnitTypes_mHz").ToString();
                                 break;
                             case ConnectionPointTypeDeviceData.MeasureUnitTypes.A:
@@ -412,7 +409,7 @@ namespace NorveTia.M_BusMasterApplication
                                 break;
                         }
                         break;
-                    case ConnectionPointTypeDeviceData.DataIdentifier.MeasureValue:
+                    case ConnectionPointTypeDeviceData.DataIdentifier.Value:
                         switch (data.DataType)
                         {
                             case ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure:

@@ -70,7 +70,7 @@ namespace NorveTia.M_BusMasterApplication {
 
             //check device secondary address
             string secondaryAddress = conf.AppSettings.Settings["SecondaryAddress_" + nickname].Value;
-            RegexStringValidator regexValidator = new RegexStringValidator("^[0-9]{16}$");
+            RegexStringValidator regexValidator = new RegexStringValidator("^[0-9A-Fa-f]{16}$");
             try {
                regexValidator.Validate(secondaryAddress);
             } catch (ArgumentException) {

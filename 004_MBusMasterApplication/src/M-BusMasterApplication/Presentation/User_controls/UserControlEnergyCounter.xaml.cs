@@ -1,14 +1,13 @@
 #region
 
-using DedaloClient;
+using NorveTia.DedaloClient;
 using System.Collections;
 using System.Configuration;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using UtilityLibrary;
-using ModuleLibrary.Bridge;
-using ModuleLibrary.Bridge.AyPatch;
+using NorveTia.ModuleLibrary.ConnectionPoints;
+using NorveTia.UtilityLibrary;
 
 #endregion
 
@@ -19,6 +18,40 @@ namespace NorveTia.M_BusMasterApplication
     /// </summary>
     public partial class UserControlEnergyCounter : UserControl, IUserControlCommand
     {
+        #region Inner types
+
+        /// <summary>
+        ///     Data publishing profiles of comboboxParameterDeviceDataPublishingProfile
+        /// </summary>
+        private enum PostOperationDataProfile
+        {
+            ALL3P_PHASEDCOUNTER_EVOLUTION,
+            ALL1P_PHASEDCOUNTER_EVOLUTION,
+            T1_PHASEDCOUNTER_EVOLUTION,
+            T2_PHASEDCOUNTER_EVOLUTION,
+            ALLGENERICPHASE_PHASEDCOUNTER_EVOLUTION,
+            ALLFULL3P_REALTIMEMEASURES,
+            ALLPARTIAL_COUNTERS,
+            ALLFULL1P_REALTIMEMEASURES,
+            ALLREACTIVE_COUNTERS,
+            ALLAPPARENT_COUNTERS,
+            CUSTOMPRIM,
+            DEVICESPECIFIC
+        }
+
+        /// <summary>
+        ///     Enquiry periods of comboboxDeviceEnquiryPeriod: the device module's DelayDeviceEnquiry, in milliseconds
+        /// </summary>
+        private enum EnquiryPeriod
+        {
+            Off = 0,
+            Every10Secs = 10000,
+            Every30Secs = 30000,
+            Every268435455MilliSeconds = 268435455
+        }
+
+        #endregion
+
         #region Event Handler
 
         private void buttonClearFieldDeviceData_Click(object sender, RoutedEventArgs e)
@@ -92,52 +125,52 @@ namespace NorveTia.M_BusMasterApplication
                 case EnergyCounterDevice.DeviceTypes.EC1M32A:
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry0").ToString(),
-                            (int)CommandType.ModuleQuery));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry1").ToString(),
-                            (int)CommandType.ModuleSetup));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry2").ToString(),
-                            (int)CommandType.InstantaneousFlowRealtimeParameter));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry3").ToString(),
-                            (int)CommandType.InstantaneousFlow));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry4").ToString(),
-                            (int)CommandType.EnergyCurrentParameter));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry5").ToString(),
-                            (int)CommandType.EnergyCumulatedValue));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry6").ToString(),
-                            (int)CommandType.EnergyCurveValue));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters));
                     break;
                 case EnergyCounterDevice.DeviceTypes.Singlephase:
                 case EnergyCounterDevice.DeviceTypes.Threephase:
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry0").ToString(),
-                            (int)CommandType.ModuleQuery));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry1").ToString(),
-                            (int)CommandType.ModuleSetup));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry2").ToString(),
-                            (int)CommandType.InstantaneousFlowRealtimeParameter));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry3").ToString(),
-                            (int)CommandType.InstantaneousFlow));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry4").ToString(),
-                            (int)CommandType.EnergyCurrentParameter));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry5").ToString(),
-                            (int)CommandType.EnergyCumulatedValue));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry6").ToString(),
-                            (int)CommandType.EnergyCurveValue));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters));
                     comboboxDeviceCommandType.Items.Add(new ComboboxItem(
                         FindResource("Globalization_UserControlEnergyCounter_comboboxDeviceCommandType_Entry7").ToString(),
-                            (int)CommandType.EnergyRealtimeSetup));
+                            (int)ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePublishedInformation));
                     break;
             }
 
@@ -149,16 +182,16 @@ namespace NorveTia.M_BusMasterApplication
             comboboxParameterDeviceEnergyType.Items.Clear();
             comboboxParameterDeviceEnergyType.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyType_Entry0").ToString(),
-                    (int)EnergyType.ElectricEnergy));
+                    (int)ConnectionPointTypeDeviceCommand.EnergyTypes.Active));
             comboboxParameterDeviceEnergyType.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyType_Entry1").ToString(),
-                    (int)EnergyType.ElectricActiveEnergy));
+                    (int)ConnectionPointTypeDeviceCommand.EnergyTypes.Reactive));
             comboboxParameterDeviceEnergyType.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyType_Entry2").ToString(),
-                   (int)EnergyType.ElectricReactiveEnergy));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyTypes.Apparent));
             comboboxParameterDeviceEnergyType.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyType_Entry3").ToString(),
-                   (int)EnergyType.ElectricApparentEnergy));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyTypes.All));
             comboboxParameterDeviceEnergyType.SelectedIndex = 0;
         }
 
@@ -167,25 +200,25 @@ namespace NorveTia.M_BusMasterApplication
             comboboxParameterDeviceEnergyCounter.Items.Clear();
             comboboxParameterDeviceEnergyCounter.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyCounter_Entry0").ToString(),
-                    (int)Counter.CfUomCounter));
+                    (int)ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Imported));
             comboboxParameterDeviceEnergyCounter.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyCounter_Entry1").ToString(),
-                    (int)Counter.CfTt));
+                    (int)ConnectionPointTypeDeviceCommand.EnergyCounterTypes.Exported));
             comboboxParameterDeviceEnergyCounter.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyCounter_Entry2").ToString(),
-                    (int)Counter.CfXt));
+                    (int)ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveImported));
             comboboxParameterDeviceEnergyCounter.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyCounter_Entry3").ToString(),
-                   (int)Counter.Nu));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyCounterTypes.InductiveExported));
             comboboxParameterDeviceEnergyCounter.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyCounter_Entry4").ToString(),
-                   (int)Counter.Nu1));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveImported));
             comboboxParameterDeviceEnergyCounter.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyCounter_Entry5").ToString(),
-                   (int)Counter.Nu2));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyCounterTypes.CapacitiveExported));
             comboboxParameterDeviceEnergyCounter.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyCounter_Entry6").ToString(),
-                   (int)Counter.Kc));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyCounterTypes.All));
             comboboxParameterDeviceEnergyCounter.SelectedIndex = 0;
             
             this._observableCollectionFieldDeviceData.ObservableCollectionFieldDeviceData.Clear();
@@ -197,16 +230,16 @@ namespace NorveTia.M_BusMasterApplication
             comboboxParameterDeviceEnergyTariff.Items.Clear();
             comboboxParameterDeviceEnergyTariff.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyTariff_Entry0").ToString(),
-                   (int)Tariff.All));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyTariffTypes.Total));
             comboboxParameterDeviceEnergyTariff.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyTariff_Entry1").ToString(),
-                   (int)Tariff.T1));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyTariffTypes.Tariff1));
             comboboxParameterDeviceEnergyTariff.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyTariff_Entry2").ToString(),
-                   (int)Tariff.T2));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyTariffTypes.Tariff2));
             comboboxParameterDeviceEnergyTariff.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceEnergyTariff_Entry3").ToString(),
-                   (int)Tariff.Bilinear));
+                   (int)ConnectionPointTypeDeviceCommand.EnergyTariffTypes.All));
             comboboxParameterDeviceEnergyTariff.SelectedIndex = 0;
         }
 
@@ -243,40 +276,40 @@ namespace NorveTia.M_BusMasterApplication
             comboboxParameterDeviceDataPublishingProfile.Items.Clear();
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry0").ToString(),
-                    (int)DataPublishingProfile.VrmsCurrent));
+                    (int)PostOperationDataProfile.ALL3P_PHASEDCOUNTER_EVOLUTION));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry1").ToString(),
-                    (int)DataPublishingProfile.VrmsInstantF));
+                    (int)PostOperationDataProfile.ALL1P_PHASEDCOUNTER_EVOLUTION));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry2").ToString(),
-                   (int)DataPublishingProfile.VrmsInstantIC));
+                   (int)PostOperationDataProfile.T1_PHASEDCOUNTER_EVOLUTION));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry3").ToString(),
-                   (int)DataPublishingProfile.VrmsInstantaneousCurrent));
+                   (int)PostOperationDataProfile.T2_PHASEDCOUNTER_EVOLUTION));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry4").ToString(),
-                   (int)DataPublishingProfile.ActualWorkingActivePower));
+                   (int)PostOperationDataProfile.ALLGENERICPHASE_PHASEDCOUNTER_EVOLUTION));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry5").ToString(),
-                   (int)DataPublishingProfile.ActualWorkingReactivePower));
+                   (int)PostOperationDataProfile.ALLFULL3P_REALTIMEMEASURES));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry6").ToString(),
-                   (int)DataPublishingProfile.ApparentActualPower));
+                   (int)PostOperationDataProfile.ALLPARTIAL_COUNTERS));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry7").ToString(),
-                   (int)DataPublishingProfile.ActiveWhIntegratedEnergy));
+                   (int)PostOperationDataProfile.ALLFULL1P_REALTIMEMEASURES));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry8").ToString(),
-                   (int)DataPublishingProfile.ReactiveWhIntegratedEnergy));
+                   (int)PostOperationDataProfile.ALLREACTIVE_COUNTERS));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry9").ToString(),
-                   (int)DataPublishingProfile.ApparentVAhIntegratedEnergy));
+                   (int)PostOperationDataProfile.ALLAPPARENT_COUNTERS));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry10").ToString(),
-                   (int)DataPublishingProfile.DReactiveActiveE_L));
+                   (int)PostOperationDataProfile.CUSTOMPRIM));
             comboboxParameterDeviceDataPublishingProfile.Items.Add(new ComboboxItem(
                 FindResource("Globalization_UserControlEnergyCounter_comboboxParameterDeviceDataPublishingProfile_Entry11").ToString(),
-                   (int)DataPublishingProfile.DReactiveActiveE_I));
+                   (int)PostOperationDataProfile.DEVICESPECIFIC));
             comboboxParameterDeviceDataPublishingProfile.SelectedIndex = 0;
         }
 

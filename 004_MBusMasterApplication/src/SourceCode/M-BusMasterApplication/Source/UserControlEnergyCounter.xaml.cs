@@ -12,11 +12,7 @@ using System.Windows.Threading;
 
 using log4net;
 using NorveTia.ModuleLibrary;
-using NorveTia.ModuleLibrary.Buckets;
 using NorveTia.ModuleLibrary.ConnectionPoints;
-using NorveTia.ModuleLibrary.Establishments;
-using NorveTia.ModuleLibrary.EventsArguments;
-using NorveTia.ModuleLibrary.Hardwares;
 
 
 namespace NorveTia.M_BusMasterApplication
@@ -291,10 +287,10 @@ namespace NorveTia.M_BusMasterApplication
             ConnectionPointTypeDeviceCommand.CommandTypeIdentifier? commandType = (ConnectionPointTypeDeviceCommand.CommandTypeIdentifier)((ComboboxItem)comboboxDeviceCommandType.SelectedItem).Value;
             switch (commandType)
             {
-                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePrimaryAddress:
+                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress:
                     stackDeviceCommandParameterDevicePrimaryAddress.Visibility = Visibility.Visible;
                     break;
-                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceSecondaryAddress:
+                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress:
                     stackDeviceCommandParameterDeviceSecondaryAddressIdentificationNumber.Visibility = Visibility.Visible;
                     stackDeviceCommandParameterDeviceSecondaryAddressManufacturer.Visibility = Visibility.Visible;
                     stackDeviceCommandParameterDeviceSecondaryAddressVersion.Visibility = Visibility.Visible;
@@ -306,17 +302,17 @@ namespace NorveTia.M_BusMasterApplication
                     textboxParameterDeviceSecondaryAddressType.IsReadOnly = true;
                     textboxParameterDeviceSecondaryAddressType.Background = Brushes.Gray;
                     break;
-                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudrate:
+                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate:
                     stackDeviceCommandParameterBaudrate.Visibility = Visibility.Visible;
                     break;
-                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetInstantCounters:
+                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter:
                     if ((DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase) ||
                         (DeviceType == EnergyCounterDevice.DeviceTypes.Threephase))
                     { 
                        stackDeviceCommandParameterEnergyTariff.Visibility = Visibility.Visible;
                     }
                     break;               
-                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetConsumptionPeriod:
+                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters:
                     if ((DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase) || 
                         (DeviceType == EnergyCounterDevice.DeviceTypes.Threephase))
                     { 
@@ -324,7 +320,7 @@ namespace NorveTia.M_BusMasterApplication
                         stackDeviceCommandParameterEnergyType.Visibility = Visibility.Visible;
                     }
                     break;
-                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetMaximumPeriodConsumption:
+                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters:
                     if ((DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase) ||
                         (DeviceType == EnergyCounterDevice.DeviceTypes.Threephase))
                     { 
@@ -332,7 +328,7 @@ namespace NorveTia.M_BusMasterApplication
                         stackDeviceCommandParameterEnergyType.Visibility = Visibility.Visible;
                     }
                     break;
-                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetMinimumPeriodConsumption:
+                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters:
                     if ((DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase) ||
                         (DeviceType == EnergyCounterDevice.DeviceTypes.Threephase))
                     {
@@ -340,7 +336,7 @@ namespace NorveTia.M_BusMasterApplication
                         stackDeviceCommandParameterEnergyType.Visibility = Visibility.Visible;
                     }
                     break;
-                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetConsumptionPeriodProfile:
+                case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePublishedInformation:
                     stackDeviceCommandParameterEnergyProfile.Visibility = Visibility.Visible;
                     stackDeviceCommandParameterEnergyProfileCustomization.Visibility = Visibility.Visible;										   
                     break;
@@ -357,11 +353,11 @@ namespace NorveTia.M_BusMasterApplication
             {
                 ConnectionPointTypeDeviceCommand.CommandTypeIdentifier? commandType = (ConnectionPointTypeDeviceCommand.CommandTypeIdentifier)((ComboboxItem)comboboxDeviceCommandType.SelectedItem).Value;
                 ConnectionPointTypeDeviceCommand.EnergyTypes? energyType = (ConnectionPointTypeDeviceCommand.EnergyTypes)((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value;
-                if ((commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetConsumptionPeriod) ||
-                    (commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetMaximumPeriodConsumption) ||
-                    (commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetMinimumPeriodConsumption))
+                if ((commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters) ||
+                    (commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters) ||
+                    (commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters))
                 {
-                    if (energyType == ConnectionPointTypeDeviceCommand.EnergyTypes.ETypeOther)
+                    if (energyType == ConnectionPointTypeDeviceCommand.EnergyTypes.All)
                     {
                         comboboxParameterDeviceEnergyCounter.SelectedIndex = comboboxParameterDeviceEnergyCounter.Items.Count - 1;                                  
                     }
@@ -370,7 +366,7 @@ namespace NorveTia.M_BusMasterApplication
                         if (e.RemovedItems.Count == 1)
                         {
                             ConnectionPointTypeDeviceCommand.EnergyTypes? energyTypeRemoved = (ConnectionPointTypeDeviceCommand.EnergyTypes)((ComboboxItem)e.RemovedItems[0]).Value;
-                            if (energyTypeRemoved == ConnectionPointTypeDeviceCommand.EnergyTypes.ETypeOther)
+                            if (energyTypeRemoved == ConnectionPointTypeDeviceCommand.EnergyTypes.All)
                             {
                                 comboboxParameterDeviceEnergyCounter.SelectedIndex = 0;
                             }
@@ -390,11 +386,11 @@ namespace NorveTia.M_BusMasterApplication
             { 
                 ConnectionPointTypeDeviceCommand.CommandTypeIdentifier commandType =        (ConnectionPointTypeDeviceCommand.CommandTypeIdentifier)((ComboboxItem)comboboxDeviceCommandType.SelectedItem).Value;
                 ConnectionPointTypeDeviceCommand.EnergyCounterTypes    energyCounterType = (ConnectionPointTypeDeviceCommand.EnergyCounterTypes)   ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value;
-                if ((commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetConsumptionPeriod) ||
-                    (commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetMaximumPeriodConsumption) ||
-                    (commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GetMinimumPeriodConsumption))
+                if ((commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters) ||
+                    (commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters) ||
+                    (commandType == ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters))
                 {
-                    if (energyCounterType == ConnectionPointTypeDeviceCommand.EnergyCounterTypes.ECTypeOther)
+                    if (energyCounterType == ConnectionPointTypeDeviceCommand.EnergyCounterTypes.All)
                     {
                         comboboxParameterDeviceEnergyType.SelectedIndex = comboboxParameterDeviceEnergyType.Items.Count - 1;
                     }
@@ -403,7 +399,7 @@ namespace NorveTia.M_BusMasterApplication
                         if (e.RemovedItems.Count == 1)
                         {
                             ConnectionPointTypeDeviceCommand.EnergyCounterTypes energyCounterTypeRemoved = (ConnectionPointTypeDeviceCommand.EnergyCounterTypes)((ComboboxItem)e.RemovedItems[0]).Value;
-                            if (energyCounterTypeRemoved == ConnectionPointTypeDeviceCommand.EnergyCounterTypes.ECTypeOther)
+                            if (energyCounterTypeRemoved == ConnectionPointTypeDeviceCommand.EnergyCounterTypes.All)
                             {
                                 comboboxParameterDeviceEnergyType.SelectedIndex = 0;
                             }

@@ -245,6 +245,11 @@ namespace NorveTia.ModuleLibrary.Modules {
       return null ;
     }
 
+    /// <summary>
+    /// The loader that created this module.
+    /// </summary>
+    public ModuleLoader Loader { get; internal set; }
+
     public string Name {
       get {
         return _name;

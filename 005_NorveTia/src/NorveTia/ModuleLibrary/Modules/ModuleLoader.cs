@@ -52,6 +52,7 @@ namespace NorveTia.ModuleLibrary.Modules {
       Type type = assembly.GetType(elementModule.GetAttribute("type"), true);
       ModuleBase module = (ModuleBase)Activator.CreateInstance(type);
       module.Name = elementModule.GetAttribute("nickname");
+      module.Loader = this;
       module.Configure(moduleDeclaration);
 
       lock (_lockCollections) {

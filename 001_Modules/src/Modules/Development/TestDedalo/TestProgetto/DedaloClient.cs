@@ -127,6 +127,9 @@ namespace NorveTia.DedaloClient
         private EndpointConnectionRequestType  _actionEndpointConnection;
         private DedaloWcfProxyServerConnectionStatusEventArgs _statusRemoteEndpointConnection;
         private Object _lockActionEndpointConnection;
+        private Object _lockProxyIPelsaRexCommand = new object();
+        private Timer _timerKeepAlive;
+        private const int _periodKeepAlive = 2000;
         private static readonly ILog _logger = LogManager.GetLogger(typeof(DedaloWcfProxyServerInterfaceHandler));
 
         public string WcfEndpointConfigurationName { get; set; }
@@ -168,17 +171,29 @@ namespace NorveTia.DedaloClient
 
         public void ExecuteCommand(ConnectionPointTypeModuleCommand command)
         {
-            _proxyIPelsaRexCommand.ExecuteCommand(command);
+            //Mono mixes up the replies of concurrent calls on one channel
+            lock (_lockProxyIPelsaRexCommand)
+            {
+                _proxyIPelsaRexCommand.ExecuteCommand(command);
+            }
         }
 
         public void ExecuteFieldDeviceCommand(ConnectionPointTypeDeviceCommand command)
         {
-            _proxyIPelsaRexCommand.ExecuteFieldDeviceCommand(command);
+            //Mono mixes up the replies of concurrent calls on one channel
+            lock (_lockProxyIPelsaRexCommand)
+            {
+                _proxyIPelsaRexCommand.ExecuteFieldDeviceCommand(command);
+            }
         }
 
         public void KeepAlive()
         {
-            _proxyIPelsaRexCommand.KeepAlive();
+            //Mono mixes up the replies of concurrent calls on one channel
+            lock (_lockProxyIPelsaRexCommand)
+            {
+                _proxyIPelsaRexCommand.KeepAlive();
+            }
         }
 
         //IMPLEMENTATION OF USER INTERFACE METHODS
@@ -254,13 +269,13 @@ namespace NorveTia.DedaloClient
 
             //Registration of events handling for the channel
             ((ICommunicationObject)_proxyIPelsaRexCommand).Opening += new EventHandler(OnIPelsaRexCommandChannelOpening);
-            ((ICommunicationObject)_proxyIPelsaRexCommand).Opened += new EventHandler(OnIPelsaRexCommandChannelOpened);
 
             ICommunicationObject tmp = (ICommunicationObject)_proxyIPelsaRexCommand;
             try
             {
                 _logger.Debug("Require to open a Wcf channel to access to IPelsaRexCommand interface");
                 tmp.Open(new TimeSpan(0, 0, 1));
+                OnIPelsaRexCommandChannelOpened(tmp, EventArgs.Empty);
             }
             catch (EndpointNotFoundException)
             {
@@ -327,6 +342,9 @@ namespace NorveTia.DedaloClient
             //Notify connection status
             _statusRemoteEndpointConnection.StatusServerConnection = DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus.Connected;
             ServerConnectionStatusEvent(this, _statusRemoteEndpointConnection);
+
+            //Keep the session: a server gone away is seen when a keepalive fails
+            _timerKeepAlive = new Timer(new TimerCallback(OnKeepAliveTimeElapsed), null, _periodKeepAlive, _periodKeepAlive);
         }
 
         private void OnIPelsaRexCommandChannelClosing(object sender, EventArgs e)
@@ -377,10 +395,11 @@ namespace NorveTia.DedaloClient
                 //Create a wcf channel environment
                 _factoryWcfChannelEnvironmentForIPelsaRexCommand = new DuplexChannelFactory<IPelsaRexCommand>(this, WcfEndpointConfigurationName);
                 _factoryWcfChannelEnvironmentForIPelsaRexCommand.Opening += new EventHandler(OnWcfChannelEnvironmentOpening);
-                _factoryWcfChannelEnvironmentForIPelsaRexCommand.Opened += new EventHandler(OnWcfChannelEnvironmentOpened);
                 try
                 {
                     _factoryWcfChannelEnvironmentForIPelsaRexCommand.Open(new TimeSpan(0, 0, 1));
+                    //Mono raises Opened before the open completes: continue once Open returns
+                    OnWcfChannelEnvironmentOpened(_factoryWcfChannelEnvironmentForIPelsaRexCommand, EventArgs.Empty);
                 }
                 catch (CommunicationObjectFaultedException)
                 {
@@ -394,12 +413,26 @@ namespace NorveTia.DedaloClient
                     HandleConnectTaskFailure();
                     return;
                 }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    //Mono connects when the channel is created
+                    _logger.Debug("Endpoint not found when try to create a Wcf channel to access to IPelsaRexCommand interface");
+                    HandleConnectTaskFailure();
+                    return;
+                }
             }
         }
 
         /* This method close a current server connection or do nothing */
         private void CloseServerConnection()
         {      
+            //Stop keepalive (if any)
+            if (_timerKeepAlive != null)
+            {
+                _timerKeepAlive.Dispose();
+                _timerKeepAlive = null;
+            }
+
             //Close a current IPelsaRexCommand channel (if any)
             if (_proxyIPelsaRexCommand != null) 
             {  
@@ -413,7 +446,7 @@ namespace NorveTia.DedaloClient
                 //Close the channel
                 if ((((ICommunicationObject)_proxyIPelsaRexCommand).State == CommunicationState.Opening) || (((ICommunicationObject)_proxyIPelsaRexCommand).State == CommunicationState.Opened))
                 {  
-                    ((ICommunicationObject)_proxyIPelsaRexCommand).Close();
+                    ((ICommunicationObject)_proxyIPelsaRexCommand).Abort(); //Close() on a duplex channel times out under Mono
                 }
                 _proxyIPelsaRexCommand = null;
             }
@@ -447,6 +480,13 @@ namespace NorveTia.DedaloClient
         /* This method forciby close the server connection if exists */
         private void ForciblyShutdownServerConnection()
         {     
+            //Stop keepalive (if any)
+            if (_timerKeepAlive != null)
+            {
+                _timerKeepAlive.Dispose();
+                _timerKeepAlive = null;
+            }
+
             //Close a current IPelsaRexCommand channel (if any)
             if (_proxyIPelsaRexCommand != null) 
             {  
@@ -482,6 +522,29 @@ namespace NorveTia.DedaloClient
             {
                 _statusRemoteEndpointConnection.StatusServerConnection = DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus.NotConnected;
                 ServerConnectionStatusEvent(this, _statusRemoteEndpointConnection);
+            }
+        }
+
+        /* This method keeps the server session and detects a server gone away */
+        private void OnKeepAliveTimeElapsed(Object state)
+        {
+            //Skip while another call is in progress
+            if (!Monitor.TryEnter(_lockProxyIPelsaRexCommand))
+            {
+                return;
+            }
+            try
+            {
+                KeepAlive();
+            }
+            catch (Exception)
+            {
+                _logger.Debug("Keepalive to IPelsaRexCommand interface failed");
+                HandleConnectTaskFailure();
+            }
+            finally
+            {
+                Monitor.Exit(_lockProxyIPelsaRexCommand);
             }
         }
 

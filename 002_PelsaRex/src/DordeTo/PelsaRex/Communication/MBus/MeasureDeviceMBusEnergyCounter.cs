@@ -480,7 +480,7 @@ namespace NorveTia.PelsaRex.MBus
 
             //data to send: EnergyCounterMeasureType
             unitDataToSend.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes),
-                                                                                                                                   ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Exported));
+                                                                                                                                   ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Imported));
 
             //data to send: EnergyPhaseType
             switch (data.Vife[3] & 0x0F)

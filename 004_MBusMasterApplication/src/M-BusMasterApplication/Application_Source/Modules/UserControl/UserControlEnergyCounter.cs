@@ -5,7 +5,6 @@ namespace NorveTia.M_BusMasterApplication
     using NorveTia.ModuleLibrary;
     using NorveTia.ModuleLibrary.ConnectionPoints;
     using NorveTia.UtilityLibrary;
-    using Dedalo.ClientLibrary;
     using System.Timers;
     using System.Windows;
     using System.Windows.Controls;
@@ -111,7 +110,7 @@ namespace NorveTia.M_BusMasterApplication
                 var eCommandType = (ConnectionPointTypeDeviceCommand.CommandTypeIdentifier)((ComboboxItem)this.comboboxDeviceCommandType.SelectedItem).Value;
                 switch (eCommandType)
                 {
-                    case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.CUSTOMIZEENERGYPROFILE: { this.stackDeviceCommandParameterEnergyProfileCustomization.Visibility = Visibility.Visible; break; }
+                    case ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePublishedInformation: { this.stackDeviceCommandParameterEnergyProfileCustomization.Visibility = Visibility.Visible; break; }
                 }
             }
 

@@ -16,7 +16,7 @@ namespace NorveTia.M_BusMasterApplication
         {
             switch ((ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier)(((ComboboxItem)comboboxDeviceCommandType.SelectedItem).Value))
             {
-                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_PRIMARY_ADDRESS:
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress:
                     if (textboxParameterDevicePrimaryAddress.Text.Length == 0)
                     {
                         _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_textboxParameterDevicePrimaryAddressLength").ToString());
@@ -68,16 +68,16 @@ namespace NorveTia.M_BusMasterApplication
                     }
 
                     ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandAddress = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandAddress.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandAddress.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                     temporaryConnectionPointTypeDeviceCommandAddress.Sender = null;
                     temporaryConnectionPointTypeDeviceCommandAddress.TimeStamp = DateTime.Now;
 
                     temporaryConnectionPointTypeDeviceCommandAddress.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandAddress.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_PRIMARY_ADDRESS;
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePhysicalAddress;
                     temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
-                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_PRIMARY_ADDRESS, textboxParameterDevicePrimaryAddress.Text);
-                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
-                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_TEMPORARY_ADDRESSING_MODE, (temporaryAddressMode ? "Secondary" : "Primary"));
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DevicePhysicalAddress, textboxParameterDevicePrimaryAddress.Text);
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceAddressingMode, (temporaryAddressMode ? "Secondary" : "Primary"));
                     temporaryConnectionPointTypeDeviceCommandAddress.UasDevice = UasDevice;
 
                     _identifierCommandSetPrimaryAddress = temporaryConnectionPointTypeDeviceCommandAddress.CommandIdentifier;
@@ -87,7 +87,7 @@ namespace NorveTia.M_BusMasterApplication
 
                     _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandAddress);
                     break;
-                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_SECONDARY_ADDRESS:
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress:
                     Boolean goodSecondaryAddress = false;
                     if (textboxParameterDeviceSecondaryAddressIdentificationNumber.Text.Length == 0 &&
                         textboxParameterDeviceSecondaryAddressManufacturer.Text.Length == 0 &&
@@ -130,15 +130,15 @@ namespace NorveTia.M_BusMasterApplication
                     }
 
                     ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandSecondaryAddress = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                     temporaryConnectionPointTypeDeviceCommandSecondaryAddress.Sender = null;
                     temporaryConnectionPointTypeDeviceCommandSecondaryAddress.TimeStamp = DateTime.Now;
 
                     temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_SECONDARY_ADDRESS;
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceLogicalAddress;
                     temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
-                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_SECONDARY_ADDRESS, temporarySecondaryAddress);
-                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceLogicalAddress, temporarySecondaryAddress);
+                    temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
                     temporaryConnectionPointTypeDeviceCommandSecondaryAddress.UasDevice = UasDevice;
 
                     _identifierCommandSetSecondaryAddress = temporaryConnectionPointTypeDeviceCommandSecondaryAddress.CommandIdentifier;
@@ -146,7 +146,7 @@ namespace NorveTia.M_BusMasterApplication
 
                     _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandSecondaryAddress);
                     break;
-                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_FULL_CONFIGURATION:
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate:
                     if (!_isFieldDeviceReachable)
                     {
                         _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
@@ -155,20 +155,20 @@ namespace NorveTia.M_BusMasterApplication
                     }
 
                     ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandGetBaudrate = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                     temporaryConnectionPointTypeDeviceCommandGetBaudrate.Sender = null;
                     temporaryConnectionPointTypeDeviceCommandGetBaudrate.TimeStamp = DateTime.Now;
 
                     temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_FULL_CONFIGURATION;
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate;
                     temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_BAUDRATE, ((ComboboxItem)comboboxParameterDeviceBaudrate.SelectedItem).Value.ToString());
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceBaudRate, ((ComboboxItem)comboboxParameterDeviceBaudrate.SelectedItem).Value.ToString());
+                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
                     temporaryConnectionPointTypeDeviceCommandGetBaudrate.UasDevice = UasDevice;
 
                     _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandGetBaudrate);
                     break;
-                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_ENERGY:
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter:
                     if (!_isFieldDeviceReachable)
                     {
                         _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
@@ -177,23 +177,23 @@ namespace NorveTia.M_BusMasterApplication
                     }
 
                     ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandGetEnergy = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                     temporaryConnectionPointTypeDeviceCommandGetEnergy.Sender = null;
                     temporaryConnectionPointTypeDeviceCommandGetEnergy.TimeStamp = DateTime.Now;
 
                     temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_ENERGY;
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter;
                     temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
                     if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
                     {
-                        temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_TARIFF, ((ComboboxItem)comboboxParameterDeviceEnergyTariff.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyTariff, ((ComboboxItem)comboboxParameterDeviceEnergyTariff.SelectedItem).Value.ToString());
                     }
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
                     temporaryConnectionPointTypeDeviceCommandGetEnergy.UasDevice = UasDevice;
 
                     _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandGetEnergy);
                     break;
-                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.TARIFF_SETTING:
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters:
                     if (!_isFieldDeviceReachable)
                     {
                         _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
@@ -202,24 +202,24 @@ namespace NorveTia.M_BusMasterApplication
                     }
 
                     ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandTariffSetting = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                     temporaryConnectionPointTypeDeviceCommandTariffSetting.Sender = null;
                     temporaryConnectionPointTypeDeviceCommandTariffSetting.TimeStamp = DateTime.Now;
 
                     temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.TARIFF_SETTING;
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters;
                     temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
                     if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
                     {
-                        temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_TYPE, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
-                        temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_COUNTER, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
                     }
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
                     temporaryConnectionPointTypeDeviceCommandTariffSetting.UasDevice = UasDevice;
 
                     _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandTariffSetting);
                     break;
-                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_PROHIBITED_LEVEL:
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters:
                     if (!_isFieldDeviceReachable)
                     {
                         _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
@@ -228,24 +228,24 @@ namespace NorveTia.M_BusMasterApplication
                     }
 
                     ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandProhibitedLevel = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevel.Sender = null;
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevel.TimeStamp = DateTime.Now;
 
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.GET_PROHIBITED_LEVEL;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters;
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
                     if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
                     {
-                        temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_TYPE, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
-                        temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_COUNTER, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
                     }
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevel.UasDevice = UasDevice;
 
                     _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandProhibitedLevel);
                     break;
-                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_PROHIBITED_LEVEL:
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters:
                     if (!_isFieldDeviceReachable)
                     {
                         _callbackMainWindow.ErrorShow(this.FindResource("Globalization_UserControlEnergyCounter_ErrorShow_isFieldDeviceReachable").ToString());
@@ -254,24 +254,24 @@ namespace NorveTia.M_BusMasterApplication
                     }
 
                     ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.Sender = null;
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.TimeStamp = DateTime.Now;
 
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_PROHIBITED_LEVEL;
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters;
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
                     if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
                     {
-                        temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_TYPE, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
-                        temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ENERGY_COUNTER, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
                     }
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
                     temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.UasDevice = UasDevice;
 
                     _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet);
                     break;
-                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_DATA_PUBLISHING_PROFILE:
+                case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePublishedInformation:
                     Int32 dataPublishingProfile = ((ComboboxItem)comboboxParameterDeviceDataPublishingProfile.SelectedItem).Value;
                     switch (dataPublishingProfile)
                     {
@@ -288,14 +288,14 @@ namespace NorveTia.M_BusMasterApplication
                             ConvertCheckboxToMask(out dif1, out dif2, out dif3, out dif4, out dif5, out dif6, out dif7, out dif8);
 
                             ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandDataPublishingProfile = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                             temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.Sender = null;
                             temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.TimeStamp = DateTime.Now;
 
                             temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandIdentifier = Guid.NewGuid();
-                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_DATA_PUBLISHING_PROFILE;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePublishedInformation;
                             temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
-                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
                             temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.UasDevice = UasDevice;
 
                             _identifierCommandSetPublishedInformation = temporaryConnectionPointTypeDeviceCommandDataPublishingProfile.CommandIdentifier;
@@ -315,15 +315,15 @@ namespace NorveTia.M_BusMasterApplication
                             ConvertCheckboxToMask(out managementFlag1, out managementFlag2, out managementFlag3, out managementFlag4, out publishFlag1, out publishFlag2, out publishFlag3, out publishFlag4);
 
                             ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandDataPublishingFlag = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.COMMAND;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
                             temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.Sender = null;
                             temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.TimeStamp = DateTime.Now;
 
                             temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandIdentifier = Guid.NewGuid();
-                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SET_DATA_PUBLISHING_PROFILE;
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePublishedInformation;
                             temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
-                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_DATA_PUBLISHING, String.Format("{0:X2}", managementFlag1) + "," + String.Format("{0:X2}", managementFlag2) + "," + String.Format("{0:X2}", managementFlag3) + "," + String.Format("{0:X2}", managementFlag4) + "," + String.Format("{0:X2}", publishFlag1) + "," + String.Format("{0:X2}", publishFlag2) + "," + String.Format("{0:X2}", publishFlag3) + "," + String.Format("{0:X2}", publishFlag4));
-                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DEVICE_ADDRESSING_MODE, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceRequiredPublishInformation, String.Format("{0:X2}", managementFlag1) + "," + String.Format("{0:X2}", managementFlag2) + "," + String.Format("{0:X2}", managementFlag3) + "," + String.Format("{0:X2}", managementFlag4) + "," + String.Format("{0:X2}", publishFlag1) + "," + String.Format("{0:X2}", publishFlag2) + "," + String.Format("{0:X2}", publishFlag3) + "," + String.Format("{0:X2}", publishFlag4));
+                            temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
                             temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.UasDevice = UasDevice;
 
                             _identifierCommandSetPublishedInformation = temporaryConnectionPointTypeDeviceCommandDataPublishingFlag.CommandIdentifier;

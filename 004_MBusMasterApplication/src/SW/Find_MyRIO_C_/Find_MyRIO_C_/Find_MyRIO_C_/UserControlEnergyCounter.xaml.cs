@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Dedalo;
 
 namespace NorveTia.M_BusMasterApplication
 {
@@ -24,6 +23,28 @@ namespace NorveTia.M_BusMasterApplication
 
             if (comboboxDeviceEnquiryPeriod.SelectedItem.ToString() != _selectedEnquiryPeriod) buttonSetupDevice.Visibility = Visibility.Visible;
             else buttonSetupDevice.Visibility = Visibility.Collapsed;
+        }
+
+        private void buttonSetupDevice_Click(object sender, RoutedEventArgs e)
+        {
+            if (comboboxDeviceEnquiryPeriod.SelectedItem == null) return;
+
+            // The device module is created again on the server with the selected enquiry period (DelayDeviceEnquiry)
+            EnergyCounterDevice device = new EnergyCounterDevice();
+            device.Uas = UasDevice;
+            device.Nickname = Nickname;
+            device.PrimaryAddress = PrimaryAddress;
+            device.PrimaryAddressUserFriendly = PrimaryAddressUserFriendly;
+            device.SecondaryAddress = SecondaryAddress;
+            device.AddressMode = AddressMode;
+            device.DeviceType = DeviceType;
+            device.DelayDeviceEnquiry = ((ComboboxItem)comboboxDeviceEnquiryPeriod.SelectedItem).Value.ToString();
+
+            _callbackMainWindow.DedaloRemoveEnergyCounter(Nickname);
+            _callbackMainWindow.DedaloAddEnergyCounter(Nickname, device);
+
+            _selectedEnquiryPeriod = comboboxDeviceEnquiryPeriod.SelectedItem.ToString();
+            buttonSetupDevice.Visibility = Visibility.Collapsed;
         }
 
         private void chkboxHkvarh1L_Checked(object sender, RoutedEventArgs e)
