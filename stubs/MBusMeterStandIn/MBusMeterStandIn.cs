@@ -550,7 +550,7 @@ namespace NorveTia.Stubs
 				{
 					records.Add(Record(_frequencyMillihertz, 2, 0x02, 0xFF, 0x94, 0xFF, 0x50));
 				}
-				records.Add(Record(0x01, 1, 0x01, 0xFF, 0x54));
+				records.Add(Record(0x02, 1, 0x01, 0xFF, 0x54)); // actual tariff: the counter reads 02 as tariff 1, where the energies count
 				records.Add(Record(0x0102, 2, 0x02, 0xFF, 0x58));
 				records.Add(Record(meter.PartialRunning, 2, 0x02, 0xFF, 0x73));
 				records.Add(Record(0x04, 1, 0x01, 0xFF, 0x56));
