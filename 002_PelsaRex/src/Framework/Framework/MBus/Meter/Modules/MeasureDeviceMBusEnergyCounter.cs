@@ -974,14 +974,7 @@ namespace NorveTia.PelsaRex.MBus
         /// </summary>
         private ConnectionPointTypeDeviceData OnApplicationData_Phaseorder(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
         {
-            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PhaseOrder.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 1));
-            return output;
+            return NewDeviceMeasure(isFrameMadeOfUpdatedMeasure, data, ConnectionPointTypeDeviceData.EnergyTypes.Electric, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PhaseOrder, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number, 1, 0);
         }
 
         /// <summary>
@@ -989,30 +982,7 @@ namespace NorveTia.PelsaRex.MBus
         /// </summary>
         private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_PowerFactor(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
         {
-            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Electric.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PowerFactor.ToString());
-            switch (data.Vife[2] & 0x0F)
-            {
-                case 0:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
-                    break;
-                case 1:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
-                    break;
-                case 2:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
-                    break;
-                case 3:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
-            }
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 2));
-            return output;
+            return NewDeviceMeasure(isFrameMadeOfUpdatedMeasure, data, ConnectionPointTypeDeviceData.EnergyTypes.Electric, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.PowerFactor, ConnectionPointTypeDeviceData.MeasureUnitTypes.Number, 2, data.Vife[2]);
         }
 
         /// <summary>
@@ -1020,30 +990,7 @@ namespace NorveTia.PelsaRex.MBus
         /// </summary>
         private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_ActivePower(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
         {
-            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Active.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power.ToString());
-            switch (data.Vife[1] & 0x0F)
-            {
-                case 0:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
-                    break;
-                case 1:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
-                    break;
-                case 2:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
-                    break;
-                case 3:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
-            }
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mW.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
-            return output;
+            return NewDeviceMeasure(isFrameMadeOfUpdatedMeasure, data, ConnectionPointTypeDeviceData.EnergyTypes.Active, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power, ConnectionPointTypeDeviceData.MeasureUnitTypes.mW, 6, data.Vife[1]);
         }
 
         /// <summary>
@@ -1051,30 +998,7 @@ namespace NorveTia.PelsaRex.MBus
         /// </summary>
         private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_ApparentPower(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
         {
-            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Apparent.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power.ToString());
-            switch (data.Vife[2] & 0x0F)
-            {
-                case 0:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
-                    break;
-                case 1:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
-                    break;
-                case 2:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
-                    break;
-                case 3:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
-            }
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mVA.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
-            return output;
+            return NewDeviceMeasure(isFrameMadeOfUpdatedMeasure, data, ConnectionPointTypeDeviceData.EnergyTypes.Apparent, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power, ConnectionPointTypeDeviceData.MeasureUnitTypes.mVA, 6, data.Vife[2]);
         }
 
         /// <summary>
@@ -1082,30 +1006,7 @@ namespace NorveTia.PelsaRex.MBus
         /// </summary>
         private ConnectionPointTypeDeviceData OnApplicationData_ThreePhase_Phase1_Phase2_Phase3_ReactivePower(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data)
         {
-            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, ConnectionPointTypeDeviceData.EnergyTypes.Reactive.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power.ToString());
-            switch (data.Vife[2] & 0x0F)
-            {
-                case 0:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase.ToString());
-                    break;
-                case 1:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1.ToString());
-                    break;
-                case 2:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2.ToString());
-                    break;
-                case 3:
-                    output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3.ToString());
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
-            }
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.mvar.ToString());
-            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, 6));
-            return output;
+            return NewDeviceMeasure(isFrameMadeOfUpdatedMeasure, data, ConnectionPointTypeDeviceData.EnergyTypes.Reactive, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Power, ConnectionPointTypeDeviceData.MeasureUnitTypes.mvar, 6, data.Vife[2]);
         }
 
         /// <summary>
@@ -1121,6 +1022,29 @@ namespace NorveTia.PelsaRex.MBus
             output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.WiringMode.ToString());
             output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, ConnectionPointTypeDeviceData.MeasureUnitTypes.String.ToString());
             output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, ((ConnectionPointTypeDeviceData.EnergyCounterWiringModes)data.Data[0]).ToString());
+            return output;
+        }
+
+        /// <summary>
+        /// A measure record whose VIFE low nibble tells the phase: 0 three phase, 1 to 3 by phase.
+        /// </summary>
+        private ConnectionPointTypeDeviceData NewDeviceMeasure(bool isFrameMadeOfUpdatedMeasure, MBusApplicationFrameUserVariableDataWithHeaderDataBlock data,
+                                                               ConnectionPointTypeDeviceData.EnergyTypes energyType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes measureType,
+                                                               ConnectionPointTypeDeviceData.MeasureUnitTypes measureUnit, int sizeData, byte vifePhase)
+        {
+            ConnectionPointTypeDeviceData.EnergyPhaseTypes[] phases = { ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase1,
+                                                                        ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase2, ConnectionPointTypeDeviceData.EnergyPhaseTypes.Phase3 };
+            if ((vifePhase & 0x0F) >= phases.Length)
+            {
+                throw new ArgumentOutOfRangeException("Unexpected value for energy phase type");
+            }
+            ConnectionPointTypeDeviceData output = NewDeviceData(isFrameMadeOfUpdatedMeasure, ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterMeasure);
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyType, energyType.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, measureType.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, phases[vifePhase & 0x0F].ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, ConnectionPointTypeDeviceData.EnergyTariffTypes.NotSpecified.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, measureUnit.ToString());
+            output.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, StringConverter.ByteArray2Hex(data.Data, 0, sizeData));
             return output;
         }
 
