@@ -47,6 +47,20 @@ namespace NorveTia.Tests {
     }
 
     [Fact]
+    public void HostWithoutConfigurationPrintsItsUsage() {
+      System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PelsaRexHostConsoleApplication.exe"));
+      start.UseShellExecute = false;
+      start.RedirectStandardInput = true;
+      start.RedirectStandardOutput = true;
+      using (System.Diagnostics.Process host = System.Diagnostics.Process.Start(start)) {
+        host.StandardInput.WriteLine();
+        string output = host.StandardOutput.ReadToEnd();
+        Assert.True(host.WaitForExit(20000));
+        Assert.Contains("usage: PelsaRexHostConsoleApplication <configuration file>", output);
+      }
+    }
+
+    [Fact]
     public void PulseGeneratorSendsPulsesEveryPulseFrequency() {
       DateTime start = DateTime.Now;
       ModuleLoader loader = new ModuleLoader(WriteConfiguration(NewDirectory(),

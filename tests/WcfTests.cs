@@ -95,6 +95,18 @@ namespace NorveTia.Tests {
     }
 
     [Fact]
+    public void ClientReconnectsWhenTheServerGoesAwayAndComesBack() {
+      _loader.DestroyModule(_loader.FindModule("DedaloWcfProxyClient"), true);
+      Assert.Equal(2, WaitFor<DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus>(2, 20000).Count);
+      _loader.CreateModule("<Module assembly=\"PelsaRex\" type=\"NorveTia.PelsaRex.DedaloWcfProxyClient\" nickname=\"DedaloWcfProxyClient\"/>", true);
+
+      Assert.Equal(new[] { DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus.Connected, DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus.NotConnected, DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus.Connected },
+                   WaitFor<DedaloWcfProxyServerConnectionStatusEventArgs.ConnectionStatus>(3, 20000).Take(3).ToArray());
+      Thread.Sleep(1000);
+      Assert.Equal(ConnectionPointTypeModuleCommandReply.CommandExecutionState.Executed, Execute(AddProbe()));
+    }
+
+    [Fact]
     public void EndpointSendsFieldDeviceCommandsAndCallsClientsBackByMessageType() {
       Assert.Equal(ConnectionPointTypeModuleCommandReply.CommandExecutionState.Executed, Execute(AddProbe()));
       Execute(Command(ConnectionPointTypeModuleCommand.CommandTypeIdentifier.AddModuleWire,
