@@ -83,10 +83,11 @@ namespace NorveTia.Tests {
       device.OutputString.Send(new ConnectionPointTypeString { Buffer = "\x02OK\x03" + (char)(0x02 ^ 'O' ^ 'K' ^ 0x03) }, device);
       device.OutputString.Send(new ConnectionPointTypeString { Buffer = "\x02KO\x03\x00" }, device);
       device.OutputString.Send(new ConnectionPointTypeString { Buffer = "\x02OK\x03" }, device);
+      device.OutputString.Send(new ConnectionPointTypeString { Buffer = "\x02S42R63\x03\x03" }, device);
       loader.Dispose();
 
       Assert.Equal("\x02" + "AB\x03" + (char)(0x02 ^ 'A' ^ 'B' ^ 0x03), device.WaitFor<ConnectionPointTypeString>(1).Single().Buffer);
-      Assert.Equal("OK", host.WaitFor<ConnectionPointTypeString>(1).Single().Buffer);
+      Assert.Equal(new[] { "OK", "S42R63" }, host.WaitFor<ConnectionPointTypeString>(2).Select(reply => reply.Buffer));
     }
 
     [Fact]
@@ -128,6 +129,7 @@ namespace NorveTia.Tests {
       ConnectionPointTypeDeviceCommandReply reply = host.WaitFor<ConnectionPointTypeDeviceCommandReply>(1).Single();
       Assert.Equal(command.CommandIdentifier, reply.CommandIdentifier);
       Assert.Equal(ConnectionPointTypeDeviceCommandReply.CommandExecutionState.Executed, reply.CommandState);
+      Assert.Equal("42", reply.DataCollection[ConnectionPointTypeDeviceCommandReply.DataIdentifier.DeviceSerialNumber]);
 
       host.OutputModuleCommand.Send(new ConnectionPointTypeModuleCommand { CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Pulse }, host);
       host.OutputDeviceCommand.Send(command, host);
@@ -161,7 +163,7 @@ namespace NorveTia.Tests {
       loader.Dispose();
 
       Assert.Equal(new[] { "Hello!", "Hello!" }, device.WaitFor<ConnectionPointTypeString>(2).Select(request => request.Buffer));
-      Assert.Equal(ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Data, host.WaitFor<ConnectionPointTypeDeviceData>(1).Single().MessageType);
+      Assert.Equal("123456", host.WaitFor<ConnectionPointTypeDeviceData>(1).Single().DataCollection[ConnectionPointTypeDeviceData.DataIdentifier.Value]);
     }
   }
 }

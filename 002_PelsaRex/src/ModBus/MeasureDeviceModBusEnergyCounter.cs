@@ -128,7 +128,7 @@ namespace NorveTia.PelsaRex.ModBus
 			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyPhase, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyPhaseTypes), ConnectionPointTypeDeviceData.EnergyPhaseTypes.ThreePhase));
 			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.EnergyTariff, Enum.GetName(typeof(ConnectionPointTypeDeviceData.EnergyTariffTypes), ConnectionPointTypeDeviceData.EnergyTariffTypes.Total));
 			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.MeasureUnit, Enum.GetName(typeof(ConnectionPointTypeDeviceData.MeasureUnitTypes), ConnectionPointTypeDeviceData.MeasureUnitTypes.Wh));
-			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, "1234");
+			pointData.DataCollection.Add(ConnectionPointTypeDeviceData.DataIdentifier.Value, frame);
 
 			_outputForHost.Send(pointData, this);
 		}

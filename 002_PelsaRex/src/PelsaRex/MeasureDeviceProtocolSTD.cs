@@ -60,7 +60,7 @@ namespace NorveTia.PelsaRex
 			}
 			if (tmpOutputFromDevice.Buffer.Contains("\x03"))
 			{
-				tmpOutputFromDevice.Buffer = tmpOutputFromDevice.Buffer.Substring(0, tmpOutputFromDevice.Buffer.LastIndexOf("\x03"));
+				tmpOutputFromDevice.Buffer = tmpOutputFromDevice.Buffer.Substring(0, tmpOutputFromDevice.Buffer.IndexOf("\x03"));
 			}
 
 			if (data.Buffer.Length < tmpOutputFromDevice.Buffer.Length + 3)
@@ -74,7 +74,7 @@ namespace NorveTia.PelsaRex
 			{
 				bcc = (char)(bcc ^ controlString[i]);
 			}
-			if (bcc.ToString() != data.Buffer.Substring(data.Buffer.LastIndexOf("\x03") + 1, 1))
+			if (bcc.ToString() != data.Buffer.Substring(data.Buffer.IndexOf("\x03") + 1, 1))
 			{
 				_logger.Warn("BCC Error: " + data.Buffer);
 				return;

@@ -106,7 +106,7 @@ namespace NorveTia.PelsaRex
                     cmdReply.DataCollection = new Dictionary<ConnectionPointTypeDeviceCommandReply.DataIdentifier, string>();
                     cmdReply.DataCollection.Add(ConnectionPointTypeDeviceCommandReply.DataIdentifier.DeviceName, Name );
                     cmdReply.DataCollection.Add(ConnectionPointTypeDeviceCommandReply.DataIdentifier.DeviceAddress, "1234");
-                    cmdReply.DataCollection.Add(ConnectionPointTypeDeviceCommandReply.DataIdentifier.DeviceSerialNumber, "5678");
+                    cmdReply.DataCollection.Add(ConnectionPointTypeDeviceCommandReply.DataIdentifier.DeviceSerialNumber, DeviceSerialNumber);
                                       
                     _outputForHost.Send(cmdReply, this);                   
                 }
