@@ -1043,46 +1043,42 @@ namespace NorveTia.M_BusMasterApplication
 
 		private void chkboxCTVALUE_Checked(object sender, RoutedEventArgs e)
 		{
-			// the energy counter configuration is published as a whole
-			SetCheckBoxGroup(true, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+			// The check box is read on its own when the published information is set
 		}
 
 		private void chkboxCTVALUE_Unchecked(object sender, RoutedEventArgs e)
 		{
-			SetCheckBoxGroup(false, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+			// The check box is read on its own when the published information is set
 		}
 
 		private void chkboxFSAVALUE_Checked(object sender, RoutedEventArgs e)
 		{
-			// the energy counter configuration is published as a whole
-			SetCheckBoxGroup(true, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+			// The check box is read on its own when the published information is set
 		}
 
 		private void chkboxFSAVALUE_Unchecked(object sender, RoutedEventArgs e)
 		{
-			SetCheckBoxGroup(false, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+			// The check box is read on its own when the published information is set
 		}
 
 		private void chkboxFWREL2_Checked(object sender, RoutedEventArgs e)
 		{
-			// the energy counter configuration is published as a whole
-			SetCheckBoxGroup(true, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+			// The check box is read on its own when the published information is set
 		}
 
 		private void chkboxFWREL2_Unchecked(object sender, RoutedEventArgs e)
 		{
-			SetCheckBoxGroup(false, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+			// The check box is read on its own when the published information is set
 		}
 
 		private void chkboxWiringMode_Checked(object sender, RoutedEventArgs e)
 		{
-			// the energy counter configuration is published as a whole
-			SetCheckBoxGroup(true, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+			// The check box is read on its own when the published information is set
 		}
 
 		private void chkboxWiringMode_Unchecked(object sender, RoutedEventArgs e)
 		{
-			SetCheckBoxGroup(false, chkboxCTVALUE, chkboxFSAVALUE, chkboxFWREL2, chkboxWiringMode);
+			// The check box is read on its own when the published information is set
 		}
 
 		private void chkboxFWRELMBUSMODULE_Checked(object sender, RoutedEventArgs e)

@@ -65,7 +65,7 @@ namespace NorveTia.M_BusMasterApplication {
 
             //check device primary address
             int intOut;
-            if (!(int.TryParse(conf.AppSettings.Settings["PrimaryAddress_" + nickname].Value, out intOut) && intOut >= 0 && intOut <= 250))
+            if (!(int.TryParse(conf.AppSettings.Settings["PrimaryAddress_" + nickname].Value, out intOut) && intOut >= 0 && (intOut <= 250 || intOut == 253)))
                continue; //skip to the next iteration
 
             //check device secondary address
