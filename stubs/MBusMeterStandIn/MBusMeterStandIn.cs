@@ -60,7 +60,7 @@ namespace NorveTia.Stubs
 		[AttributeConfigurableParameter()]
 		public string Meters { get; set; }
 		/// <summary>
-		/// Bits per second of the line at start and on RestoreDefaultConfiguration.
+		/// Bits per second of the line at start.
 		/// </summary>
 		[AttributeConfigurableParameter()]
 		public int BaudRate { get; set; }
@@ -180,8 +180,7 @@ namespace NorveTia.Stubs
 		}
 
 		/// <summary>
-		/// Handles the line configuration commands, as MediaHandlerRs232 does: ChangeConfiguration with BaudRate
-		/// and RestoreDefaultConfiguration.
+		/// Handles the line configuration command, as MediaHandlerRs232 does: ChangeConfiguration with BaudRate.
 		/// </summary>
 		/// <param name="command">The received command.</param>
 		/// <param name="sender">Request sender. Can be null.</param>
@@ -196,10 +195,6 @@ namespace NorveTia.Stubs
 						_lineBaudRate = Convert.ToInt32(command.CommandParameterCollection[ConnectionPointTypeModuleCommand.CommandParameterIdentifier.BaudRate]);
 						_logger.InfoFormat("Line at {0} baud", _lineBaudRate);
 					}
-					break;
-				case ConnectionPointTypeModuleCommand.CommandTypeIdentifier.RestoreDefaultConfiguration:
-					_lineBaudRate = BaudRate;
-					_logger.InfoFormat("Line at {0} baud", _lineBaudRate);
 					break;
 			}
 		}
@@ -507,7 +502,7 @@ namespace NorveTia.Stubs
 				}
 				if (IsPublished(meter, 1, 0x40))
 				{
-					records.Add(Record(_frequencyMillihertz / 100, 2, 0x02, 0xFF, 0x94, 0xFF, 0x50));
+					records.Add(Record(_frequencyMillihertz, 2, 0x02, 0xFF, 0x94, 0xFF, 0x50));
 				}
 				records.Add(Record(102, 2, 0x02, 0xFF, 0x58));
 				records.Add(Record((meter.PartialRunning >> 1) & 0x01, 2, 0x02, 0xFF, 0x73));
