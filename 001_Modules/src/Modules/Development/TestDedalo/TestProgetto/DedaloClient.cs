@@ -533,6 +533,7 @@ namespace NorveTia.DedaloClient
             {
                 return;
             }
+            bool failed = false;
             try
             {
                 KeepAlive();
@@ -540,25 +541,32 @@ namespace NorveTia.DedaloClient
             catch (Exception)
             {
                 _logger.Debug("Keepalive to IPelsaRexCommand interface failed");
-                HandleConnectTaskFailure();
+                failed = true;
             }
             finally
             {
                 Monitor.Exit(_lockProxyIPelsaRexCommand);
+            }
+            if (failed)
+            {
+                HandleConnectTaskFailure();
             }
         }
 
         /* This method handle some task failure related to server connection */
         private void HandleConnectTaskFailure() 
         {
-            //Forcibly close a server connection to reinitialize internal data structures
-            ForciblyShutdownServerConnection();   
-
-            //Restart the procedure of connection if
-            if (_actionEndpointConnection == EndpointConnectionRequestType.Connect)
+            lock (_lockActionEndpointConnection)
             {
-                ConnectServer();
-            }     
+                //Forcibly close a server connection to reinitialize internal data structures
+                ForciblyShutdownServerConnection();   
+
+                //Restart the procedure of connection if
+                if (_actionEndpointConnection == EndpointConnectionRequestType.Connect)
+                {
+                    ConnectServer();
+                }     
+            }
         }
     }
 
