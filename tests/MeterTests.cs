@@ -89,6 +89,8 @@ namespace NorveTia.Tests {
       Assert.Equal(ConnectionPointTypeDeviceData.DataTypeIdentifier.EnergyCounterInformation, ec1m32a[0].DataType);
       Assert.Equal("87654321", ec1m32a[0].DataCollection[ConnectionPointTypeDeviceData.DataIdentifier.Value]);
       Assert.Contains(all, item => item.UasDevice == EC1M32A && Is(item, ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, "Imported"));
+      Assert.Contains(all, item => item.UasDevice == EC1M32A && Is(item, ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.StatusPartialCounters) &&
+        Is(item, ConnectionPointTypeDeviceData.DataIdentifier.Value, "1000000000000000"));
     }
 
     [Fact]

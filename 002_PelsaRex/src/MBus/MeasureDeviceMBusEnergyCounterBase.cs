@@ -128,7 +128,7 @@ namespace NorveTia.PelsaRex.MBus
 
             BitArray bitArrayData = new BitArray(specificDataByte);
 
-            for (int index = 0; index < 1; index++)
+            for (int index = 0; index < bitArrayData.Length; index++)
             {
                 if (bitArrayData[index] == false)
                 {
