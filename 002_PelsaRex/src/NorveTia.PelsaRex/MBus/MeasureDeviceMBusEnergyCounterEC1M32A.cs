@@ -730,7 +730,7 @@ namespace NorveTia.PelsaRex.MBus
             }
             break;
           case MBusFrame.MBusFrameType.LongFrame:
-            if (receivedFrame.FrameSecondaryAddress.ToString() != _mbusSecondaryAddress.ToString())
+            if (_addressingInUseMode == AddressingMode.Secondary && receivedFrame.FrameSecondaryAddress.ToString() != _mbusSecondaryAddress.ToString())
               continue;
             StopTimerWaitDeviceReply();
             _outstandingNativeCommand = null;
@@ -920,7 +920,7 @@ namespace NorveTia.PelsaRex.MBus
             }
             break;
           case MBusFrame.MBusFrameType.LongFrame:
-            if (receivedFrame.FrameSecondaryAddress.ToString() != _mbusSecondaryAddress.ToString())
+            if (_addressingInUseMode == AddressingMode.Secondary && receivedFrame.FrameSecondaryAddress.ToString() != _mbusSecondaryAddress.ToString())
               continue;
             StopTimerWaitDeviceReply();
             _outstandingNativeCommand = null;
@@ -1117,7 +1117,7 @@ namespace NorveTia.PelsaRex.MBus
     {
       Queue queue = Queue.Synchronized(_queueFrameReceivedFromMeasureDevice);
 
-      while (queue.Count > 0)
+      while (queue.Count > 0 && _outstandingStandardCommand != null)
       {
         MBusFrame receivedFrame = (MBusFrame)queue.Dequeue();
 
@@ -1225,6 +1225,10 @@ namespace NorveTia.PelsaRex.MBus
 
       lock(_lockOwnerActiveDeviceSelectionBySecondaryAddress)
       {
+        if (_ownerActiveDeviceSelectionBySecondaryAddress != null)
+        {
+          return;
+        }
         _ownerActiveDeviceSelectionBySecondaryAddress = Uas;
       }
 
