@@ -23,7 +23,11 @@ namespace NorveTia.Tests {
     }
 
     private static ModuleLoader LoadShippedGraph(out ProbeModule host) {
-      ModuleLoader loader = new ModuleLoader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MeterConfiguration.xml"));
+      return LoadGraph(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MeterConfiguration.xml"), out host);
+    }
+
+    private static ModuleLoader LoadGraph(string configuration, out ProbeModule host) {
+      ModuleLoader loader = new ModuleLoader(configuration);
       host = (ProbeModule)loader.CreateModule(Probe, true);
       foreach (string counter in new[] { "EnergyCounterThreephase", "EnergyCounterEC1M32A" }) {
         loader.CreateWire(Wire(counter, "OutputForHost", "Host", "InputDeviceMessage"));
@@ -91,6 +95,22 @@ namespace NorveTia.Tests {
       Assert.Contains(all, item => item.UasDevice == EC1M32A && Is(item, ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, "Imported"));
       Assert.Contains(all, item => item.UasDevice == EC1M32A && Is(item, ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.StatusPartialCounters) &&
         Is(item, ConnectionPointTypeDeviceData.DataIdentifier.Value, "1000000000000000"));
+    }
+
+    [Fact]
+    public void CountersSetUpWithAPrimaryAddressOnlyGetTheirMetersData() {
+      string configuration = Path.Combine(ModuleLibraryTests.NewDirectory(), "MeterConfiguration.xml");
+      File.WriteAllText(configuration, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MeterConfiguration.xml"))
+        .Replace("value=\"123456783AD40102\"", "value=\"\"").Replace("value=\"876543213AD40102\"", "value=\"\"")
+        .Replace("value=\"253\"", "value=\"0\"").Replace("value=\"Secondary\"", "value=\"Primary\""));
+      ProbeModule host;
+      ModuleLoader loader = LoadGraph(configuration, out host);
+      int threephase = Data(host, Threephase, item => Is(item, ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterMeasureType, ConnectionPointTypeDeviceData.EnergyCounterMeasureTypes.Voltage), 1).Count;
+      int ec1m32a = Data(host, EC1M32A, item => Is(item, ConnectionPointTypeDeviceData.DataIdentifier.EnergyCounterInformationType, ConnectionPointTypeDeviceData.EnergyCounterInformationTypes.SerialNumber), 1).Count;
+      loader.Dispose();
+
+      Assert.True(threephase > 0);
+      Assert.True(ec1m32a > 0);
     }
 
     [Fact]

@@ -168,7 +168,15 @@ namespace NorveTia.PelsaRex.MBus
                     _mbusPrimaryAddressSlave2MasterFrameFCB = true;
                     _mbusSecondaryAddressSlave2MasterFrameFCB = true;
 
-                    _phaseNetworkProtocol = NetworkProtocolPhase.EnquireStandardData;
+                    if (_addressingInUseMode == AddressingMode.Primary)
+                    {
+                        _phaseNetworkProtocol = NetworkProtocolPhase.EnquireStandardData;
+                    }
+                    else
+                    {
+                        _phaseOnReplySelectDeviceBySecondaryAddress = NetworkProtocolPhase.EnquireStandardData;
+                        _phaseNetworkProtocol = NetworkProtocolPhase.SelectDeviceBySecondaryAddress;
+                    }
                     continue;
                 }
             }
@@ -277,7 +285,7 @@ namespace NorveTia.PelsaRex.MBus
                     // Standard data
                     case MBusFrame.MBusFrameType.LongFrame:
                         {
-                            if (nativeData.FrameSecondaryAddress.ToString() != _mbusSecondaryAddress.ToString())
+                            if (_addressingInUseMode == AddressingMode.Secondary && nativeData.FrameSecondaryAddress.ToString() != _mbusSecondaryAddress.ToString())
                                 continue;
 
                             StopTimerWaitDeviceReply();
@@ -478,7 +486,7 @@ namespace NorveTia.PelsaRex.MBus
                     // Standard data
                     case MBusFrame.MBusFrameType.LongFrame:
                         {
-                            if (nativeData.FrameSecondaryAddress.ToString() != _mbusSecondaryAddress.ToString())
+                            if (_addressingInUseMode == AddressingMode.Secondary && nativeData.FrameSecondaryAddress.ToString() != _mbusSecondaryAddress.ToString())
                                 continue;
 
                             StopTimerWaitDeviceReply();
