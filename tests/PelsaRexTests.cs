@@ -132,6 +132,7 @@ namespace NorveTia.Tests {
       Assert.Equal("42", reply.DataCollection[ConnectionPointTypeDeviceCommandReply.DataIdentifier.DeviceSerialNumber]);
 
       host.OutputModuleCommand.Send(new ConnectionPointTypeModuleCommand { CommandType = ConnectionPointTypeModuleCommand.CommandTypeIdentifier.Pulse }, host);
+      host.OutputDeviceCommand.Send(new ConnectionPointTypeDeviceCommand { CommandIdentifier = Guid.NewGuid(), CommandType = ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.EnquiryDeviceMeasure }, host);
       host.OutputDeviceCommand.Send(command, host);
       Assert.Equal(2, device.WaitFor<ConnectionPointTypeString>(2).Count);
       device.OutputString.Send(new ConnectionPointTypeString { Buffer = "R63OK" }, device);

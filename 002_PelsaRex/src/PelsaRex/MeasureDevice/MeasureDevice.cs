@@ -173,6 +173,8 @@ namespace NorveTia.PelsaRex
 
         void ProcessDeviceCommand()
         {
+            lock (_queueCommandAddressedMeasureDevice.SyncRoot)
+            {
             if (_outstandingCommand != null)
             {
                 //there is an oustanding command, wait until reply received then restart cycle    
@@ -193,6 +195,7 @@ namespace NorveTia.PelsaRex
             string commandVocabulary; 
             if (!_vocabularyCommand.TryGetValue(cmd.CommandType, out commandVocabulary)){
                 _logger.WarnFormat("Does not found a device specific command for standard command {0}" ,cmd.CommandType.ToString  ());
+                ProcessDeviceCommand();
                 return;
             }                
                                                 
@@ -209,7 +212,7 @@ namespace NorveTia.PelsaRex
             _timerWaitDeviceReply.Enabled = true;
        
             _outputForFieldDevice.Send(devTlg, this);
-
+            }
         }
 
         private Timer _timerWaitDeviceReply;
