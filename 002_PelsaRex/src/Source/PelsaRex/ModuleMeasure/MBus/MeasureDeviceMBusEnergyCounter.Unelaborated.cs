@@ -71,7 +71,7 @@ namespace NorveTia.PelsaRex.MBus
         private void HandleNetworkProtocolWaitReplyDeviceCommand()
         {
             Queue sharedQueueFromFieldDevice = Queue.Synchronized(_queueFrameReceivedFromMeasureDevice);
-            while (sharedQueueFromFieldDevice.Count > 0)
+            while (sharedQueueFromFieldDevice.Count > 0 && _outstandingStandardCommand != null)
             {
                 MBusFrame reply = (MBusFrame)sharedQueueFromFieldDevice.Dequeue();
 
@@ -141,17 +141,18 @@ namespace NorveTia.PelsaRex.MBus
         #region HandleNetworkProtocolSelectDeviceBySecondaryAddress
         private void HandleNetworkProtocolSelectDeviceBySecondaryAddress()
         {
-            lock(_lockOwnerActiveDeviceSelectionBySecondaryAddress)
-            {
-                if (_ownerActiveDeviceSelectionBySecondaryAddress != null)
-                    return;
-            }
-
             if (DelayDeviceEnquiry > 0 && _timestampLastDeviceEnquiry != null)
             {
                 var timeElapsed = DateTime.Now.Subtract(_timestampLastDeviceEnquiry.Value);
                 if (timeElapsed.TotalMilliseconds < DelayDeviceEnquiry)
                     return;
+            }
+
+            lock(_lockOwnerActiveDeviceSelectionBySecondaryAddress)
+            {
+                if (_ownerActiveDeviceSelectionBySecondaryAddress != null)
+                    return;
+                _ownerActiveDeviceSelectionBySecondaryAddress = Uas;
             }
 
             _timestampLastDeviceEnquiry = null;
