@@ -180,6 +180,12 @@ namespace NorveTia.M_BusMasterApplication
 
         private void buttonApply_Click(object sender, RoutedEventArgs e)
         {
+            if ((comboBoxSerialPort.SelectedItem == null) ||
+                (comboBoxSerialPortBaudrate.SelectedItem == null))
+            {
+                return;
+            }
+
             SelectedSerialPortName = comboBoxSerialPort.SelectedItem.ToString();
             SelectedSerialPortBaudrate = comboBoxSerialPortBaudrate.SelectedItem.ToString();
 
