@@ -820,7 +820,7 @@ namespace NorveTia.M_BusMasterApplication
                                             updateTable = false;
                                             foreach (KeyValuePair<string, int> d2 in _mapListPositionObservableFieldDeviceData)
                                             {
-                                                if (d2.Value > pos)
+                                                if (d2.Value == pos + 1)
                                                 {
                                                     _mapListPositionObservableFieldDeviceData[d2.Key] = d2.Value - 1;
                                                     updateTable = true;
@@ -951,7 +951,7 @@ namespace NorveTia.M_BusMasterApplication
                                             updateTable = false;
                                             foreach (KeyValuePair<string, int> d2 in _mapListPositionObservableFieldDeviceData)
                                             {
-                                                if (d2.Value > pos)
+                                                if (d2.Value == pos + 1)
                                                 {
                                                     _mapListPositionObservableFieldDeviceData[d2.Key] = d2.Value - 1;
                                                     updateTable = true;
