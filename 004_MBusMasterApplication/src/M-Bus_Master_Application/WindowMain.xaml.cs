@@ -448,16 +448,6 @@ namespace NorveTia.M_BusMasterApplication
         {            
             Queue queue = Queue.Synchronized(_queueFieldDeviceData);
             queue.Enqueue(data);
-
-            if (_currentShowedUserControl == null)
-            {
-                return;
-            }
-
-            lock (_lockHandleFieldDeviceData)
-            {
-                ((IUserControlCommand)_currentShowedUserControl).HandleDeviceData(data);
-            }
 		}
 
         //DedaloWcfProxyServer callbacks
@@ -1230,6 +1220,7 @@ namespace NorveTia.M_BusMasterApplication
 
             if (string.IsNullOrEmpty(fullNameServerProcessToStart))
             {
+                _isFirstConnection = true;
                 return;
             }
 
