@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace NorveTia.ModuleLibrary.ConnectionPoints {
   using NorveTia.ModuleLibrary.Modules;
@@ -56,9 +57,10 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
       lock(_lockEvent) { 
         if (null != _event) {
           // Request for exclusive access to conector pins.
+          List<object> orderedLocks = GetOrderedLocks();
 
-          foreach (KeyValuePair<object, object> keyValuePair in _collectionInputConnectionPointLocks) {
-            System.Threading.Monitor.Enter(keyValuePair.Value);
+          foreach (object lockPin in orderedLocks) {
+            System.Threading.Monitor.Enter(lockPin);
           }
 
           try {
@@ -66,13 +68,19 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints {
             _event(information , sourceModule);
           } finally {
             // Release exclusive access to conector pins.
-            foreach (KeyValuePair<object, object> keyValuePair in _collectionInputConnectionPointLocks) {
-              System.Threading.Monitor.Exit(keyValuePair.Value);
+            for (int i = orderedLocks.Count - 1; i >= 0; i--) {
+              System.Threading.Monitor.Exit(orderedLocks[i]);
             }
           }
         }
       }
     } // Send
+
+    private List<object> GetOrderedLocks() {
+      List<object> locks = new List<object>(_collectionInputConnectionPointLocks.Values);
+      locks.Sort((a, b) => RuntimeHelpers.GetHashCode(a).CompareTo(RuntimeHelpers.GetHashCode(b)));
+      return locks;
+    } // GetOrderedLocks
 
     public override Type Type {
       get {
