@@ -76,7 +76,7 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints
 				_event += eventConnectionPoint;
 				if (lockMethodConnectionPoint != null)
 				{
-					_collectionInputConnectionPointLocks.Add(methodConnectionPoint, lockMethodConnectionPoint);
+					_collectionInputConnectionPointLocks.Add(eventConnectionPoint, lockMethodConnectionPoint);
 				}
 			}
 
@@ -96,9 +96,9 @@ namespace NorveTia.ModuleLibrary.ConnectionPoints
 			lock (_lockEvent)
 			{
 				_event -= structConnection.DelegateInputConnectionPoint;
-				if (_collectionInputConnectionPointLocks.ContainsKey(structConnection.MethodInputConnectionPoint))
+				if (_collectionInputConnectionPointLocks.ContainsKey(structConnection.DelegateInputConnectionPoint))
 				{
-					_collectionInputConnectionPointLocks.Remove(structConnection.MethodInputConnectionPoint);
+					_collectionInputConnectionPointLocks.Remove(structConnection.DelegateInputConnectionPoint);
 				}
 			}
 		}
