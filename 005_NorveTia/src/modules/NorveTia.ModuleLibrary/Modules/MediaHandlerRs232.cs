@@ -473,6 +473,7 @@ namespace NorveTia.ModuleLibrary.Modules
 			//for sending the data
 			if (_deviceSerialPort.BytesToWrite > (_deviceSerialPort.WriteBufferSize / 2))
 			{
+				_eventOnInput.Set();
 				return;
 			}
 
@@ -483,6 +484,11 @@ namespace NorveTia.ModuleLibrary.Modules
 			{
 				//Dequeue
 				nextTypeString = (ConnectionPointTypeString)queueInputConnectionStream.Dequeue();
+			}
+
+			if (queueInputConnectionStream.Count > 0)
+			{
+				_eventOnInput.Set();
 			}
 
 		}
