@@ -31,7 +31,7 @@ namespace NorveTia.UtilityLibrary
         public static string ByteArray2Hex(byte[] streamHex, int offset, int lengthHex)
         {
             string stringAscii = string.Empty;
-            for (int i = offset; i < lengthHex; i++)
+            for (int i = offset; i < offset + lengthHex; i++)
             {
                 stringAscii += Convert.ToChar(streamHex[i]);
             }
