@@ -154,19 +154,19 @@ namespace NorveTia.M_BusMasterApplication
                         return;
                     }
 
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandGetBaudrate = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.Sender = null;
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.TimeStamp = DateTime.Now;
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandSetBaudrate = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.TimeStamp = DateTime.Now;
 
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate;
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceBaudRate, ((ComboboxItem)comboboxParameterDeviceBaudrate.SelectedItem).Value.ToString());
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
-                    temporaryConnectionPointTypeDeviceCommandGetBaudrate.UasDevice = UasDevice;
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDeviceBaudRate;
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.DeviceBaudRate, ((ComboboxItem)comboboxParameterDeviceBaudrate.SelectedItem).Value.ToString());
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandSetBaudrate.UasDevice = UasDevice;
 
-                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandGetBaudrate);
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandSetBaudrate);
                     break;
                 case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter:
                     if (!_isFieldDeviceReachable)
@@ -176,22 +176,22 @@ namespace NorveTia.M_BusMasterApplication
                         return;
                     }
 
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandGetEnergy = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.Sender = null;
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.TimeStamp = DateTime.Now;
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandResetEnergyCounter = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
+                    temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.TimeStamp = DateTime.Now;
 
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter;
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDeviceEnergyCounter;
+                    temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
                     if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
                     {
-                        temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyTariff, ((ComboboxItem)comboboxParameterDeviceEnergyTariff.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyTariff, ((ComboboxItem)comboboxParameterDeviceEnergyTariff.SelectedItem).Value.ToString());
                     }
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
-                    temporaryConnectionPointTypeDeviceCommandGetEnergy.UasDevice = UasDevice;
+                    temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandResetEnergyCounter.UasDevice = UasDevice;
 
-                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandGetEnergy);
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandResetEnergyCounter);
                     break;
                 case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters:
                     if (!_isFieldDeviceReachable)
@@ -201,23 +201,23 @@ namespace NorveTia.M_BusMasterApplication
                         return;
                     }
 
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandTariffSetting = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.Sender = null;
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.TimeStamp = DateTime.Now;
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
+                    temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.TimeStamp = DateTime.Now;
 
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters;
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.ResetDevicePartialEnergyCounters;
+                    temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
                     if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
                     {
-                        temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
-                        temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
                     }
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
-                    temporaryConnectionPointTypeDeviceCommandTariffSetting.UasDevice = UasDevice;
+                    temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters.UasDevice = UasDevice;
 
-                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandTariffSetting);
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandResetPartialEnergyCounters);
                     break;
                 case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters:
                     if (!_isFieldDeviceReachable)
@@ -227,23 +227,23 @@ namespace NorveTia.M_BusMasterApplication
                         return;
                     }
 
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandProhibitedLevel = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.Sender = null;
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.TimeStamp = DateTime.Now;
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
+                    temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.TimeStamp = DateTime.Now;
 
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters;
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StartDevicePartialEnergyCounters;
+                    temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
                     if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
                     {
-                        temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
-                        temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
                     }
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevel.UasDevice = UasDevice;
+                    temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters.UasDevice = UasDevice;
 
-                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandProhibitedLevel);
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandStartPartialEnergyCounters);
                     break;
                 case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters:
                     if (!_isFieldDeviceReachable)
@@ -253,23 +253,23 @@ namespace NorveTia.M_BusMasterApplication
                         return;
                     }
 
-                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.Sender = null;
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.TimeStamp = DateTime.Now;
+                    ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters = new ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand();
+                    temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.MessageType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceMessage.MessageTypeIdentifier.Command;
+                    temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.Sender = null;
+                    temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.TimeStamp = DateTime.Now;
 
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandIdentifier = Guid.NewGuid();
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters;
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
+                    temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.CommandIdentifier = Guid.NewGuid();
+                    temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.CommandType = ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.StopDevicePartialEnergyCounters;
+                    temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.CommandParameterCollection = new Dictionary<ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier, String>();
                     if (DeviceType == EnergyCounterDevice.DeviceTypes.Singlephase || DeviceType == EnergyCounterDevice.DeviceTypes.Threephase)
                     {
-                        temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
-                        temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyType, ((ComboboxItem)comboboxParameterDeviceEnergyType.SelectedItem).Value.ToString());
+                        temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.EnergyCounter, ((ComboboxItem)comboboxParameterDeviceEnergyCounter.SelectedItem).Value.ToString());
                     }
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
-                    temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet.UasDevice = UasDevice;
+                    temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.CommandParameterCollection.Add(ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandParameterIdentifier.CommandAddressingMode, ((radiobuttonDeviceCommandAddressingModePrimary.IsChecked == true) ? "DevicePhysicalAddress" : "DeviceLogicalAddress"));
+                    temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters.UasDevice = UasDevice;
 
-                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandProhibitedLevelSet);
+                    _callbackMainWindow.ExecuteFieldDeviceCommand(temporaryConnectionPointTypeDeviceCommandStopPartialEnergyCounters);
                     break;
                 case ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier.SetDevicePublishedInformation:
                     Int32 dataPublishingProfile = ((ComboboxItem)comboboxParameterDeviceDataPublishingProfile.SelectedItem).Value;
