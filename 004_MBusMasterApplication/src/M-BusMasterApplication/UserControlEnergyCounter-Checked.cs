@@ -1116,12 +1116,12 @@ namespace NorveTia.M_BusMasterApplication
 
 		private void radiobuttonDeviceCommandAddressingModePrimary_Checked(object sender, RoutedEventArgs e)
 		{
-			// The addressing mode is read when the command is sent (buttonSendCommand_ClickAS)
+			// The addressing mode is read when the command is sent (SendSelectedDeviceCommand)
 		}
 
 		private void radiobuttonDeviceCommandAddressingModeSecondary_Checked(object sender, RoutedEventArgs e)
 		{
-			// The addressing mode is read when the command is sent (buttonSendCommand_ClickAS)
+			// The addressing mode is read when the command is sent (SendSelectedDeviceCommand)
 		}
 
 		private static void SetCheckBoxGroup(bool isChecked, params System.Windows.Controls.CheckBox[] group)

@@ -12,7 +12,7 @@ namespace NorveTia.M_BusMasterApplication
     /// </summary>
     public partial class UserControlEnergyCounter : UserControl, IUserControlCommand
     {
-        private void buttonSendCommand_ClickAS(object sender, RoutedEventArgs e)
+        private void SendSelectedDeviceCommand(object sender, RoutedEventArgs e)
         {
             switch ((ModuleLibrary.ConnectionPoints.ConnectionPointTypeDeviceCommand.CommandTypeIdentifier)(((ComboboxItem)comboboxDeviceCommandType.SelectedItem).Value))
             {

@@ -12,7 +12,7 @@ namespace NorveTia.M_BusMasterApplication
             buttonSendCommand.IsEnabled = false;
             buttonSendCommand.UpdateLayout();
 
-            buttonSendCommand_ClickAS(sender, e);
+            SendSelectedDeviceCommand(sender, e);
         }
     }
 }
